@@ -76,4 +76,9 @@ public static class ArrayUtils
 	{
 		return string.IsNullOrEmpty(str);
 	}
+
+	public static bool IsNullOrEmpty<T>(this T[] array)
+	{
+		return array == null || array.Length == 0;
+	}
 }

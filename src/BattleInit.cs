@@ -11,7 +11,7 @@ public static class BattleInit {
 	private static Action aam;
 
     public static void Init( this Garvador.BattleConfig battleConfig, List<Garvador.EnemyUnit> enemyUnits, string arenaType,
-		int idCurrentRoom, int idBattleRoom ) {
+		int idCurrentRoom = -1, int idBattleRoom = -1 ) {
 			
 			if ( battleConfig == null ) {
 				Debug.LogError( "Try to init battle with empty config" );

@@ -1,5 +1,5 @@
 using Garvador;
-using Itarus.SaveData;
+using static Garvador.SaveData;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;

@@ -17,7 +17,7 @@ public class EscMenuController : MonoBehaviour
     {
         activeSceneName = SceneManager.GetActiveScene().name;
 
-        SoundSet ss2 = SoundManager.LoadSet("UI/ui_bring_up_menu", PRIORITY_NEW: 0, group: "menu", mixerGroup: Sound.MixerGroup.OtherSounds);
+        SoundSet ss2 = SoundManager.LoadSet("UI/ui_bring_up_menu", priority: 0, groupID: "menu", mixerGroup: Sound.MixerGroup.OtherSounds);
         SoundManager.Play(null, ss2.GetNext());
 
         SceneManager.LoadSceneAsync("EscMenu", LoadSceneMode.Additive);

@@ -46,7 +46,7 @@ public class InputHandler
         }
     }
 
-    public void RegisterEvent(KeyCode keyCode, Action action, bool persistant)
+    public void RegisterEvent(KeyCode keyCode, Action action, bool persistant = false)
     {
         if (persistant)
             RegisterPersistantEvent(keyCode, action);

@@ -113,7 +113,7 @@ public static class SpritesLoader
 		return GetAlreadyLoadedSprite(path, LoadedType.Blueprint);
 	}
 
-	public static Sprite LoadInventoryElem(string sid)
+	public static Sprite LoadInventoryElem(this string sid)
 	{
 		string path = "craft_item_" + sid;
 		path = InventoryElemsPath + path;
@@ -127,7 +127,7 @@ public static class SpritesLoader
 		return GetAlreadyLoadedSprite(path, LoadedType.ItemPlacement);
 	}
 
-	public static Sprite LoadRareBG(string rar)
+	public static Sprite LoadRareBG(this string rar)
 	{
 		string path = "craft_item_back_rar" + rar;
 		path = InventoryElemsPath + path;
@@ -157,7 +157,7 @@ public static class SpritesLoader
 			LoadedType.AlchemyMachine);
 	}
 
-	public static Sprite LoadIratusItem(string sid)
+	public static Sprite LoadIratusItem(this string sid)
 	{
 		// Spaces in the sid become underscores in the file name.
 		string path = "iratus_item_" + sid.Replace(' ', '_');

@@ -7,7 +7,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using Garvador;
-using Garvador.SaveData;
+using static Garvador.SaveData;
 
 /// <summary>
 /// Editor scene for battle squads of one difficulty. Squad buttons are rebuilt from the loaded

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UtilKits;
 using UnityEngine.SceneManagement;
 using Garvador.System;
 

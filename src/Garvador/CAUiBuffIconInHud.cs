@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
-using Library.Collections;
-using Library.Factory;
 using Garvador;
 using Garvador.System;
 using UnityEngine;

@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using RangeEx;
-using UtilKits;
 using Garvador.System;
 
 namespace Garvador

@@ -591,18 +591,18 @@ namespace Garvador
             data.maximumManaIratus = GLOBAL.Instance.maximumItarusMana;
             if (difficulty == SaveData.GameDifficulty.Tutorial)
             {
-                data.allUnits[0] = Garvador.Battle.UIUnit.CreateUnit("skeleton", false, true);
-                data.allUnits[1] = Garvador.Battle.UIUnit.CreateUnit("skeleton", false, true);
-                data.allUnits[2] = Garvador.Battle.UIUnit.CreateUnit("zombie", false, true);
+                data.allUnits[0] = Garvador.UIUnit.CreateUnit("skeleton", false, true);
+                data.allUnits[1] = Garvador.UIUnit.CreateUnit("skeleton", false, true);
+                data.allUnits[2] = Garvador.UIUnit.CreateUnit("zombie", false, true);
             }
             else
             {
                 if (withStartParty)
                 {
-                    data.allUnits[0] = Garvador.Battle.UIUnit.CreateUnit("brideOfIratus", false, true);
-                    data.allUnits[1] = Garvador.Battle.UIUnit.CreateUnit("skeleton", false, true);
-                    data.allUnits[2] = Garvador.Battle.UIUnit.CreateUnit("zombie", false, true);
-                    data.allUnits[3] = Garvador.Battle.UIUnit.CreateUnit("darkKnight", false, true);
+                    data.allUnits[0] = Garvador.UIUnit.CreateUnit("brideOfIratus", false, true);
+                    data.allUnits[1] = Garvador.UIUnit.CreateUnit("skeleton", false, true);
+                    data.allUnits[2] = Garvador.UIUnit.CreateUnit("zombie", false, true);
+                    data.allUnits[3] = Garvador.UIUnit.CreateUnit("darkKnight", false, true);
                 }
             }
             data.allItems = new List<Item>();
@@ -762,9 +762,9 @@ namespace Garvador
         }
         public void EquipIratusItem(IratusItem item)
         {
-            if (item == null || item.type == Battle.ItemType.NONE) return;
+            if (item == null || item.type == IratusItem.Type.Null) return;
             // Only one artefact is kept per item type. Equipping a new one removes the one of the
-            // same type already held. Items with type NONE are ignored.
+            // same type already held. Items with type Null are ignored.
             IratusItem curItem = data.equipedItems.Find(it => it.type == item.type);
             if (curItem != null) data.equipedItems.Remove(curItem);
             data.equipedItems.Add(item);

@@ -162,10 +162,10 @@ namespace Garvador
 		    {
 			    sid = sid,
 			    text = text,
-			    action = new System.Collections.Generic.List<string>(action),
-			    actionParam = new System.Collections.Generic.List<string>(actionParam),
-			    subEvents = new System.Collections.Generic.List<string>(subEvents),
-			    options = new System.Collections.Generic.List<MapEventOption>(options),
+			    action = new global::System.Collections.Generic.List<string>(action),
+			    actionParam = new global::System.Collections.Generic.List<string>(actionParam),
+			    subEvents = new global::System.Collections.Generic.List<string>(subEvents),
+			    options = new global::System.Collections.Generic.List<MapEventOption>(options),
 			    status = status,
 			    level = level
 		    };
@@ -176,10 +176,10 @@ namespace Garvador
 	    /// </summary>
 	    public MapEventConfig()
         {
-			action = new System.Collections.Generic.List<string>();
-			actionParam = new System.Collections.Generic.List<string>();
-			subEvents = new System.Collections.Generic.List<string>();
-			options = new System.Collections.Generic.List<MapEventOption>();
+			action = new global::System.Collections.Generic.List<string>();
+			actionParam = new global::System.Collections.Generic.List<string>();
+			subEvents = new global::System.Collections.Generic.List<string>();
+			options = new global::System.Collections.Generic.List<MapEventOption>();
         }
         
         public string sid = string.Empty;
@@ -193,7 +193,8 @@ namespace Garvador
 			NotMain,
 			Good,
 			Bad,
-			Random
+			Random,
+			Archived
 		}
 
 		/// <summary>
@@ -201,11 +202,11 @@ namespace Garvador
 		/// </summary>
 		public int level = -1;
 
-        public System.Collections.Generic.List<string> action;
-        public System.Collections.Generic.List<string> actionParam;
+        public global::System.Collections.Generic.List<string> action;
+        public global::System.Collections.Generic.List<string> actionParam;
 	    
-	    public System.Collections.Generic.List<string> subEvents;
-        public System.Collections.Generic.List<MapEventOption> options;
+	    public global::System.Collections.Generic.List<string> subEvents;
+        public global::System.Collections.Generic.List<MapEventOption> options;
 
     }
 

@@ -44,7 +44,7 @@ namespace Garvador
       }
       return me;
     }
-    public static void SetDataOnEndGame(SaveData.GameDifficulty? difficulty, int level)
+    public static void SetDataOnEndGame(SaveData.GameDifficulty? difficulty, int level = -1)
     {
       // Keeps only the hardest difficulty beaten; a null difficulty still records the level.
       if (difficulty is SaveData.GameDifficulty && (int)difficulty > (int)Instance().data.maxFinishedDifficulty)

@@ -42,7 +42,7 @@ namespace Garvador
         /// </summary>
         protected void AddEntry(string _sid, int priority, string group, Sound.MixerGroup mixerGroup)
         {
-            SoundSet ss = SoundManager.LoadSet("ui/" + _sid, PRIORITY_NEW: priority, group: group, mixerGroup: mixerGroup);
+            SoundSet ss = SoundManager.LoadSet("ui/" + _sid, priority: priority, groupID: group, mixerGroup: mixerGroup);
             m_dict.Add(_sid, ss);
         }
 
@@ -53,7 +53,7 @@ namespace Garvador
 
         protected void AddVoiceEntry(string _sid, string path, int priority)
         {
-            SoundSet ss = SoundManager.LoadSet("voice/" + path + "/" + _sid, PRIORITY_NEW: priority, group: "voice", mixerGroup: Sound.MixerGroup.Voice);
+            SoundSet ss = SoundManager.LoadSet("voice/" + path + "/" + _sid, priority: priority, groupID: "voice", mixerGroup: Sound.MixerGroup.Voice);
             m_dict.Add(_sid, ss);
         }
 

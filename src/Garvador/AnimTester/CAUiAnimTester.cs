@@ -36,7 +36,7 @@ namespace Garvador.AnimTester
         /// Writes a mirror battle into the saved game data and then loads the battle scene, which
         /// reads it back.
         /// </summary>
-        public void OnClickUnit(global::UnitCSystem _unit)
+        public void OnClickUnit(UnitCSystem _unit)
         {
             var data = GameData.Instance();
             string[] player = new string[4];
@@ -67,7 +67,7 @@ namespace Garvador.AnimTester
     {
         public Text text;
         UnitCSystem unit;
-        public void Init(global::UnitCSystem _unit)
+        public void Init(UnitCSystem _unit)
         {
             unit = _unit;
             text.text = _unit.sid;

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using Garvador.System;
-using Itarus.User;
 
 namespace Garvador.Battle {
     /// <summary>

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Garvador.System;
-using Itarus.User;
 
 namespace Garvador.Battle {
     public class CAUiBattleEndUnit : MonoBehaviour {

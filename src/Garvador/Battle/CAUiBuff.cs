@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using Library.Collections;
-using Library.Factory;
 using Garvador;
 using Garvador.System;
 using UnityEngine;

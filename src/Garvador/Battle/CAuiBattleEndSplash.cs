@@ -4,12 +4,9 @@ using Garvador.System;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Garvador.Map;
-using Itarus.Effect;
-using Itarus.View;
 using Spine;
 using Spine.Unity;
 using System.Linq;
-using ItarusEngine;
 
 namespace Garvador.Battle {
     /// <summary>

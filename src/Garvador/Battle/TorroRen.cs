@@ -2995,7 +2995,7 @@ namespace Garvador.Battle
 			return IsHaveTargetForAbility( currentUnit, ability );
 		}
 
-		public void ActiveUnitAbility(int _i, bool _byPlayer )
+		public void ActiveUnitAbility(int _i, bool _byPlayer = false )
 		{
 			
 			if( _byPlayer )

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CombatCore;
 using UnityEngine;
 using Garvador.System;
 
@@ -2868,7 +2867,7 @@ namespace Garvador.Battle
         /// Returns null when the buff is refused, already present as a one-copy buff, or at max
         /// stacks. A one-copy buff that is already there only has its duration reset.
         /// </summary>
-        public UnitBuff AddBuff(string _sid, Unit _buffCaster, bool showDesc, bool showText = true, bool bCrit = false)
+        public UnitBuff AddBuff(string _sid, Unit _buffCaster, bool showDesc = false, bool showText = true, bool bCrit = false)
         {
             if (currentStat.hp <= 0 || drawer.released)
                 return null;
@@ -2971,7 +2970,7 @@ namespace Garvador.Battle
             return ret;
         }
 
-        public bool Affect(UnitAffect _affect, bool _bAoeAffect, bool logSkill = true)
+        public bool Affect(UnitAffect _affect, bool _bAoeAffect = false, bool logSkill = true)
         {
             if (logSkill && _affect.caster != null)
             {
@@ -3510,7 +3509,7 @@ namespace Garvador.Battle
 
             if(_affect.buffTargetRnd != null && _affect.buffTargetRnd.Length > 0)
             {
-                int r = UnityEngine.Random.Range(0, _affect.buffTargetRnd.Length);
+                r = UnityEngine.Random.Range(0, _affect.buffTargetRnd.Length);
                 // For single-target hits the buff name is shown. For AoE hits only the buff type
                 // is shown, which keeps popups short.
                 AddBuff(_affect.buffTargetRnd[r], _affect.caster, !_bAoeAffect, true, isCrit);
@@ -3704,7 +3703,7 @@ namespace Garvador.Battle
             PrintText("" + _num, UnitInfoText.EType.Heal);
         }
 
-        public void DreadDamage(Unit _caster, int _dread, string bloodFx, bool animDamage)
+        public void DreadDamage(Unit _caster, int _dread, string bloodFx, bool animDamage = true)
         {
             // Here "hard check" means sanity was already at or below 0 before this dread. Only
             // then may ProcessSanityChecks roll for death.

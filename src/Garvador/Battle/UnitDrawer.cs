@@ -582,7 +582,7 @@ namespace Garvador.Battle
 		/// The damage sounds play on every call, even when the damage animation is already running
 		/// and the tint and blood are not refreshed.
 		/// </summary>
-		public void AnimDamage(string _damageColor,float _hp, bool _stress)
+		public void AnimDamage(string _damageColor,float _hp, bool _stress = false)
 		{
 			if (released)
 			{

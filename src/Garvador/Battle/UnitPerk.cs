@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Garvador.System;
-using Itarus.DataSource;
 
 namespace Garvador.Battle
 {

@@ -1,4 +1,3 @@
-using Itarus.DataSource;
 
 namespace Garvador.Battle
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UtilKits;
 using Garvador;
 
 namespace Garvador.Battle

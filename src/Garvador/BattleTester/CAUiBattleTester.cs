@@ -101,7 +101,7 @@ namespace Garvador.BattleTester
         /// <summary>
         /// A unit can be added more than once, and each add gets its own row.
         /// </summary>
-        public void AddToPlayerParty(global::UnitCSystem _unit)
+        public void AddToPlayerParty(UnitCSystem _unit)
         {
             partyPlayer.Add(_unit);
             var go = Res.Instance().InstPref("dev/battleTester/elUnitInParty");
@@ -109,7 +109,7 @@ namespace Garvador.BattleTester
             go.transform.SetParent(goListPlayerUnits.transform, true);
             go.transform.localScale = Vector3.one;
         }
-        public void AddToEnemyParty(global::UnitCSystem _unit)
+        public void AddToEnemyParty(UnitCSystem _unit)
         {
             partyEnemy.Add(_unit);
             var go = Res.Instance().InstPref("dev/battleTester/elUnitInParty");
@@ -121,11 +121,11 @@ namespace Garvador.BattleTester
         /// Remove drops only the first matching entry, so deleting one row of a repeated unit
         /// leaves the other copies.
         /// </summary>
-        public void DelPlayerPartyUnit(global::UnitCSystem _unit)
+        public void DelPlayerPartyUnit(UnitCSystem _unit)
         {
             partyPlayer.Remove(_unit);
         }
-        public void DelEnemyPartyUnit(global::UnitCSystem _unit)
+        public void DelEnemyPartyUnit(UnitCSystem _unit)
         {
             partyEnemy.Remove(_unit);
         }

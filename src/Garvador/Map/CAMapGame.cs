@@ -3,15 +3,12 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Iratus.Battle;
-using Iratus.Dungeon.UI.Map;
 using Iratus.GameMenu;
 using Garvador.System;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using DG.Tweening;
 
 namespace Garvador.Map
 {
@@ -921,7 +918,7 @@ namespace Garvador.Map
             var pos = _room.GetActionPos();
             mapCamera.MoveToAfterDelay(pos.x, pos.y);
 
-            unitPlayer.MoveToRoom(_room);
+            unitPlayer.MoveToRoom(_room, true);
 
             SoundManager.PlaySet(null, ISoundGiver.me.GetSound("map_chose_cell"));
 

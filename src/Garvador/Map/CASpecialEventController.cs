@@ -290,7 +290,7 @@ namespace Garvador.Map
             Inventory inventory = FindObjectOfType<Inventory>();
             Item item = items[index];
             inventory.AddItem(item);
-            SoundManager.PlaySet(soundGiver: ISoundGiver.me.GetSound("Picking up resources"));
+            SoundManager.PlaySet(null, ISoundGiver.me.GetSound("Picking up resources"));
         }
         public void OnFountainButton(bool isHp)
         {
@@ -328,7 +328,7 @@ namespace Garvador.Map
                 rare = 0,
                 type = IratusItem.GetItemType(sids[index])
             };
-            SoundManager.PlaySet(soundGiver: ISoundGiver.me.GetSound("Picking up resources"));
+            SoundManager.PlaySet(null, ISoundGiver.me.GetSound("Picking up resources"));
             inventory.AddItem(item);
         }
         public void OnGraveButton(int index)

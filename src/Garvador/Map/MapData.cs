@@ -6,11 +6,11 @@ namespace Garvador.Map
     /// <summary>
     /// Serialized layout written and read through JsonUtility; field names form the file format.
     /// </summary>
-    [System.Serializable]
+    [global::System.Serializable]
     public class MapData
     {
         #region MapPathData -----------------------
-        [System.Serializable]
+        [global::System.Serializable]
         public class MapPathData
         {
             public int id;

@@ -7,7 +7,7 @@ namespace Garvador.Map
     /// Saved state of one placed element; the flip values are bit flags and rotate counts quarter
     /// turns.
     /// </summary>
-    [System.Serializable]
+    [global::System.Serializable]
     public class MapEData
     {
         public const int FLIP_X = 2;
@@ -51,7 +51,7 @@ namespace Garvador.Map
         }
     }
 
-    [System.Serializable]
+    [global::System.Serializable]
     public class MapElementPlots
     {
         public int fromID;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Iratus;
-using Iratus.Combat.AI;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
@@ -127,7 +126,7 @@ namespace Garvador.Map
 		}
 
 		// Поиск пути на карте. Возвращает массив всех идентификаторов элементов карты.
-		public int[] PlotPath(CAMapElement _from, CAMapElement _to, List<MapData.MapPathData> prevCells, bool needCheckDeadEnds)
+		public int[] PlotPath(CAMapElement _from, CAMapElement _to, List<MapData.MapPathData> prevCells, bool needCheckDeadEnds = false)
 		{
 			// Сбрасываем все дистанции в -1
 			for(int i=0; i<elements.Length; i++)

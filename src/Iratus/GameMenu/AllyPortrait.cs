@@ -1,7 +1,6 @@
 using System;
 using Garvador;
 using Garvador.Map;
-using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

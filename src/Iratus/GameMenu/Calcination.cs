@@ -3,7 +3,7 @@ using System.Linq;
 using Garvador;
 using Garvador.System;
 using UnityEngine;
-using UIUnit = Itarus.UnitInScroll;
+using UIUnit = Garvador.UnitInScroll;
 
 namespace Iratus.GameMenu
 {

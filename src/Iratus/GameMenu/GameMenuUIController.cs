@@ -586,7 +586,7 @@ namespace Iratus.GameMenu
                 {
                     ss = ISoundGiver.me.GetSound("Idling on the Item Panel");
                 }
-                else if (openedWindow == craftWindow.gameObject && craftWindow.currentGroup != CraftWindowController.Group.Resourses)
+                else if (openedWindow == craftWindow.gameObject && craftWindow.currentGroup != CraftWindowController.Group.None)
                 {
                     ss = ISoundGiver.me.GetSound("Idling on the alchemy table");
                 }

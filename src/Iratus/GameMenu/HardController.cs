@@ -1,5 +1,5 @@
 using Garvador;
-using Itarus.SaveData;
+using static Garvador.SaveData;
 using Spine.Unity;
 using UnityEngine;
 

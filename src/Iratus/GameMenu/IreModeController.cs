@@ -1,5 +1,5 @@
 using Garvador;
-using Itarus.SaveData;
+using static Garvador.SaveData;
 using Garvador.System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using Garvador.Battle;
-using Iratus.WinUi;
 using Garvador;
 using Garvador.System;
 using System.Collections.Generic;

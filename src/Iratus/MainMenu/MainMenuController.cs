@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using Garvador;
 using Garvador.System;
-using Itarus.SaveData;
+using static Garvador.SaveData;
 using System;
 using Iratus.GameMenu;
 using UnityEngine.SceneManagement;
