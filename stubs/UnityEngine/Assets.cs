@@ -18,6 +18,8 @@ namespace UnityEngine
 	public enum FilterMode { Point, Bilinear, Trilinear }
 	public enum TextureWrapMode { Repeat, Clamp }
 	public enum TextureFormat { RGBA32 = 4, RGB24 = 3, ARGB32 = 5 }
+	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, Default = 7 }
+	public enum RenderTextureReadWrite { Default, Linear, sRGB }
 
 	public class Texture2D : Texture
 	{
@@ -34,6 +36,7 @@ namespace UnityEngine
 	public class RenderTexture : Texture
 	{
 		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
+		public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth) { }
 		public static RenderTexture active;
 		public bool Create() => true;
 		public void Release() { }
@@ -54,7 +57,10 @@ namespace UnityEngine
 
 	public class Shader : Object
 	{
+		static readonly System.Collections.Generic.Dictionary<string, object> globals = new System.Collections.Generic.Dictionary<string, object>();
 		public static Shader Find(string name) => new Shader { name = name };
+		public static void SetGlobalTexture(string name, Texture value) => globals[name] = value;
+		public static void SetGlobalFloat(string name, float value) => globals[name] = value;
 		public static int PropertyToID(string name) => name.GetHashCode();
 	}
 
@@ -78,6 +84,8 @@ namespace UnityEngine
 		public void SetTexture(string name, Texture value) => props[name] = value;
 		public Texture GetTexture(string name) => props.TryGetValue(name, out var v) ? v as Texture : null;
 		public void SetVector(string name, Vector4 value) => props[name] = value;
+		public void SetTextureOffset(string name, Vector2 value) => props[name + "_ST"] = value;
+		public Vector2 GetTextureOffset(string name) => props.TryGetValue(name + "_ST", out var v) && v is Vector2 o ? o : Vector2.zero;
 		public bool HasProperty(string name) => props.ContainsKey(name);
 		public void EnableKeyword(string keyword) => props["kw:" + keyword] = true;
 		public void DisableKeyword(string keyword) => props.Remove("kw:" + keyword);
@@ -126,6 +134,7 @@ namespace UnityEngine
 	{
 		public static AssetBundle LoadFromFile(string path) => File.Exists(path) ? new AssetBundle { name = Path.GetFileName(path) } : null;
 		public T LoadAsset<T>(string name) where T : Object => null;
+		public string[] GetAllAssetNames() => new string[0];
 		public Object LoadAsset(string name) => null;
 		public void Unload(bool unloadAllLoadedObjects) { }
 	}

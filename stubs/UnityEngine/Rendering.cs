@@ -37,6 +37,7 @@ namespace UnityEngine
 			var c = transform.position;
 			return new Vector3((p.x - c.x) / UnitsPerPixel + Screen.width / 2f, (p.y - c.y) / UnitsPerPixel + Screen.height / 2f, p.z - c.z);
 		}
+		public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / Screen.width, p.y / Screen.height, p.z);
 		public Vector3 ViewportToWorldPoint(Vector3 p) => ScreenToWorldPoint(new Vector3(p.x * Screen.width, p.y * Screen.height, p.z));
 		public Vector3 WorldToViewportPoint(Vector3 p) { var s = WorldToScreenPoint(p); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
 		public Ray ScreenPointToRay(Vector3 p) { var w = ScreenToWorldPoint(p); w.z = transform.position.z; return new Ray(w, Vector3.forward); }
@@ -130,6 +131,12 @@ namespace UnityEngine
 		public bool richText = true;
 	}
 
+	public struct AnimatorStateInfo
+	{
+		public float length, normalizedTime;
+		public bool IsName(string name) => false;
+	}
+
 	public class RuntimeAnimatorController : Object { }
 
 	/// <summary>Keeps parameters and the last played state; no state machine runs.</summary>
@@ -151,6 +158,9 @@ namespace UnityEngine
 		public void Play(string stateName, int layer = -1, float normalizedTime = 0f) => lastPlayed = stateName;
 		public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f) => lastPlayed = stateNameHash.ToString();
 		public void Rebind() { }
+		/// <summary>The last played state, lasting <see cref="stateLength"/> seconds (there are no clips here).</summary>
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { length = stateLength };
+		public float stateLength = 1f;
 		public void Update(float deltaTime) { }
 		public static int StringToHash(string name) => name.GetHashCode();
 	}
@@ -212,9 +222,26 @@ namespace UnityEngine
 		public bool overrideSorting;
 		public float planeDistance = 100f;
 		public float scaleFactor = 1f;
+		public float referencePixelsPerUnit = 100f;
 		public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
 		public Canvas rootCanvas { get { var c = this; for (var t = transform.parent; t != null; t = t.parent) { var p = t.GetComponent<Canvas>(); if (p != null) c = p; } return c; } }
 		public static void ForceUpdateCanvases() { }
+	}
+
+	public static class RectTransformUtility
+	{
+		/// <summary>Screen point to a point local to the rectangle, through the camera's orthographic mapping.</summary>
+		public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+		{
+			var world = cam != null ? cam.ScreenToWorldPoint(screenPoint) : (Vector3)screenPoint;
+			localPoint = rect.InverseTransformPoint(world);
+			return true;
+		}
+		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam = null)
+		{
+			ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var p);
+			return rect.rect.Contains(p);
+		}
 	}
 
 	public class CanvasGroup : Behaviour

@@ -1,0 +1,46 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in keeps its objects and time in static state: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+	/// <summary>Starts each test on an empty engine, with the repository's data and a fresh profile folder.</summary>
+	public abstract class EngineTest : System.IDisposable
+	{
+		protected readonly string profile = Directory.CreateTempSubdirectory("game-tests").FullName;
+
+		protected EngineTest()
+		{
+			EngineLoop.Reset();
+			Input.Clear();
+			Application.ResetQuit();
+			Application.dataPath = RepoRoot;
+			Application.streamingAssetsPath = Path.Combine(RepoRoot, "StreamingAssets");
+			Application.persistentDataPath = profile;
+		}
+
+		public static string RepoRoot => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(ThisFile()), "..", ".."));
+		static string ThisFile([System.Runtime.CompilerServices.CallerFilePath] string path = "") => path;
+
+		/// <summary>Presses and releases a key over two frames, as a player's keystroke.</summary>
+		protected static void Tap(KeyCode key)
+		{
+			Input.PressKey(key);
+			EngineLoop.Frame();
+			Input.ReleaseKey(key);
+			EngineLoop.Frame();
+		}
+
+		/// <summary>Fails the test when a game message, coroutine or invoke threw (the engine only logs those).</summary>
+		public virtual void Dispose()
+		{
+			var errors = EngineLoop.errors.ToArray();
+			EngineLoop.Reset();
+			try { Directory.Delete(profile, true); } catch (IOException) { }
+			if (errors.Length > 0) throw new System.AggregateException("the game threw inside the engine loop", errors);
+		}
+	}
+}
