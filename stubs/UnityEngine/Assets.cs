@@ -144,7 +144,33 @@ namespace UnityEngine
 		static readonly Dictionary<(string, Type), Object> cache = new Dictionary<(string, Type), Object>();
 		static readonly string[] textExtensions = { ".txt", ".json", ".csv", ".xml", ".bytes", ".html", ".htm", ".yaml", ".fnt" };
 
+		static readonly Dictionary<string, Func<GameObject>> prefabs = new Dictionary<string, Func<GameObject>>();
 		static string Root => Path.Combine(Application.dataPath, "Resources");
+
+		/// <summary>Registers the builder of a prefab that Load gives for <paramref name="path"/> (not a Unity
+		/// member: the Player and the tests make the prefabs whose components the code needs, as scenes).
+		/// The objects it makes sit in no scene and get no lifecycle calls, as a prefab asset.</summary>
+		public static void RegisterPrefab(string path, Func<GameObject> build)
+		{
+			prefabs[path] = build;
+			cache.Remove((path, typeof(GameObject)));
+		}
+		/// <summary>Forgets the loaded assets and the registered prefabs (for tests).</summary>
+		public static void Reset() { prefabs.Clear(); cache.Clear(); }
+
+		static GameObject BuildPrefab(string path)
+		{
+			if (cache.TryGetValue((path, typeof(GameObject)), out var hit) && Object.Alive(hit)) return (GameObject)hit;
+			bool outer = EngineLoop.buildingAsset;
+			EngineLoop.buildingAsset = true;
+			try
+			{
+				var go = prefabs[path]();
+				cache[(path, typeof(GameObject))] = go;
+				return go;
+			}
+			finally { EngineLoop.buildingAsset = outer; }
+		}
 
 		static string FindFile(string path)
 		{
@@ -159,6 +185,11 @@ namespace UnityEngine
 		public static Object Load(string path) => Load(path, typeof(Object));
 		public static Object Load(string path, Type type)
 		{
+			if (prefabs.ContainsKey(path) && (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
+			{
+				var prefab = BuildPrefab(path);
+				return typeof(Component).IsAssignableFrom(type) ? prefab.GetComponent(type) : prefab;
+			}
 			var file = FindFile(path);
 			if (file == null) return null;
 			if (cache.TryGetValue((file, type), out var hit) && Object.Alive(hit)) return hit;

@@ -32,10 +32,12 @@ namespace UnityEngine
 		internal static readonly List<SceneData> scenes = new List<SceneData>();
 		internal static SceneData activeScene, loadingScene;
 		static SceneData keptScene;
+		internal static bool buildingAsset;
 		internal static SceneData SceneForNewObjects
 		{
 			get
 			{
+				if (buildingAsset) return null;
 				if (loadingScene != null) return loadingScene;
 				if (activeScene == null) { activeScene = new SceneData("Untitled", -1); scenes.Add(activeScene); }
 				return activeScene;
@@ -66,6 +68,7 @@ namespace UnityEngine
 			scenes.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); errors.Clear();
 			activeScene = loadingScene = keptScene = null;
 			SceneManager.Reset();
+			Resources.Reset();
 			Time.Reset();
 		}
 

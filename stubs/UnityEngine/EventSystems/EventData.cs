@@ -1,4 +1,4 @@
-// Stand-in for Unity's UI module (UnityEngine.EventSystems), written from the game's calls: the data handed to event handlers.
+// Stand-in for Unity's EventSystems module (UnityEngine.EventSystems), written from the game's calls: the data handed to event handlers.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UI module (UnityEngine.EventSystems), written from the game's calls: the event handler interfaces.
+// Stand-in for Unity's EventSystems module (UnityEngine.EventSystems), written from the game's calls: the event handler interfaces.
 namespace UnityEngine.EventSystems
 {
 	public interface IEventSystemHandler

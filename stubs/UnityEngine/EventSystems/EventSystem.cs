@@ -1,4 +1,4 @@
-// Stand-in for Unity's UI module (UnityEngine.EventSystems), written from the game's calls: the event system that
+// Stand-in for Unity's EventSystems module (UnityEngine.EventSystems), written from the game's calls: the event system that
 // holds the current selection. Nothing is drawn or raycast here, so no pointer is ever over a UI object.
 using System.Collections.Generic;
 

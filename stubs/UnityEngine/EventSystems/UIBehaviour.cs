@@ -1,4 +1,4 @@
-// Stand-in for Unity's UI module (UnityEngine.EventSystems), written from the game's calls: the base of every UI component.
+// Stand-in for Unity's EventSystems module (UnityEngine.EventSystems), written from the game's calls: the base of every UI component.
 namespace UnityEngine.EventSystems
 {
 	public abstract class UIBehaviour : MonoBehaviour
