@@ -13,7 +13,7 @@ using UnityEngine;
 public class SettingsData : ISerializationCallbackReceiver {
 
     [NonSerialized]
-    public Dictionary<CAMusicPlayer.MixerVolume, VolumeSaveData> volumeData;
+    public Dictionary<CAMusicPlayer.MixerVolume, VolumeSaveData> volumeData = Enum.GetValues(typeof(CAMusicPlayer.MixerVolume)).Cast<CAMusicPlayer.MixerVolume>().ToDictionary(type => type, type => new VolumeSaveData { volume = 1f, type = type });
 
     [Serializable]
     public class VolumeSaveData {

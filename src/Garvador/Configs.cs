@@ -36,8 +36,8 @@ namespace Garvador
 		}
 
 		/// <summary>
-		/// Starts at the enum's default value, Easy, so the constructor's
-		/// LoadDifDependedConfigs(Easy) call returns early without loading anything.
+		/// Starts at the enum's default value, NONE, so the constructor's
+		/// LoadDifDependedConfigs(Easy) call loads Easy's tables.
 		/// </summary>
 		private SaveData.GameDifficulty loadedDifficulty;
 
@@ -127,8 +127,7 @@ namespace Garvador
             var str3 = File.ReadAllText(GetDataPath() + "DB/talantsBuffs.json");
             talIncrementsConfig = JsonUtility.FromJson<TalantsIncrements>(str3);
 
-            // Easy is skipped by LoadDifDependedConfigs, so battle and drop tables stay empty
-            // until a non-Easy difficulty or forceReload is requested.
+            // Easy's battle and drop tables are loaded until a save asks for another difficulty.
             LoadDifDependedConfigs(SaveData.GameDifficulty.Easy);
 
         }
@@ -460,9 +459,8 @@ namespace Garvador
         
         public void LoadDifDependedConfigs(SaveData.GameDifficulty diff, bool forceReload = false)
         {
-            // Easy returns here even when a different difficulty is loaded, so going back to Easy
-            // keeps the previous difficulty's tables unless forceReload is set.
-            if (!forceReload && (diff == loadedDifficulty || diff == SaveData.GameDifficulty.Easy))
+            // A difficulty that is already loaded is not read again unless forceReload is set.
+            if (!forceReload && diff == loadedDifficulty)
                 return;
             
             Debug.LogWarning("Loading difficulty: " + diff.ToString());

@@ -13,7 +13,7 @@ namespace UnityEngine.EventSystems
 		// As in Unity: the first enabled event system.
 		public static EventSystem current
 		{
-			get { return m_EventSystems.Count > 0 ? m_EventSystems[0] : null; }
+			get { m_EventSystems.RemoveAll(e => e == null); return m_EventSystems.Count > 0 ? m_EventSystems[0] : null; }
 		}
 
 		public GameObject currentSelectedGameObject

@@ -1,0 +1,158 @@
+using System;
+using System.IO;
+using System.Linq;
+using Garvador;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Player
+{
+	/// <summary>
+	/// Does the engine player's part for the built game, and no more: points the paths at the game's
+	/// data and a profile folder, builds the scenes it knows (see <see cref="Scenes"/>), loads the first
+	/// one and runs frames. Between frames it reads typed commands; `show` stands in for the screen.
+	/// </summary>
+	public static class Program
+	{
+		/// <summary>Frames run after each action command: enough for clicks, coroutines and scene loads to settle.</summary>
+		const int FramesPerCommand = 15;
+
+		public static int Main(string[] args)
+		{
+			string profile = args.Length > 0 ? args[0] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".game-player", "profiles");
+			Directory.CreateDirectory(profile);
+			string root = FindRoot();
+			Application.dataPath = root;
+			Application.streamingAssetsPath = Path.Combine(root, "StreamingAssets");
+			Application.persistentDataPath = Path.GetFullPath(profile);
+			Application.temporaryCachePath = Path.Combine(Path.GetTempPath(), "game-player");
+			Console.WriteLine($"profiles: {Application.persistentDataPath}");
+
+			SceneManager.sceneLoaded += (scene, mode) =>
+			{
+				if (!Scenes.Builds(scene.name)) Console.WriteLine($"scene '{scene.name}' requested (not built here); {SaveState()}");
+				else Console.WriteLine($"scene '{scene.name}' loaded ({mode})");
+			};
+			Scenes.Register();
+			SceneManager.LoadScene(Scenes.First);
+			EngineLoop.Frames(FramesPerCommand);
+
+			string line;
+			while (!Application.isQuitting && (line = Console.ReadLine()) != null)
+			{
+				line = line.Trim();
+				if (line.Length == 0 || line.StartsWith("#")) continue;
+				Run(line);
+			}
+			if (!Application.isQuitting) Application.Quit();
+			Console.WriteLine("quit");
+			return 0;
+		}
+
+		static string FindRoot()
+		{
+			foreach (var start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+				for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+					if (Directory.Exists(Path.Combine(dir.FullName, "StreamingAssets", "DB"))) return dir.FullName;
+			throw new DirectoryNotFoundException("StreamingAssets/DB not found above the current folder");
+		}
+
+		static void Run(string line)
+		{
+			var parts = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+			string cmd = parts[0].ToLowerInvariant();
+			string arg = parts.Length > 1 ? parts[1] : null;
+			string rest = parts.Length > 2 ? parts[2] : "";
+			switch (cmd)
+			{
+				case "show": Show(); return;
+				case "quit": case "exit": Application.Quit(); return;
+				case "frames": EngineLoop.Frames(int.TryParse(arg, out int n) ? n : 1); return;
+				case "key":
+					if (!Enum.TryParse(arg, true, out KeyCode key)) { Console.WriteLine($"no key '{arg}'"); return; }
+					Input.PressKey(key);
+					EngineLoop.Frame();
+					Input.ReleaseKey(key);
+					break;
+				case "click": case "type": case "set":
+					var go = arg == null ? null : GameObject.Find(arg);
+					if (go == null) { Console.WriteLine($"no object '{arg}'"); return; }
+					if (!Act(cmd, go, rest)) return;
+					break;
+				default:
+					Console.WriteLine("commands: show | click <object> | type <object> <text> | set <object> <number> | key <KeyCode> | frames <n> | quit");
+					return;
+			}
+			EngineLoop.Frames(FramesPerCommand);
+		}
+
+		static bool Act(string cmd, GameObject go, string text)
+		{
+			if (cmd == "type")
+			{
+				var field = go.GetComponent<InputField>();
+				if (field == null) { Console.WriteLine($"'{go.name}' is not an input field"); return false; }
+				field.TypeText(text);
+				return true;
+			}
+			if (cmd == "set")
+			{
+				if (!float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float v)) { Console.WriteLine($"'{text}' is not a number"); return false; }
+				if (go.GetComponent<Scrollbar>() is Scrollbar bar) bar.value = v;
+				else if (go.GetComponent<Slider>() is Slider slider) slider.value = v;
+				else { Console.WriteLine($"'{go.name}' has no value to set"); return false; }
+				return true;
+			}
+			var handler = go.GetComponents<IPointerClickHandler>().FirstOrDefault();
+			if (handler == null) { Console.WriteLine($"'{go.name}' has nothing to click"); return false; }
+			handler.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+			return true;
+		}
+
+		/// <summary>The screen: each loaded scene's active objects with their texts, fields, toggles and buttons.</summary>
+		static void Show()
+		{
+			for (int i = 0; i < SceneManager.sceneCount; i++) ShowScene(SceneManager.GetSceneAt(i));
+			var kept = EngineLoop.SceneObjects().Where(g => g.transform.parent == null && g.scene.name == "DontDestroyOnLoad" && g.activeInHierarchy).ToList();
+			if (kept.Count > 0) { Console.WriteLine("[kept across scenes]"); foreach (var g in kept) ShowObject(g, 1); }
+		}
+
+		static void ShowScene(Scene scene)
+		{
+			Console.WriteLine($"[scene {scene.name}]");
+			foreach (var go in scene.GetRootGameObjects().Where(g => g.activeInHierarchy)) ShowObject(go, 1);
+		}
+
+		static void ShowObject(GameObject go, int depth)
+		{
+			var state = Describe(go);
+			Console.WriteLine(new string(' ', depth * 2) + go.name + (state.Length > 0 ? "  " + state : ""));
+			foreach (Transform child in go.transform)
+				if (child.gameObject.activeInHierarchy) ShowObject(child.gameObject, depth + 1);
+		}
+
+		static string Describe(GameObject go)
+		{
+			var bits = new System.Collections.Generic.List<string>();
+			if (go.GetComponent<Button>() is Button b) bits.Add(b.IsInteractable() ? "[button]" : "[button, disabled]");
+			if (go.GetComponent<Toggle>() is Toggle t) bits.Add(t.isOn ? "[x]" : "[ ]");
+			if (go.GetComponent<InputField>() is InputField f) bits.Add($"[input \"{f.text}\"]");
+			if (go.GetComponent<Scrollbar>() is Scrollbar s) bits.Add($"[value {s.value:0.##}]");
+			if (go.GetComponent<Slider>() is Slider sl) bits.Add($"[value {sl.value:0.##}]");
+			if (go.GetComponent<Text>() is Text text && go.GetComponentInParent<InputField>() == null) bits.Add($"\"{text.text}\"");
+			return string.Join(" ", bits);
+		}
+
+		/// <summary>What led to a scene that is not built here: the active profile's save.</summary>
+		static string SaveState()
+		{
+			var g = GameData.Instance();
+			var d = g.data;
+			if (d == null) return "no save loaded";
+			var units = d.allUnits == null ? "" : string.Join(", ", d.allUnits.Where(u => u != null && !string.IsNullOrEmpty(u.sid)).Select(u => u.sid));
+			return $"save '{g.savePath}': difficulty {d.gameDifficulty}, mode {d.gameType}, units [{units}], items {d.allItems?.Count(i => i != null && !string.IsNullOrEmpty(i.sid)) ?? 0}";
+		}
+	}
+}
