@@ -32,7 +32,7 @@ namespace Player
 
 			SceneManager.sceneLoaded += (scene, mode) =>
 			{
-				if (!Scenes.Builds(scene.name)) Console.WriteLine($"scene '{scene.name}' requested (not built here); {SaveState()}");
+				if (!Scenes.Builds(scene.name)) Console.WriteLine($"  what led there: {SaveState()}");
 				else Console.WriteLine($"scene '{scene.name}' loaded ({mode})");
 			};
 			Scenes.Register();
@@ -107,7 +107,9 @@ namespace Player
 			}
 			var handler = go.GetComponents<IPointerClickHandler>().FirstOrDefault();
 			if (handler == null) { Console.WriteLine($"'{go.name}' has nothing to click"); return false; }
-			handler.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+			// As the engine's event system does, an exception in a handler is logged and the frame goes on.
+			try { handler.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }); }
+			catch (Exception ex) { Debug.LogException(ex); }
 			return true;
 		}
 

@@ -71,13 +71,16 @@ namespace UnityEngine
 					var et = list is Array a ? a.GetType().GetElementType() : f.FieldType.GetGenericArguments().FirstOrDefault();
 					for (int i = 0; i < list.Count; i++)
 					{
-						if (list[i] == null && et != null && UnityContractResolver.IsPlainClass(et)) list[i] = Activator.CreateInstance(et, true);
+						if (list[i] == null && et != null && UnityContractResolver.IsPlainClass(et)) list[i] = New(et);
 						if (et != null && UnityContractResolver.IsPlainClass(et)) Fill(list[i], depth + 1);
 					}
 				}
 				else if (v != null && UnityContractResolver.IsPlainClass(f.FieldType)) Fill(v, depth + 1);
 			}
 		}
+
+		static object New(Type t) => t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+			? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
 
 		sealed class UnityContractResolver : DefaultContractResolver
 		{

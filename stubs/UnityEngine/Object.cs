@@ -185,23 +185,19 @@ namespace UnityEngine
 			foreach (var c in GetComponentsInChildren<MonoBehaviour>()) EngineLoop.CallByName(c, methodName, value);
 		}
 
+		/// <summary>An active object by name, or by a path of names joined with '/' that ends at it
+		/// (a leading '/' ties the path to a root object).</summary>
 		public static GameObject Find(string name)
 		{
-			foreach (var root in EngineLoop.SceneObjects().Where(g => g.transform.parent is null && g.activeInHierarchy))
+			bool rooted = name.StartsWith("/");
+			var parts = name.Trim('/').Split('/');
+			foreach (var go in EngineLoop.SceneObjects())
 			{
-				if (name.Contains("/"))
-				{
-					var path = name.TrimStart('/');
-					int slash = path.IndexOf('/');
-					if (root.name != path.Substring(0, slash)) continue;
-					var t = root.transform.Find(path.Substring(slash + 1));
-					if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-				}
-				else
-				{
-					var hit = root.GetComponentsInChildren<Transform>().FirstOrDefault(t => t.name == name);
-					if (hit != null) return hit.gameObject;
-				}
+				if (!go.activeInHierarchy) continue;
+				var t = go.transform;
+				int i = parts.Length - 1;
+				for (; i >= 0 && t != null && t.name == parts[i]; i--) t = t.parent;
+				if (i < 0 && (!rooted || t == null)) return go;
 			}
 			return null;
 		}
