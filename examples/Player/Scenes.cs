@@ -137,6 +137,7 @@ namespace Player
 
 		static void BuildMainMenu()
 		{
+			Node("EventSystem", null).AddComponent<EventSystem>();
 			var canvas = Canvas("Canvas");
 			var menuObject = Node("MainMenu", canvas);
 			var menu = menuObject.AddComponent<MainMenuController>();

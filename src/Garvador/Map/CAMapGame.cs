@@ -326,7 +326,7 @@ namespace Garvador.Map
                             currentRoom = map.ListElements[gameData.data.idPrevRoom];
                             map.mapData.playerX = currentRoom.nodeData.x;
                             map.mapData.playerY = currentRoom.nodeData.y;
-                            map.Save(GetSavePath(sMapName, sSaveName), "LoosePlaysInTheRoom-Map");
+                            map.Save(GetSavePath(sMapName, sSaveName), "LoosePlaysInTheRoom-Map", true);
                         }
 
                         gameData.Save("EndBattlePlaysInTheRoom");
@@ -570,7 +570,7 @@ namespace Garvador.Map
                 map.mapData.lastStandedID = lastStandedElem.nodeData.id;   
             }
 
-            map.Save(GetSavePath(sMapName, sSaveName), "MapSave-Map");
+            map.Save(GetSavePath(sMapName, sSaveName), "MapSave-Map", true);
         }
         
         public void Save(string roomTypes, int level)
