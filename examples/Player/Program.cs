@@ -59,7 +59,7 @@ namespace Player
 			throw new DirectoryNotFoundException("StreamingAssets/DB not found above the current folder");
 		}
 
-		static void Run(string line)
+		public static void Run(string line)
 		{
 			var parts = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
 			string cmd = parts[0].ToLowerInvariant();

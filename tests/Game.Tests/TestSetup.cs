@@ -10,10 +10,14 @@ namespace Game.Tests
 	/// <summary>Starts each test on an empty engine, with the repository's data and a fresh profile folder.</summary>
 	public abstract class EngineTest : System.IDisposable
 	{
-		protected readonly string profile = Directory.CreateTempSubdirectory("game-tests").FullName;
+		/// <summary>One profile folder for the whole run, emptied before each test: the game's singletons
+		/// (ProfilesData, GlobalData) keep the path they first saw.</summary>
+		protected static readonly string profile = Path.Combine(Path.GetTempPath(), "game-tests-" + System.Environment.ProcessId);
 
 		protected EngineTest()
 		{
+			if (Directory.Exists(profile)) Directory.Delete(profile, true);
+			Directory.CreateDirectory(profile);
 			EngineLoop.Reset();
 			Input.Clear();
 			Application.ResetQuit();
@@ -39,7 +43,6 @@ namespace Game.Tests
 		{
 			var errors = EngineLoop.errors.ToArray();
 			EngineLoop.Reset();
-			try { Directory.Delete(profile, true); } catch (IOException) { }
 			if (errors.Length > 0) throw new System.AggregateException("the game threw inside the engine loop", errors);
 		}
 	}
