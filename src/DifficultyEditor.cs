@@ -59,7 +59,7 @@ public class DifficultyEditor : MonoBehaviour
         }
 
         // The rarity sliders get two listeners each: this one runs first and reads the old stored
-        // chance, then the one added below writes the new value.
+        // chance, then the one added below writes the slider's value, the old one when it was sent back.
         uncommon.onValueChanged.AddListener((fl) =>
         {
             // The old value is read before the second listener overwrites it, which is why these
@@ -89,17 +89,17 @@ public class DifficultyEditor : MonoBehaviour
 
         uncommon.onValueChanged.AddListener((fl) =>
         {
-            SetValue((_fl) => config.chanceByLevel[floorNumber].chanceQuality[1] = (int)_fl, fl);
+            SetValue((_fl) => config.chanceByLevel[floorNumber].chanceQuality[1] = (int)_fl, uncommon.value);
         });
 
         rare.onValueChanged.AddListener((fl) =>
         {
-            SetValue((_fl) => config.chanceByLevel[floorNumber].chanceQuality[2] = (int)_fl, fl);
+            SetValue((_fl) => config.chanceByLevel[floorNumber].chanceQuality[2] = (int)_fl, rare.value);
         });
 
         legendary.onValueChanged.AddListener((fl) =>
         {
-            SetValue((_fl) => config.chanceByLevel[floorNumber].chanceQuality[3] = (int)_fl, fl);
+            SetValue((_fl) => config.chanceByLevel[floorNumber].chanceQuality[3] = (int)_fl, legendary.value);
         });
 
         dropChanceSpec.onValueChanged.AddListener((fl) =>

@@ -37,10 +37,8 @@ namespace EventEditor
             minionSid = splitted[0];
             damage = splitted[1];
             var enemyList = Configs.GetUnitList().Where(unit => unit.enemy == false).Select(unit => unit.sid).ToList();
-            // The callback reads index a + 1, one past the chosen entry, so the stored sid differs
-            // from the shown one.
             dropdownPrefab.Invoke("Minion: ", enemyList, splitted[0], parent,
-                                  (a) => { minionSid = enemyList[a + 1]; });
+                                  (a) => { minionSid = enemyList[a]; });
             inputFieldPrefab.Invoke("Damage: ", splitted[1], InputField.ContentType.IntegerNumber, parent,
                                     (a) =>
                                     {

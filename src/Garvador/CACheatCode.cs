@@ -115,7 +115,7 @@ namespace Garvador
             Debug.Log("Cheats Activate");
             // soundsOff is cleared before Load, because Load returns null while sounds are off.
             SoundManager.soundsOff = false;
-            cheatActived = true;
+            if (!cheatActived) { cheatActived = true; GLOBAL.Instance.Start(); }
             Sound sound = SoundManager.Load("VOICE/IRATUS COMBAT/Critical Hit/Mwahahaha", Sound.MixerGroup.Voice);
             SoundManager.Play(transform, sound);
 		}

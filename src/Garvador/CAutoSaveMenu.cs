@@ -29,8 +29,8 @@ namespace Garvador
 		}
 		public void OnBtn()
 		{
-			// The player is loaded before the scene switch, and autoSaveOff is set so the main
-			// scene can skip its immediate autosave.
+			// The player is loaded before the scene switch, and autoSaveOff is set so its saves
+			// go to the loaded folder only, with no new autosaves.
 			GLOBAL.Instance.LoadPlayer(file);
 			GameData.autoSaveOff = true;
 			SceneManager.LoadScene ("main");

@@ -552,6 +552,13 @@ namespace Garvador
             // ** Сохраняем SaveData вместе с предметами Item игрока
             string json = JsonUtility.ToJson(data);
             File.WriteAllText(fp, json); // ! Пишем все однородно в один файл
+            // A copy goes to Autosave/<time>-<type>/, which CAAutoSaveMenu lists, unless the game was loaded from there.
+            if (!autoSaveOff)
+            {
+                string autoSavePath = GetAdditionalSavePath(savePath, type);
+                Directory.CreateDirectory(autoSavePath);
+                File.WriteAllText(autoSavePath + FILENAME, json);
+            }
             // Must run after ToJson. Without it the IratusItem entries removed during
             // serialization would stay missing from the live item list for the rest of the
             // session.

@@ -379,9 +379,9 @@ namespace Garvador
 
         /// <summary>
         /// The debug hotkeys are attached only when cheats are active. They are removed when the
-        /// battle scene loads and put back when it unloads.
+        /// battle scene loads and put back when it unloads. CACheatCode calls it again when the cheats turn on.
         /// </summary>
-        void Start()
+        public void Start()
         {
             if (CACheatCode.cheatActived)
             {

@@ -11,7 +11,7 @@ namespace UnityEngine
 	public class Camera : Behaviour
 	{
 		public static Camera main => allCameras.FirstOrDefault(c => c.CompareTag("MainCamera")) ?? allCameras.FirstOrDefault();
-		public static Camera[] allCameras => Object.FindObjectsOfType<Camera>();
+		public static Camera[] allCameras => Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray();
 		public float orthographicSize = 5f;
 		public bool orthographic = true;
 		public float fieldOfView = 60f;

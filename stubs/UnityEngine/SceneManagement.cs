@@ -59,7 +59,7 @@ namespace UnityEngine.SceneManagement
 		/// <summary>Every scene load asked for, in order (not a Unity member): the Player prints them.</summary>
 		public static readonly List<string> requested = new List<string>();
 
-		internal static void Reset() { pending.Clear(); requested.Clear(); }
+		internal static void Reset() { pending.Clear(); requested.Clear(); registered.Clear(); }
 
 		public static int sceneCount => EngineLoop.scenes.Count;
 		public static int sceneCountInBuildSettings => registered.Count;

@@ -335,9 +335,9 @@ namespace Garvador.Map
             switch (_action)
             {
                 case "close":
-                    // The callback list is swapped for a new one after running, so a callback
-                    // added during the run does not run in this pass.
-                    onClose.ForEach(a => a.Invoke());
+                    // A callback added during the run (a drop's pickup sound) runs in this pass
+                    // too; then the list is swapped for a new one.
+                    for (int i = 0; i < onClose.Count; i++) onClose[i].Invoke();
                     onClose = new List<Action>();
 					CAMapGame.me.CloseEvent();
 					break;
@@ -377,7 +377,7 @@ namespace Garvador.Map
                 case "startBattle":
                     // Queued outcomes are applied and the session is ended before the battle scene
                     // loads. Later outcomes are lost unless the event is resumed.
-                    onClose.ForEach(a => a.Invoke());
+                    for (int i = 0; i < onClose.Count; i++) onClose[i].Invoke();
                     onClose = new List<Action>();
                     StartBattle(_param.Split('.'));
                     break;
@@ -584,7 +584,7 @@ namespace Garvador.Map
             // The unit goes into the first empty slot. If every slot is full it is not stored, but
             // the reward icon is still shown.
             UIUnit[] units = GameData.Instance().data.allUnits;
-            int id = Array.FindIndex(units, e => string.IsNullOrEmpty(e.sid));
+            int id = Array.FindIndex(units, e => string.IsNullOrEmpty(e?.sid));
             if (id != -1)
             {
                 units[id] = unit;
@@ -693,7 +693,7 @@ namespace Garvador.Map
             int percent = int.Parse(param[1]);
             int i = (param.Length > 3) ? int.Parse(param[3]) : 16;
             UIUnit[] units = GameData.Instance().data.allUnits;
-            UIUnit[] myUnits = Array.FindAll(units, unit => unit.sid == sid);
+            UIUnit[] myUnits = Array.FindAll(units, unit => unit?.sid == sid);
             float koef = percent / 100f;
             foreach (UIUnit element in myUnits)
             {
@@ -747,10 +747,9 @@ namespace Garvador.Map
 
         void GetDamage(int damage)
         {
-            List<UIUnit> units = GLOBAL.Instance.UnitsForBattle;
+            List<UIUnit> units = new List<UIUnit>(GLOBAL.Instance.UnitsForBattle);
             float koef = damage / 100f;
-            // Units killed here are removed from this same list while it is being walked by index,
-            // so the unit after a removed one is skipped.
+            // A copy is walked, because units killed here are removed from the squad list.
             for (int i = 0; i < units.Count; i++)
             {
                 UIUnit _unit = units[i];
@@ -1003,7 +1002,7 @@ namespace Garvador.Map
         /// </summary>
         public void Close()
         {
-            onClose.ForEach(a => a.Invoke());
+            for (int i = 0; i < onClose.Count; i++) onClose[i].Invoke();
             onClose = new List<Action>();
             if (endIconsReward.Count == 0 && endTextReward.Count == 0)
             {

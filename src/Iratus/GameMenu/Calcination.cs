@@ -68,7 +68,7 @@ namespace Iratus.GameMenu
 
         /// <summary>
         /// Fills the first empty slot only when the item matches the rarity of the items already
-        /// placed; returns false when every slot is full.
+        /// placed; returns false when the needed_items slots are full.
         /// </summary>
         public bool SetItem (Item item, Item[] items, ItemCell[] recipeItems)
         {
@@ -85,7 +85,7 @@ namespace Iratus.GameMenu
 
             foreach (var slot in items)
             {
-                if (slot == null)
+                if (slot == null && i < needed_items)
                 {
                     recipeItems [i].SetTarget (SpritesLoader.LoadRareBG ("1"), SpritesLoader.LoadInventoryElem ("slot"), SpritesLoader.LoadInventoryElem (item.sid));
                     recipeItems [i].SetChoosen (SpritesLoader.LoadRareBG (item.rare.ToString ()), item);

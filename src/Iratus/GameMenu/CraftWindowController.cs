@@ -321,6 +321,7 @@ namespace Iratus.GameMenu
             if(currentWindow != null)
                 ResetChoosenItems(true);
             currentWindow = null;
+            currentGroup = Group.None;
             HideBlueprints();
             foreach (ItemCell cell in recipeItems)
             {

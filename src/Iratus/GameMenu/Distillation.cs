@@ -124,7 +124,7 @@ namespace Iratus.GameMenu
             foreach (var i in items)
             {
                 // Only slots that are empty and expect this sid take the item, first match wins.
-                if(i == null && currentActiveRecipe.items[index] == item.sid)
+                if(i == null && index < currentActiveRecipe.items.Length && currentActiveRecipe.items[index] == item.sid)
                 {
                     recipeItems [index].SetChoosen (SpritesLoader.LoadRareBG (item.rare.ToString ()), item);
                     return true;

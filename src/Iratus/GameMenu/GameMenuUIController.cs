@@ -94,8 +94,9 @@ namespace Iratus.GameMenu
                
             }
 
-            // The win screen appears once four or more battles have been fought on this map.
-            if(map.GetBattlesCount() >= 4)
+            // The win screen appears once four or more battles have been fought on this map; past
+            // the last floor no map is built and CreateMap has already shown it.
+            if(map && map.GetBattlesCount() >= 4)
             {
                 OpenWinScreen();
             }
