@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Garvador;
 using Garvador.Battle;
 using Spine;
@@ -11,6 +10,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityStandardAssets.ImageEffects;
+using static Game.Tests.SceneParts;
 
 namespace Game.Tests
 {
@@ -109,50 +109,7 @@ namespace Game.Tests
 			return go;
 		});
 
-		static GameObject Node(string name, Transform parent, params Type[] types)
-		{
-			var go = new GameObject(name, typeof(RectTransform));
-			if (parent != null) go.transform.SetParent(parent, false);
-			foreach (var t in types) go.AddComponent(t);
-			return go;
-		}
-
 		public static T Add<T>(GameObject go) where T : Component => (T)Add(go, typeof(T));
-
-		/// <summary>Adds the component and, for a project component, links each empty field of an
-		/// engine type or part type (array elements too, four for a missing array) to a child made
-		/// for it.</summary>
-		static Component Add(GameObject go, Type type)
-		{
-			var c = go.GetComponent(type) ?? go.AddComponent(type);
-			if (type.Assembly != typeof(TorroRen).Assembly) return c;
-			foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-			{
-				if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
-				var t = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
-				if (!Linkable(t)) continue;
-				if (!f.FieldType.IsArray)
-				{
-					if (!(f.GetValue(c) as UnityEngine.Object)) f.SetValue(c, Make(go, f.Name, t));
-					continue;
-				}
-				var array = (Array)f.GetValue(c) ?? Array.CreateInstance(t, 4);
-				for (int i = 0; i < array.Length; i++)
-					if (!(array.GetValue(i) as UnityEngine.Object)) array.SetValue(Make(go, f.Name + i, t), i);
-				f.SetValue(c, array);
-			}
-			return c;
-		}
-
-		static bool Linkable(Type t) => t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t) && !t.IsAbstract
-			&& (parts.ContainsKey(t) || t.Assembly != typeof(TorroRen).Assembly);
-
-		static object Make(GameObject parent, string name, Type t)
-		{
-			var child = Node(name, parent.transform, parts.TryGetValue(t, out var with) ? with : new Type[0]);
-			if (t == typeof(GameObject)) return child;
-			if (typeof(Transform).IsAssignableFrom(t)) return child.transform;
-			return Add(child, t);
-		}
+		static Component Add(GameObject go, Type type) => SceneParts.Add(go, type, parts);
 	}
 }

@@ -5,7 +5,6 @@ using Garvador;
 using Garvador.Battle;
 using Iratus.MainMenu;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -19,7 +18,6 @@ namespace Game.Tests
 		static TorroRen Game => TorroRen.me;
 
 		static Unit At(int slot) => Game.unitsPlaces[slot].GetUnit();
-		static void Click(Button b) => b.OnPointerClick(new PointerEventData(EventSystem.current));
 
 		/// <summary>Scene builders outlive a test: other tests get the battle scene unbuilt again, as the Player has it.</summary>
 		public override void Dispose()

@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using static Garvador.SaveData;
+using static Game.Tests.SceneParts;
 
 namespace Game.Tests
 {
@@ -24,14 +25,6 @@ namespace Game.Tests
 		public AlliesMenuController allies;
 		public DragAndDropController drag;
 
-		static GameObject Node(string name, Transform parent, bool active = true)
-		{
-			var go = new GameObject(name, typeof(RectTransform));
-			if (parent != null) go.transform.SetParent(parent, false);
-			go.SetActive(active);
-			return go;
-		}
-		static T Add<T>(string name, Transform parent) where T : Component => Node(name, parent).AddComponent<T>();
 		static Image Img(string name, Transform parent) => Add<Image>(name, parent);
 		static RectTransform Rect(string name, Transform parent) => (RectTransform)Node(name, parent).transform;
 		static MouseOverScript Hover(Transform parent)

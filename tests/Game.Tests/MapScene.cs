@@ -1,6 +1,5 @@
 using System;
-using System.Linq;
-using System.Reflection;
+using System.Collections.Generic;
 using Garvador;
 using Garvador.Map;
 using Garvador.System;
@@ -11,6 +10,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using static Game.Tests.SceneParts;
 
 namespace Game.Tests
 {
@@ -23,7 +23,9 @@ namespace Game.Tests
 	/// </summary>
 	static class MapScene
 	{
-		static readonly Type[] parts = { typeof(CAMapCamera), typeof(AlliesMenuController), typeof(MouseOverScript), typeof(SpecialEventElement), typeof(AllyPortraitNonUI) };
+		/// <summary>Project components that objects link to as plain parts; a TextMesh comes with its MeshRenderer, as Unity requires.</summary>
+		static readonly Dictionary<Type, Type[]> parts = new Dictionary<Type, Type[]> { [typeof(CAMapCamera)] = Type.EmptyTypes, [typeof(AlliesMenuController)] = Type.EmptyTypes,
+			[typeof(MouseOverScript)] = Type.EmptyTypes, [typeof(SpecialEventElement)] = Type.EmptyTypes, [typeof(AllyPortraitNonUI)] = Type.EmptyTypes, [typeof(TextMesh)] = new[] { typeof(MeshRenderer) } };
 		static readonly string[] icons = { "battle", "boss", "elite", "event_bad", "treasure", "altar", "sacrifice_altar", "fountain", "grave", "exit" };
 
 		/// <summary>Registers the scene and the prefabs: rooms (sprite, glow, a click box on layer 31), room icons
@@ -102,49 +104,7 @@ namespace Game.Tests
 			return map.gameObject;
 		}
 
-		public static GameObject Node(string name, Transform parent, params Type[] types)
-		{
-			var go = new GameObject(name, typeof(RectTransform));
-			if (parent != null) go.transform.SetParent(parent, false);
-			foreach (var t in types) go.AddComponent(t);
-			return go;
-		}
-
 		public static T Add<T>(GameObject go) where T : Component => (T)Add(go, typeof(T));
-
-		/// <summary>Adds the component, sets the given links, then links each empty field of an engine or part type
-		/// (array elements too, four for a missing array) to a child made for it.</summary>
-		static Component Add(GameObject go, Type type, params (string field, object value)[] links)
-		{
-			var c = go.GetComponent(type) ?? go.AddComponent(type);
-			foreach (var (field, value) in links) type.GetField(field).SetValue(c, value);
-			foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(f => f.IsPublic || f.GetCustomAttribute<SerializeField>() != null))
-			{
-				var t = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
-				if (!Linkable(t)) continue;
-				if (!f.FieldType.IsArray)
-				{
-					if (!(f.GetValue(c) as UnityEngine.Object)) f.SetValue(c, Make(go, f.Name, t));
-					continue;
-				}
-				var array = (Array)f.GetValue(c) ?? Array.CreateInstance(t, 4);
-				for (int i = 0; i < array.Length; i++)
-					if (!(array.GetValue(i) as UnityEngine.Object)) array.SetValue(Make(go, f.Name + i, t), i);
-				f.SetValue(c, array);
-			}
-			return c;
-		}
-
-		static bool Linkable(Type t) => t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t) && !t.IsAbstract
-			&& (parts.Contains(t) || t.Assembly != typeof(CAMapGame).Assembly);
-
-		/// <summary>A child holding the part (a TextMesh comes with its MeshRenderer, as Unity requires).</summary>
-		static object Make(GameObject parent, string name, Type t)
-		{
-			var child = Node(name, parent.transform, t == typeof(TextMesh) ? new[] { typeof(MeshRenderer) } : new Type[0]);
-			if (t == typeof(GameObject)) return child;
-			if (typeof(Transform).IsAssignableFrom(t)) return child.transform;
-			return Add(child, t);
-		}
+		static Component Add(GameObject go, Type type, params (string field, object value)[] links) => SceneParts.Add(go, type, parts, links);
 	}
 }

@@ -12,6 +12,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using static Game.Tests.SceneParts;
 
 namespace Game.Tests
 {
@@ -21,15 +22,6 @@ namespace Game.Tests
 	/// </summary>
 	static class RoomScene
 	{
-		static GameObject Node(string name, Transform parent, bool active = true)
-		{
-			var go = new GameObject(name, typeof(RectTransform));
-			if (parent != null) go.transform.SetParent(parent, false);
-			go.SetActive(active);
-			return go;
-		}
-
-		static T Add<T>(string name, Transform parent) where T : Component => Node(name, parent).AddComponent<T>();
 		static Image[] Images(string name, Transform parent, int count) => Enumerable.Range(0, count).Select(i => Add<Image>(name + i, parent)).ToArray();
 
 		/// <summary>Boots as the Player does: the first scene and the objects it keeps (GLOBAL, asset loader, music).</summary>

@@ -40,7 +40,6 @@ namespace Game.Tests
 		}
 
 		static SaveData Saved() => JsonUtility.FromJson<SaveData>(File.ReadAllText(GameData.Instance().savePath + "PlayerSave.svf"));
-		static void Click(Button button) => button.OnPointerClick(new PointerEventData(EventSystem.current));
 
 		static void Drag(GameMenuUIController room, Component from, Component to)
 		{

@@ -1,5 +1,7 @@
 using System.IO;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 // The engine stand-in keeps its objects and time in static state: tests run one at a time.
@@ -37,6 +39,9 @@ namespace Game.Tests
 			Input.ReleaseKey(key);
 			EngineLoop.Frame();
 		}
+
+		/// <summary>Clicks a button with the pointer.</summary>
+		protected static void Click(Button button) => button.OnPointerClick(new PointerEventData(EventSystem.current));
 
 		/// <summary>Fails the test when a game message, coroutine or invoke threw (the engine only logs those).</summary>
 		public virtual void Dispose()

@@ -12,6 +12,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using static Garvador.SaveData;
+using static Game.Tests.SceneParts;
 using Object = UnityEngine.Object;
 
 namespace Game.Tests
@@ -69,16 +70,6 @@ namespace Game.Tests
 		}
 
 		// ---------------- scene and prefab builders ----------------
-		static GameObject Node(string name, Transform parent = null, bool active = true)
-		{
-			var go = new GameObject(name, typeof(RectTransform));
-			if (parent != null) go.transform.SetParent(parent, false);
-			go.SetActive(active);
-			return go;
-		}
-
-		static T Add<T>(string name, Transform parent) where T : Component => Node(name, parent).AddComponent<T>();
-
 		/// <summary>A prefab asset: built outside any scene, instantiated by the code.</summary>
 		static T Prefab<T>(string path, Func<GameObject> build) where T : Component
 		{
@@ -104,7 +95,6 @@ namespace Game.Tests
 			}
 		}
 
-		static void Click(Button button) => button.OnPointerClick(new PointerEventData(EventSystem.current));
 		static Button ButtonNamed(Transform list, string label) => list.GetComponentsInChildren<Button>().First(b => b.GetComponentInChildren<Text>().text == label);
 		static void Pick(Dropdown dropdown, string option) => dropdown.value = dropdown.options.FindIndex(o => o.text == option);
 
