@@ -19,13 +19,6 @@ namespace Game.Tests
 
 		static Unit At(int slot) => Game.unitsPlaces[slot].GetUnit();
 
-		/// <summary>Scene builders outlive a test: other tests get the battle scene unbuilt again, as the Player has it.</summary>
-		public override void Dispose()
-		{
-			SceneManager.RegisterScene("battle", null);
-			base.Dispose();
-		}
-
 		/// <summary>Starts the game as the Player does (the boot scene's kept objects), with the battle scene and its prefabs registered.</summary>
 		static void Boot()
 		{

@@ -18,13 +18,6 @@ namespace Game.Tests
 	{
 		public RoomTests() => RoomScene.Boot();
 
-		/// <summary>Scene builders outlive the engine reset: "main" loads empty again for the other tests.</summary>
-		public override void Dispose()
-		{
-			SceneManager.RegisterScene("main", () => { });
-			base.Dispose();
-		}
-
 		/// <summary>A Normal run's save in the profile, with the given minions by roster slot, no parts, 3 talent points, 50 of 100 mana.</summary>
 		static GameData Save(params (int slot, string sid)[] units)
 		{

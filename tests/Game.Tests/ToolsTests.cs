@@ -527,7 +527,6 @@ namespace Game.Tests
 
 			var buttons = AutoSaveScene().content.GetComponentsInChildren<CAAutoSaveBtn>();
 			Assert.Equal(new[] { "TalantOpen", "NewSave" }, buttons.Select(b => b.text.text.Split('-').Last()));
-			SceneManager.RegisterScene("main", () => { });	// not this job's scene: it loads empty, whatever another test registered
 			buttons[1].OnBtn();
 			EngineLoop.Frame();
 			Assert.Equal((3, "main"), (GameData.Instance().data.talantsPoint, SceneManager.requested.Last()));
