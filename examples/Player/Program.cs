@@ -71,21 +71,45 @@ namespace Player
 				case "quit": case "exit": Application.Quit(); return;
 				case "frames": EngineLoop.Frames(int.TryParse(arg, out int n) ? n : 1); return;
 				case "key":
-					if (!Enum.TryParse(arg, true, out KeyCode key)) { Console.WriteLine($"no key '{arg}'"); return; }
-					Input.PressKey(key);
+					var keys = (arg ?? "").Split('+').Select(k => Enum.TryParse(k, true, out KeyCode code) ? code : KeyCode.None).ToArray();
+					if (keys.Length == 0 || keys.Contains(KeyCode.None)) { Console.WriteLine($"no key '{arg}'"); return; }
+					foreach (var k in keys) Input.PressKey(k);
 					EngineLoop.Frame();
-					Input.ReleaseKey(key);
+					foreach (var k in keys) Input.ReleaseKey(k);
 					break;
-				case "click": case "type": case "set":
-					var go = arg == null ? null : GameObject.Find(arg);
+				case "click": case "rclick": case "type": case "set": case "drag":
+					var go = Find(arg);
 					if (go == null) { Console.WriteLine($"no object '{arg}'"); return; }
-					if (!Act(cmd, go, rest)) return;
+					if (cmd == "drag")
+					{
+						var to = Find(rest.Trim());
+						if (to == null) { Console.WriteLine($"no object '{rest.Trim()}'"); return; }
+						if (!Drag(go, to)) return;
+					}
+					else if (!Act(cmd, go, rest)) return;
 					break;
 				default:
-					Console.WriteLine("commands: show | click <object> | type <object> <text> | set <object> <number> | key <KeyCode> | frames <n> | quit");
+					Console.WriteLine("commands: show | click <object> | rclick <object> | drag <object> <object> | type <object> <text> | set <object> <number> | key <KeyCode>[+<KeyCode>] | frames <n> | quit");
 					return;
 			}
 			EngineLoop.Frames(FramesPerCommand);
+		}
+
+		/// <summary>An active object by name or path end; "name#2" is the second of several with that name.</summary>
+		static GameObject Find(string name)
+		{
+			if (string.IsNullOrEmpty(name)) return null;
+			int hash = name.LastIndexOf('#');
+			if (hash < 0 || !int.TryParse(name.Substring(hash + 1), out int index)) return GameObject.Find(name);
+			var path = name.Substring(0, hash).Trim('/').Split('/');
+			return EngineLoop.SceneObjects().Where(g => g.activeInHierarchy && EndsWith(g.transform, path)).Skip(index - 1).FirstOrDefault();
+		}
+
+		static bool EndsWith(Transform t, string[] path)
+		{
+			for (int i = path.Length - 1; i >= 0; i--, t = t.parent)
+				if (t == null || t.name != path[i]) return false;
+			return true;
 		}
 
 		static bool Act(string cmd, GameObject go, string text)
@@ -105,12 +129,70 @@ namespace Player
 				else { Console.WriteLine($"'{go.name}' has no value to set"); return false; }
 				return true;
 			}
-			var handler = go.GetComponents<IPointerClickHandler>().FirstOrDefault();
-			if (handler == null) { Console.WriteLine($"'{go.name}' has nothing to click"); return false; }
-			// As the engine's event system does, an exception in a handler is logged and the frame goes on.
-			try { handler.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }); }
-			catch (Exception ex) { Debug.LogException(ex); }
+			var button = cmd == "rclick" ? PointerEventData.InputButton.Right : PointerEventData.InputButton.Left;
+			if (Handler<IPointerDownHandler>(go) == null && Handler<IPointerUpHandler>(go) == null && Handler<IPointerClickHandler>(go) == null)
+				return ClickInWorld(go, button);
+			// As the engine's input module does: down, up and click, each to the nearest handler above the object.
+			var e = Pointer(go, button);
+			e.clickCount = 1;
+			Send<IPointerDownHandler>(go, h => h.OnPointerDown(e));
+			Send<IPointerUpHandler>(go, h => h.OnPointerUp(e));
+			Send<IPointerClickHandler>(go, h => h.OnPointerClick(e));
 			return true;
+		}
+
+		/// <summary>A press on a world object: the mouse over its collider through the camera that sees its layer, then the button.</summary>
+		static bool ClickInWorld(GameObject go, PointerEventData.InputButton button)
+		{
+			var collider = go.GetComponentsInChildren<Collider2D>().FirstOrDefault(c => c.enabled);
+			if (collider == null) { Console.WriteLine($"'{go.name}' has nothing to click"); return false; }
+			var camera = Camera.allCameras.Where(c => (c.cullingMask & (1 << collider.gameObject.layer)) != 0).OrderByDescending(c => c.depth).FirstOrDefault();
+			if (camera == null) { Console.WriteLine($"no camera sees '{go.name}'"); return false; }
+			Input.mousePosition = camera.WorldToScreenPoint(collider.transform.TransformPoint(collider.offset));
+			var key = KeyCode.Mouse0 + (int)button;
+			Input.PressKey(key);
+			EngineLoop.Frame();
+			Input.ReleaseKey(key);
+			return true;
+		}
+
+		/// <summary>A drag with the left button, as the engine's input module sends it: down on the first object, begin and drag
+		/// to the drag handler above it, up over the second object, then the end of the drag.</summary>
+		static bool Drag(GameObject from, GameObject to)
+		{
+			var handler = Handler<IBeginDragHandler>(from);
+			if (handler == null) { Console.WriteLine($"'{from.name}' can't be dragged"); return false; }
+			var e = Pointer(from, PointerEventData.InputButton.Left);
+			Input.PressKey(KeyCode.Mouse0);
+			Send<IPointerDownHandler>(from, h => h.OnPointerDown(e));
+			e.dragging = true;
+			Send<IBeginDragHandler>(from, h => h.OnBeginDrag(e));
+			Send<IDragHandler>(from, h => h.OnDrag(e));
+			e.hovered = Above(to).ToList();
+			Input.ReleaseKey(KeyCode.Mouse0);
+			Send<IPointerUpHandler>(from, h => h.OnPointerUp(e));
+			Send<IEndDragHandler>(from, h => h.OnEndDrag(e));
+			return true;
+		}
+
+		static PointerEventData Pointer(GameObject go, PointerEventData.InputButton button) =>
+			new PointerEventData(EventSystem.current) { button = button, hovered = Above(go).ToList() };
+
+		static System.Collections.Generic.IEnumerable<GameObject> Above(GameObject go)
+		{
+			for (var t = go.transform; t != null; t = t.parent) yield return t.gameObject;
+		}
+
+		static T Handler<T>(GameObject go) where T : class =>
+			Above(go).Select(g => g.GetComponents<Component>().OfType<T>().FirstOrDefault(h => !(h is Behaviour b) || b.isActiveAndEnabled)).FirstOrDefault(h => h != null);
+
+		/// <summary>As the engine's event system does, an exception in a handler is logged and the frame goes on.</summary>
+		static void Send<T>(GameObject go, Action<T> call) where T : class
+		{
+			var h = Handler<T>(go);
+			if (h == null) return;
+			try { call(h); }
+			catch (Exception ex) { Debug.LogException(ex); }
 		}
 
 		/// <summary>The screen: each loaded scene's active objects with their texts, fields, toggles and buttons.</summary>

@@ -13,34 +13,89 @@ namespace Player
 {
 	/// <summary>
 	/// The scenes and prefabs the Player builds, with the project's real components on them and the
-	/// links a scene file would hold: "Disclaimer" (the first scene: the objects kept across scenes and
-	/// the disclaimer panel), "LoadingMenu" (the main menu) and "options" (settings, loaded additively).
-	/// Any other scene loads empty.
+	/// links a scene file would hold. This file: "Disclaimer" (the first scene: the objects kept across
+	/// scenes and the disclaimer panel), "LoadingMenu" (the main menu) and "options" (settings, loaded
+	/// additively); the other files of this class build the game's other scenes. A scene with no builder
+	/// loads empty.
 	/// </summary>
-	public static class Scenes
+	public static partial class Scenes
 	{
 		public const string First = "Disclaimer";
-		static readonly string[] built = { First, "LoadingMenu", "options" };
-		public static bool Builds(string scene) => Array.IndexOf(built, scene) >= 0;
+		static readonly System.Collections.Generic.HashSet<string> built = new System.Collections.Generic.HashSet<string>();
+		public static bool Builds(string scene) => built.Contains(scene);
 
 		public static void Register()
 		{
-			SceneManager.RegisterScene(First, BuildDisclaimer);
-			SceneManager.RegisterScene("LoadingMenu", BuildMainMenu);
-			SceneManager.RegisterScene("options", BuildOptions);
+			Scene(First, BuildDisclaimer);
+			Scene("LoadingMenu", BuildMainMenu);
+			Scene("options", BuildOptions);
 			Resources.RegisterPrefab("system/sound", BuildSoundSources);
 			Resources.RegisterPrefab("ui/modalDialog", BuildModalDialog);
+			RegisterRoom();
+			RegisterBattle();
+			RegisterTools();
+		}
+
+		static partial void RegisterRoom();
+		static partial void RegisterBattle();
+		static partial void RegisterTools();
+
+		static void Scene(string name, Action build)
+		{
+			built.Add(name);
+			SceneManager.RegisterScene(name, build);
 		}
 
 		static AudioMixer Mixer => Resources.Load<AudioMixer>("system/MainMixer");
 
-		// ---------------- building blocks ----------------
-		static GameObject Node(string name, Transform parent, bool active = true)
+		// ---------------- building blocks (the tests use them too) ----------------
+		static readonly System.Reflection.Assembly project = typeof(GLOBAL).Assembly;
+
+		/// <summary>A new object with a RectTransform, under <paramref name="parent"/> if one is given, holding the given components.</summary>
+		public static GameObject Node(string name, Transform parent = null, params Type[] types) => Node(name, parent, true, types);
+
+		public static GameObject Node(string name, Transform parent, bool active, params Type[] types)
 		{
 			var go = new GameObject(name, typeof(RectTransform));
 			if (parent != null) go.transform.SetParent(parent, false);
 			go.SetActive(active);
+			foreach (var t in types) go.AddComponent(t);
 			return go;
+		}
+
+		public static T Add<T>(string name, Transform parent) where T : Component => Node(name, parent).AddComponent<T>();
+
+		/// <summary>Adds the component, sets the given links, then links each empty serialized field of an engine type or part type
+		/// (array elements too, four for a missing array) to a child made for it, as a scene file holds them. <paramref name="parts"/>
+		/// holds the project types that are parts and, for any type, what the child made for it also holds.</summary>
+		public static Component Part(GameObject go, Type type, System.Collections.Generic.IReadOnlyDictionary<Type, Type[]> parts, params (string field, object value)[] links)
+		{
+			var c = go.GetComponent(type) ?? go.AddComponent(type);
+			Wire(c, links);
+			foreach (var f in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+			{
+				if (!f.IsPublic && !Attribute.IsDefined(f, typeof(SerializeField))) continue;
+				var t = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
+				if (!(t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && (parts.ContainsKey(t) || t.Assembly != project))) continue;
+				if (!f.FieldType.IsArray)
+				{
+					if (!(f.GetValue(c) as UnityEngine.Object)) f.SetValue(c, MakePart(go, f.Name, t, parts));
+					continue;
+				}
+				var array = (Array)f.GetValue(c) ?? Array.CreateInstance(t, 4);
+				for (int i = 0; i < array.Length; i++)
+					if (!(array.GetValue(i) as UnityEngine.Object)) array.SetValue(MakePart(go, f.Name + i, t, parts), i);
+				f.SetValue(c, array);
+			}
+			return c;
+		}
+
+		static object MakePart(GameObject parent, string name, Type t, System.Collections.Generic.IReadOnlyDictionary<Type, Type[]> parts)
+		{
+			var child = Node(name, parent.transform, parts.TryGetValue(t, out var with) ? with : Type.EmptyTypes);
+			if (t == typeof(GameObject)) return child;
+			if (typeof(Transform).IsAssignableFrom(t)) return child.transform;
+			return Part(child, t, parts);
 		}
 
 		static Text Label(string name, Transform parent, string text = "")
@@ -118,8 +173,8 @@ namespace Player
 			return go;
 		}
 
-		/// <summary>Sets a component's serialized private fields, as a prefab file does.</summary>
-		static void Wire(object component, params (string field, object value)[] links)
+		/// <summary>Sets a component's serialized fields, private ones too, as a scene or prefab file does.</summary>
+		public static void Wire(object component, params (string field, object value)[] links)
 		{
 			foreach (var (field, value) in links)
 				component.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)

@@ -10,7 +10,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityStandardAssets.ImageEffects;
-using static Game.Tests.SceneParts;
+using static Player.Scenes;
 
 namespace Game.Tests
 {
@@ -110,6 +110,6 @@ namespace Game.Tests
 		});
 
 		public static T Add<T>(GameObject go) where T : Component => (T)Add(go, typeof(T));
-		static Component Add(GameObject go, Type type) => SceneParts.Add(go, type, parts);
+		static Component Add(GameObject go, Type type) => Player.Scenes.Part(go, type, parts);
 	}
 }

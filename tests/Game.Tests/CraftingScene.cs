@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using static Garvador.SaveData;
-using static Game.Tests.SceneParts;
+using static Player.Scenes;
 
 namespace Game.Tests
 {

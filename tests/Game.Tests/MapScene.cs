@@ -10,7 +10,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using static Game.Tests.SceneParts;
+using static Player.Scenes;
 
 namespace Game.Tests
 {
@@ -105,6 +105,6 @@ namespace Game.Tests
 		}
 
 		public static T Add<T>(GameObject go) where T : Component => (T)Add(go, typeof(T));
-		static Component Add(GameObject go, Type type, params (string field, object value)[] links) => SceneParts.Add(go, type, parts, links);
+		static Component Add(GameObject go, Type type, params (string field, object value)[] links) => Player.Scenes.Part(go, type, parts, links);
 	}
 }

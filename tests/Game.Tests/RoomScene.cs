@@ -12,7 +12,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using static Game.Tests.SceneParts;
+using static Player.Scenes;
 
 namespace Game.Tests
 {

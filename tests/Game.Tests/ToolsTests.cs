@@ -12,7 +12,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using static Garvador.SaveData;
-using static Game.Tests.SceneParts;
+using static Player.Scenes;
 using Object = UnityEngine.Object;
 
 namespace Game.Tests
