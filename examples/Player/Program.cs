@@ -226,6 +226,8 @@ namespace Player
 			if (go.GetComponent<Scrollbar>() is Scrollbar s) bits.Add($"[value {s.value:0.##}]");
 			if (go.GetComponent<Slider>() is Slider sl) bits.Add($"[value {sl.value:0.##}]");
 			if (go.GetComponent<Text>() is Text text && go.GetComponentInParent<InputField>() == null) bits.Add($"\"{text.text}\"");
+			if (go.GetComponent<TextMesh>() is TextMesh mesh) bits.Add($"\"{mesh.text}\"");
+			if (go.GetComponent<Image>() is Image image && image.sprite != null) bits.Add($"[image {image.sprite.name}]");
 			return string.Join(" ", bits);
 		}
 
