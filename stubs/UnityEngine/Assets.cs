@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's assets and Resources (UnityEngine core), written from the game's calls.
 // Resources.Load finds a file under Application.dataPath/Resources with that path (any extension) and
-// gives a blank asset of the asked type, or a TextAsset for text; no file gives null, as in Unity.
+// gives a blank asset of the asked type, or a TextAsset for text; no file gives null, as in Unity. An asset bundle
+// file is a placeholder listing the names of its assets.
 // Nothing is drawn or played: assets only keep their names and what is set on them.
 using System;
 using System.Collections.Generic;
@@ -130,12 +131,20 @@ namespace UnityEngine
 		public Object asset => m_Asset;
 	}
 
+	/// <summary>A placeholder bundle file lists the names of the assets it holds, one a line; each gives a blank asset
+	/// (an AudioClip: the game's bundle holds sounds), asked for by its name with or without the extension.</summary>
 	public class AssetBundle : Object
 	{
-		public static AssetBundle LoadFromFile(string path) => File.Exists(path) ? new AssetBundle { name = Path.GetFileName(path) } : null;
-		public T LoadAsset<T>(string name) where T : Object => null;
-		public string[] GetAllAssetNames() => new string[0];
-		public Object LoadAsset(string name) => null;
+		string[] names = new string[0];
+		public static AssetBundle LoadFromFile(string path) => File.Exists(path)
+			? new AssetBundle { name = Path.GetFileName(path), names = File.ReadAllLines(path).Select(l => l.Trim().ToLowerInvariant()).Where(l => l.Length > 0).ToArray() } : null;
+		public T LoadAsset<T>(string name) where T : Object => LoadAsset(name) as T;
+		public string[] GetAllAssetNames() => names.ToArray();
+		public Object LoadAsset(string name)
+		{
+			string key = name.ToLowerInvariant();
+			return names.Any(n => n == key || Path.ChangeExtension(key, null) == n) ? new AudioClip { name = Path.GetFileNameWithoutExtension(key) } : null;
+		}
 		public void Unload(bool unloadAllLoadedObjects) { }
 	}
 

@@ -12,20 +12,23 @@ using static Garvador.SaveData;
 
 namespace Game.Tests
 {
-	/// <summary>The battle scene's jobs: a battle run by TorroRen from BattleInit to the write-back, and the rules under it.</summary>
+	/// <summary>The battle scene's jobs, on the Player's "battle" and "EscMenu" scenes: a battle run by TorroRen from BattleInit
+	/// to the write-back, the escape menu over it, and the rules under them.</summary>
 	public class BattleTests : EngineTest
 	{
 		static TorroRen Game => TorroRen.me;
 
 		static Unit At(int slot) => Game.unitsPlaces[slot].GetUnit();
 
-		/// <summary>Starts the game as the Player does (the boot scene's kept objects), with the battle scene and its prefabs registered.</summary>
+		static void Do(string command) => Player.Program.Run(command);
+
+		/// <summary>Starts the game as the Player does (the boot scene's kept objects), with a fresh prefab cache.</summary>
 		static void Boot()
 		{
+			new Garvador.System.Res();
 			Player.Scenes.Register();
-			BattleScene.Register();
 			SceneManager.LoadScene(Player.Scenes.First);
-			EngineLoop.Frames(2);
+			EngineLoop.Frames(5);
 			Random.InitState(7);
 		}
 
@@ -46,11 +49,22 @@ namespace Game.Tests
 			return gd;
 		}
 
-		/// <summary>Clicks on a unit as the player does: the mouse over it, a left click.</summary>
+		/// <summary>Starts the tutorial battle from the Player's menu, as a new player does, and waits for the load screen.</summary>
+		static void StartTutorial()
+		{
+			Boot();
+			Do("click Play");
+			Do("click NewGame");
+			Do("click Slot0");
+			Do("click Tutorial/Choose");
+			EngineLoop.RunUntil(() => Game != null && !Game.waitLoading);
+		}
+
+		/// <summary>Clicks on a unit as the player does, by its object's name (the n-th of that name).</summary>
 		static void ClickOn(Unit u)
 		{
-			Input.mousePosition = Game.cameraMain.uCamera.WorldToScreenPoint(u.GetPos());
-			Tap(KeyCode.Mouse0);
+			string name = u.drawer.uGameObject.name;
+			Do($"click {name}#{Object.FindObjectsOfType<GameObject>().Where(g => g.name == name).ToList().IndexOf(u.drawer.uGameObject) + 1}");
 		}
 
 		/// <summary>Runs frames; the player closes each tutorial message and, on a player's turn, does what playerTurn does (a key or a click).</summary>
@@ -58,25 +72,32 @@ namespace Game.Tests
 		{
 			for (int i = 0; i < 20000 && !done(); i++)
 			{
-				var msg = Object.FindObjectOfType<ScTutorialMessage>();
-				if (msg) Click(msg.GetComponentInChildren<Button>());
+				if (Object.FindObjectOfType<ScTutorialMessage>()) Do("click tutorialMessage(Clone)/Close");
 				var u = Game.GetCurrentUnit();
 				if (u != null && !u.IsEnemy() && !Game.IsGlobalPause() && Game.GetLifeUnitsByPos(TorroRen.indexesPosEnemies).Length > 0) playerTurn();
 				else EngineLoop.Frame();
 			}
 		}
 
+		static Text Label(string path) => GameObject.Find(path).GetComponent<Text>();
+
 		[Fact]
 		public void TutorialBattleIsPlayedToVictoryAndItsResultWrittenToTheSave()
 		{
-			Boot();
-			ProfilesData.Instance().data.activeProfile = "Tut";
-			MainMenuController.StartGame(GameDifficulty.Tutorial, GameType.NONE);
+			StartTutorial();
 			var gd = GameData.Instance();
 			var squad = GLOBAL.Instance.UnitsForBattle.ToArray();
-			EngineLoop.Frames(2);
 			Assert.Equal("battle", SceneManager.GetActiveScene().name);
 			Assert.Equal(new[] { "miner", "conscript" }, Game.GetUnitsList().Where(u => u.IsEnemy()).Select(u => u.GetConfigBalance().sid));
+			Assert.Equal("40", GameObject.Find("skeleton(Clone)/unitInfo(Clone)/Hp").GetComponent<TextMesh>().text);
+
+			// The HUD opens the encyclopedia (the first press makes the panel, which its Start hides); an entry opens its message.
+			Do("click Encyclopedia");
+			Do("click Encyclopedia");
+			Do("click encElement(Clone)");
+			Assert.False(GameObject.Find("panelEncyclopedia(Clone)"));
+			Assert.Equal("Creation", Label("tutorialMessage(Clone)/Caption").text);
+			Do("click tutorialMessage(Clone)/Close");
 
 			// The player clicks the first enemy its unit's ability can hit.
 			Play(() => Game.gameEnded, () =>
@@ -92,13 +113,36 @@ namespace Game.Tests
 			Assert.All(fighters, u => Assert.Equal(Mathf.Max(0, u.GetHp()), Mathf.RoundToInt(u.uiUnit.Health)));
 			Assert.Equal(GameData.BATTLE_RESULT_VICTORY, gd.data.battleResultToMap);
 			Assert.Equal(ETutorialProgress.FirstRoom, TutorialData.Instance().data.progress);
-			var saved = JsonUtility.FromJson<SaveData>(File.ReadAllText(Path.Combine(profile, "Tut", "PlayerSave.svf")));
+			var saved = JsonUtility.FromJson<SaveData>(File.ReadAllText(gd.savePath + "PlayerSave.svf"));
 			Assert.Equal((2, 1), (saved.battleResultToMap, saved.talantsPoint));
 			Assert.Equal(new[] { "heart", "blood", "bones", "weapon", "rags" }, saved.allItems.Select(i => i.sid));
 
-			Object.FindObjectOfType<CAuiBattleEndSplash>().OnBtnClose();
-			EngineLoop.Frame();
+			EngineLoop.Frames(120);
+			Assert.Equal("Victory", Label("endBattleSplash(Clone)/SplashCanvas/Caption").text);
+			Assert.Equal(1 + 1 + 5, Object.FindObjectsOfType<CAUiBattleEndItem>().Length);
+			Do("click endBattleSplash(Clone)/SplashCanvas/Close");
 			Assert.Equal("main", SceneManager.requested.Last());
+		}
+
+		[Fact]
+		public void EscapeInBattleOpensTheMenuThatResumesOrAsksBeforeTheMainMenu()
+		{
+			StartTutorial();
+			AssetBundleLoader.me.LoadSoundAssetBundle();   // the sound manager outlives the engine's reset: it loaded the bundle for an older loader
+			Do("key Escape");
+			Assert.True(EscMenuController.b_menuOpen);
+			int round = Game.iRound;
+			EngineLoop.Frames(300);
+			Assert.Equal(round, Game.iRound);
+			Do("click Resume");
+			Assert.False(EscMenuController.b_menuOpen);
+			Assert.Null(GameObject.Find("EscMenu"));
+
+			Do("key Escape");
+			Do("click MainMenu");
+			Assert.Equal("Leave the battle? The fight will count as lost.", Label("EscMenuCanvas/modalDialog(Clone)/Text").text);
+			Do("click modalDialog(Clone)/Yes");
+			Assert.Equal("LoadingMenu", SceneManager.GetActiveScene().name);
 		}
 
 		static UnitAffect Hit(Unit caster, int damage, int accuracy = 100, int luck = -1, bool magic = false) =>
@@ -289,9 +333,14 @@ namespace Game.Tests
 			var mapSave = Path.Combine(profile, "save_level0map.mapsave");
 			File.WriteAllText(mapSave, JsonUtility.ToJson(new Garvador.Map.MapData { playerX = 1, playerY = 2, elements = new[] { new Garvador.Map.MapEData { x = 1, y = 2 } } }));
 			At(4).currentStat.hp = 5;
-			CAUiHud.me.BtnSurrender();
-			Click(Object.FindObjectOfType<ScUiModalDialog>().transform.Find("Yes").GetComponent<Button>());
+			EngineLoop.RunUntil(() => !Game.waitLoading);
+			Do("click Surrender");
+			Do("click modalDialog(Clone)/Yes");
 			EngineLoop.RunUntil(() => Game.gameEnded);
+			EngineLoop.Frames(30);
+			Assert.Equal("Defeat", Label("endBattleSplash(Clone)/SplashCanvas/Caption").text);
+			Do("click endBattleSplash(Clone)/SplashCanvas/Close");
+			Assert.Equal("main", SceneManager.requested.Last());
 
 			Assert.Equal(GameData.BATTLE_RESULT_DEFEAT, gd.data.battleResultToMap);
 			Assert.Empty(Game.dropGenerator.dropItems);
@@ -305,19 +354,14 @@ namespace Game.Tests
 		{
 			StartBattle("l1_battle1", d => GameData.Instance().TalantOpen("soulDrain"));
 			var miner = At(4);
-			var button = CAUiHud.me.magicButtons[0].button;
-			Play(() => Game.magicOnThisTurn, () =>
-			{
-				if (Game.goCursorMagicFx) ClickOn(miner);
-				else { Click(button); EngineLoop.Frame(); }
-			});
+			Play(() => Game.magicOnThisTurn, () => Do(Game.goCursorMagicFx ? "click miner(Clone)" : "click Magic0"));
 			Assert.Equal((100 - 20, 28 - 12), (Game.mana, miner.GetHp()));
-			EngineLoop.Frames(45);
-			Click(button);
+			EngineLoop.Frames(30);
+			Do("click Magic0");
 			Assert.Null(Game.goCursorMagicFx);
 			Game.magicOnThisTurn = false;   // as the next round begins
 			CAUiHud.me.UpdateMagic();
-			Click(button);
+			Do("click Magic0");
 			Assert.NotNull(Game.goCursorMagicFx);
 		}
 
