@@ -31,6 +31,7 @@ namespace Player
 		{
 			[typeof(CAUiPortrait)] = new Type[0], [typeof(CAHealthBar)] = new[] { typeof(MeshRenderer) }, [typeof(CAUnitPerkInfoIcon)] = new Type[0],
 			[typeof(CAUiAbiltySelector)] = new[] { typeof(Image) }, [typeof(CAUiBattleEndUnit)] = new Type[0], [typeof(CATutorialSubMsg)] = new Type[0],
+			[typeof(ItemCell)] = new[] { typeof(Image) }, [typeof(CAUiPopupShowing)] = new[] { typeof(Image) }, [typeof(CARoomUiAbilityHint)] = new Type[0],
 		};
 
 		static partial void RegisterBattle()
@@ -51,7 +52,8 @@ namespace Player
 			BattlePrefab("ui/buffIconInHud", typeof(Image), typeof(CAUiBuffIconInHud));
 			BattlePrefab("ui/unitDialog", typeof(VerticalLayoutGroup), typeof(CAUiUnitDialog));
 			BattlePrefab("ui/panelAbilityInfo", typeof(CAUiAbilityPopupInfo));
-			BattlePrefab("ui/UnitDescription");
+			Resources.RegisterPrefab("ui/UnitDescription", BuildUnitDescription);
+			Resources.RegisterPrefab("ui/RecipeElem", () => BattlePart<ItemCell>(Node("RecipeElem", null, typeof(Image))).gameObject);
 			BattlePrefab("ui/endBattleElement", typeof(CAUiBattleEndItem));
 			Resources.RegisterPrefab("ui/endBattleSplash", BuildEndSplash);
 			Resources.RegisterPrefab("ui/endBattleAdditionalItem", BuildAdditionalItem);
@@ -231,6 +233,28 @@ namespace Player
 			var subMessage = BattlePart<CATutorialSubMsg>(Node("subMsg", null));
 			BattlePart<ScTutorialMessage>(go, ("caption", Label("Caption", go.transform)), ("content", Node("Content", go.transform).transform),
 				("subMsgPrefab", subMessage), ("btnClose", MakeButton("Close", go.transform, "Close")));
+			return go;
+		}
+
+		/// <summary>The unit description a right click on a unit opens: the stats window (each part that it shows or hides on
+		/// its own holder), a close button, and last the holder of the item cells it makes. Hidden once its Start calls ran.</summary>
+		static GameObject BuildUnitDescription()
+		{
+			var go = Node("UnitDescription", null, typeof(HideOnStart));
+			var window = Node("Window", go.transform);
+			var (abilities, curios) = (Node("Abilities", window.transform), Node("Curios", window.transform));
+			var skills = Enumerable.Range(0, 4).Select(i => Node("Skill" + i, abilities.transform, false)).ToArray();
+			var features = new[] { "Feature", "EnemyFeature0", "EnemyFeature1", "EnemyFeature2" }.Select(name => Node(name, window.transform)).ToArray();
+			Image Icon(GameObject holder) => Node("Icon", holder.transform).AddComponent<Image>();
+			BattlePart<ReadyUnitStatWindow>(window, ("level", Label("Value", Node("Level", window.transform).transform)), ("abilities", abilities), ("artefacts", curios),
+				("monsterFeature", Icon(features[0])), ("monsterFeachurePopup", BattlePart<CAUiPopupShowing>(features[0])),
+				("enemyFeatures", features.Skip(1).Select(Icon).ToArray()), ("enemyFeachurePopup", features.Skip(1).Select(f => BattlePart<CAUiPopupShowing>(f)).ToArray()),
+				("skills", skills.Select(Icon).ToArray()),
+				("abilityHints", skills.Select((skill, i) => BattlePart<CARoomUiAbilityHint>(skill, ("abilityIndex", i), ("hintCanvas", go.transform))).ToArray()),
+				("group", Node("Stats", window.transform).AddComponent<VerticalLayoutGroup>()), ("inventoryItems", new ItemCell[0]),
+				("artefactsItems", Enumerable.Range(0, 2).Select(i => BattlePart<ItemCell>(Node("Curio" + i, curios.transform, typeof(Image)))).ToArray()));
+			MakeButton("Close", go.transform, "Close").onClick.AddPersistentListener(go.SetActive, false);
+			Node("Items", go.transform);
 			return go;
 		}
 

@@ -324,6 +324,14 @@ namespace Game.Tests
 			Assert.Equal(new[] { ("debuff_weak", 1) }, saved.allUnits[1].buffs.Select(b => (b.sid, b.battlesLast)));
 			Assert.Equal(new[] { ("debuff_weak", 1) }, gd.data.enemiesParty_De_Buffs.Select(b => (b.sid, b.battlesLast)));
 			Assert.Equal(Game.mana, GLOBAL.Instance.currentItarusMana);
+
+			// After a map victory the splash offers one more item, the best one in the middle; the pick goes on to the room.
+			EngineLoop.Frames(60);
+			Do("click endBattleSplash(Clone)/SplashCanvas/Close");
+			EngineLoop.Frames(60);
+			Do("click endBattleAdditionalItem(Clone)/Item1");
+			Assert.True(EngineLoop.RunUntil(() => SceneManager.requested.LastOrDefault() == "main", 300));
+			Assert.Same(drops.bestItem, gd.data.allItems.Last());
 		}
 
 		[Fact]

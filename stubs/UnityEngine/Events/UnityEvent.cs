@@ -47,7 +47,7 @@ namespace UnityEngine.Events
 			public Object target;
 			public string methodName;
 			public bool hasArgument;
-			public int argument;
+			public object argument;
 		}
 
 		[SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
@@ -60,10 +60,11 @@ namespace UnityEngine.Events
 		/// prefab object as the inspector does.</summary>
 		public void AddPersistentListener(UnityAction call) => AddPersistent(call, false, 0);
 
-		/// <summary>Not a runtime member (the editor's UnityEventTools.AddIntPersistentListener): the link with a fixed argument.</summary>
-		public void AddPersistentListener(UnityAction<int> call, int argument) => AddPersistent(call, true, argument);
+		/// <summary>Not a runtime member (the editor's UnityEventTools.AddIntPersistentListener, AddBoolPersistentListener...):
+		/// the link with a fixed argument.</summary>
+		public void AddPersistentListener<T>(UnityAction<T> call, T argument) => AddPersistent(call, true, argument);
 
-		void AddPersistent(Delegate call, bool hasArgument, int argument)
+		void AddPersistent(Delegate call, bool hasArgument, object argument)
 		{
 			if (!(call.Target is Object target)) throw new ArgumentException("an inspector link calls a method of an object");
 			m_PersistentCalls.Add(new PersistentCall { target = target, methodName = call.Method.Name, hasArgument = hasArgument, argument = argument });
@@ -76,7 +77,7 @@ namespace UnityEngine.Events
 			{
 				if (!p.target) continue;
 				var method = p.target.GetType().GetMethod(p.methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic,
-					null, p.hasArgument ? new[] { typeof(int) } : Type.EmptyTypes, null);
+					null, p.hasArgument ? new[] { p.argument.GetType() } : Type.EmptyTypes, null);
 				try { method.Invoke(p.target, p.hasArgument ? new object[] { p.argument } : null); }
 				catch (System.Reflection.TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
 			}
