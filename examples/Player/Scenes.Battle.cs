@@ -18,13 +18,14 @@ namespace Player
 	/// This file: "battle" (TorroRen with its cameras, unit places, HUD, initiative strip, log, popups and load
 	/// screen), "EscMenu" (loaded additively by Escape) and the prefabs the battle code instantiates. Layers as
 	/// the project sets them: units on 0 (front 8, final 9), the UI on 5, the end splash on 29 and the collider a
-	/// click on a unit hits on 31; each camera sees the layers it draws.
+	/// click on a unit hits on 31; each camera sees the layers it draws. Buttons of prefabs get persistent listeners,
+	/// which their clones keep, as a prefab file's inspector links.
 	/// </summary>
 	public static partial class Scenes
 	{
-		const int UnitsLayer = TorroRen.ilayerDefualt, FrontLayer = TorroRen.ilayerFront, FinalLayer = TorroRen.ilayerFinal;
-		const int UiLayer = 5, SplashLayer = 29, UnitClickLayer = 31;
-		static readonly string[] unitMeshes = { "skeleton", "zombie", "brideOfIratus", "darkKnight", "miner", "conscript", "foreman", "overseer" };
+		const int BattleUnitsLayer = TorroRen.ilayerDefualt, BattleFrontLayer = TorroRen.ilayerFront, BattleFinalLayer = TorroRen.ilayerFinal;
+		const int BattleUiLayer = 5, BattleSplashLayer = 29, UnitClickLayer = 31;
+		static readonly string[] sharedUnitMeshes = { "skeleton", "zombie", "brideOfIratus", "darkKnight", "miner", "conscript", "foreman", "overseer" };
 
 		/// <summary>Project components that objects link to as plain parts, with what their object also holds.</summary>
 		static readonly Dictionary<Type, Type[]> battleParts = new Dictionary<Type, Type[]>
@@ -78,7 +79,7 @@ namespace Player
 		/// animation, as the art has), shadows, mana and cursor effects, floating numbers and unit effects.</summary>
 		static void RegisterSharedPrefabs()
 		{
-			foreach (var mesh in unitMeshes)
+			foreach (var mesh in sharedUnitMeshes)
 				Resources.RegisterPrefab("units/" + mesh, () =>
 				{
 					var go = Node(mesh, null, typeof(MeshRenderer));
@@ -108,8 +109,6 @@ namespace Player
 		}
 
 		static T BattlePart<T>(GameObject go, params (string field, object value)[] links) where T : Component => (T)Part(go, typeof(T), battleParts, links);
-
-		// Buttons of prefabs are linked with persistent listeners, which the clones keep, as a prefab file's inspector links.
 
 		/// <summary>A prefab of one object holding the given components, each linked to its parts.</summary>
 		static void BattlePrefab(string path, params Type[] types) => Resources.RegisterPrefab(path, () =>
@@ -146,9 +145,9 @@ namespace Player
 			var rig = Node("CameraRig", root.transform);
 			var cameraObject = Node("MainCamera", rig.transform, typeof(BlurOptimized));
 			cameraObject.transform.localPosition = new Vector3(0, 0, -10);
-			var camera = BattlePart<CACamera>(cameraObject, ("uCamera", BattleCamera(cameraObject, 0, UnitsLayer, UnitClickLayer)),
-				("uCameraFront", BattleCamera(Node("FrontCamera", cameraObject.transform), 1, FrontLayer)),
-				("uCameraFinal", BattleCamera(Node("FinalCamera", cameraObject.transform), 2, FinalLayer, UiLayer)));
+			var camera = BattlePart<CACamera>(cameraObject, ("uCamera", BattleCamera(cameraObject, 0, BattleUnitsLayer, UnitClickLayer)),
+				("uCameraFront", BattleCamera(Node("FrontCamera", cameraObject.transform), 1, BattleFrontLayer)),
+				("uCameraFinal", BattleCamera(Node("FinalCamera", cameraObject.transform), 2, BattleFinalLayer, BattleUiLayer)));
 
 			var places = Enumerable.Range(0, 8).Select(i =>
 			{
@@ -174,7 +173,7 @@ namespace Player
 			var buffInfo = BattlePart<CAUiBuffInfo>(Node("BuffInfo", constCanvas.transform, typeof(VerticalLayoutGroup), typeof(ContentSizeFitter)), ("goRefBuff", buffRow));
 			buffRow.transform.SetParent(buffInfo.transform, false);
 			BattlePart<CAUiBattleLoadScreen>(Node("LoadScreen", constCanvas.transform));
-			foreach (var t in canvas.GetComponentsInChildren<Transform>(true).Concat(constCanvas.GetComponentsInChildren<Transform>(true))) t.gameObject.layer = UiLayer;
+			foreach (var t in canvas.GetComponentsInChildren<Transform>(true).Concat(constCanvas.GetComponentsInChildren<Transform>(true))) t.gameObject.layer = BattleUiLayer;
 
 			var game = Node("Game", root.transform).AddComponent<TorroRen>();
 			(game.cameraMain, game.unitsPlaces, game.unitsSelector, game.unitMarker) = (camera, places, selector, marker);
@@ -265,11 +264,11 @@ namespace Player
 			var go = Node("endBattleSplash", null);
 			var canvas = Node("SplashCanvas", go.transform, typeof(Canvas));
 			var splash = go.AddComponent<CAuiBattleEndSplash>();
-			BattlePart<CAuiBattleEndSplash>(go, ("uCamera", BattleCamera(Node("SplashCamera", go.transform), 5, SplashLayer)), ("uCanvas", canvas),
+			BattlePart<CAuiBattleEndSplash>(go, ("uCamera", BattleCamera(Node("SplashCamera", go.transform), 5, BattleSplashLayer)), ("uCanvas", canvas),
 				("caption", Label("Caption", canvas.transform)), ("goItemContent", Node("Drop", canvas.transform, typeof(VerticalLayoutGroup))),
 				("units", Enumerable.Range(0, 4).Select(i => BattlePart<CAUiBattleEndUnit>(Node("Unit" + i, canvas.transform, typeof(Image)))).ToArray()));
 			MakeButton("Close", canvas.transform, "Close").onClick.AddPersistentListener(splash.OnBtnClose);
-			foreach (var t in go.GetComponentsInChildren<Transform>(true)) t.gameObject.layer = SplashLayer;
+			foreach (var t in go.GetComponentsInChildren<Transform>(true)) t.gameObject.layer = BattleSplashLayer;
 			return go;
 		}
 
@@ -278,7 +277,7 @@ namespace Player
 		static GameObject BuildAdditionalItem()
 		{
 			var go = Node("endBattleAdditionalItem", null);
-			BattleCamera(Node("ItemCamera", go.transform), 6, SplashLayer);
+			BattleCamera(Node("ItemCamera", go.transform), 6, BattleSplashLayer);
 			Node("ItemCanvas", go.transform, typeof(Canvas));
 			BattlePart<SkeletonAnimation>(Node("Skeleton", go.transform, typeof(MeshRenderer)));
 			var pick = go.AddComponent<CAUiBattleEndAdditionalItem>();
@@ -293,7 +292,7 @@ namespace Player
 				return element;
 			}).ToArray();
 			Wire(pick, ("cells", cells), ("countSetter", counter));
-			foreach (var t in go.GetComponentsInChildren<Transform>(true)) t.gameObject.layer = SplashLayer;
+			foreach (var t in go.GetComponentsInChildren<Transform>(true)) t.gameObject.layer = BattleSplashLayer;
 			return go;
 		}
 
