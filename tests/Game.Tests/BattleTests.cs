@@ -131,12 +131,14 @@ namespace Game.Tests
 			AssetBundleLoader.me.LoadSoundAssetBundle();   // the sound manager outlives the engine's reset: it loaded the bundle for an older loader
 			Do("key Escape");
 			Assert.True(EscMenuController.b_menuOpen);
-			int round = Game.iRound;
-			EngineLoop.Frames(300);
-			Assert.Equal(round, Game.iRound);
+			var unit = Game.GetCurrentUnit();
+			Do("key Space");   // the battle waits: the unit keeps its turn
+			Assert.Same(unit, Game.GetCurrentUnit());
 			Do("click Resume");
 			Assert.False(EscMenuController.b_menuOpen);
 			Assert.Null(GameObject.Find("EscMenu"));
+			Do("key Space");
+			Assert.NotSame(unit, Game.GetCurrentUnit());
 
 			Do("key Escape");
 			Do("click MainMenu");
