@@ -94,6 +94,7 @@ namespace Game.Tests
 			// The HUD opens the encyclopedia (the first press makes the panel, which its Start hides); an entry opens its message.
 			Do("click Encyclopedia");
 			Do("click Encyclopedia");
+			Assert.Equal("Creation", Label("encElement(Clone)/Text").text);
 			Do("click encElement(Clone)");
 			Assert.False(GameObject.Find("panelEncyclopedia(Clone)"));
 			Assert.Equal("Creation", Label("tutorialMessage(Clone)/Caption").text);
