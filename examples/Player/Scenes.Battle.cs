@@ -59,13 +59,7 @@ namespace Player
 			Resources.RegisterPrefab("ui/endBattleSplash", BuildEndSplash);
 			Resources.RegisterPrefab("ui/endBattleAdditionalItem", BuildAdditionalItem);
 			Resources.RegisterPrefab("ui/tutorialMessage", BuildTutorialMessage);
-			Resources.RegisterPrefab("ui/encyclopedia/panelEncyclopedia", () =>
-			{
-				var go = Node("panelEncyclopedia", null);
-				var panel = BattlePart<CAUiEncyclopedia>(go, ("content", Node("Content", go.transform).GetComponent<RectTransform>()));
-				MakeButton("Close", panel.transform, "Close").onClick.AddPersistentListener(panel.Hide);
-				return panel.gameObject;
-			});
+			Resources.RegisterPrefab("ui/encyclopedia/panelEncyclopedia", () => BuildEncyclopedia(null));
 			Resources.RegisterPrefab("ui/encyclopedia/encElement", () =>
 			{
 				var go = Node("encElement", null, typeof(Image), typeof(Button));
@@ -96,6 +90,16 @@ namespace Player
 				});
 			foreach (var fx in new[] { "Die", "Escape_FX", "Blood_Demage", "Blood_Demage_Monsters", "Fire_Demage", "Block_FX", "Ward_FX", "Heart_FX", "Insanity_FX", "Enrage_FX" })
 				BattlePrefab("fx/Prefabs/" + fx, typeof(SpriteRenderer), typeof(CAUnitFxController));
+		}
+
+		/// <summary>The encyclopedia panel: its entries' list and a close button. The battle scene holds one, which the
+		/// HUD's button and GLOBAL's F1 show; the code makes another from the prefab where none is loaded.</summary>
+		static GameObject BuildEncyclopedia(Transform parent)
+		{
+			var go = Node("panelEncyclopedia", parent);
+			var panel = BattlePart<CAUiEncyclopedia>(go, ("content", Node("Content", go.transform).GetComponent<RectTransform>()));
+			MakeButton("Close", panel.transform, "Close").onClick.AddPersistentListener(panel.Hide);
+			return go;
 		}
 
 		static SkeletonDataAsset UnitSkeleton()
@@ -173,6 +177,7 @@ namespace Player
 			var buffInfo = BattlePart<CAUiBuffInfo>(Node("BuffInfo", constCanvas.transform, typeof(VerticalLayoutGroup), typeof(ContentSizeFitter)), ("goRefBuff", buffRow));
 			buffRow.transform.SetParent(buffInfo.transform, false);
 			BattlePart<CAUiBattleLoadScreen>(Node("LoadScreen", constCanvas.transform));
+			BuildEncyclopedia(canvas.transform);
 			foreach (var t in canvas.GetComponentsInChildren<Transform>(true).Concat(constCanvas.GetComponentsInChildren<Transform>(true))) t.gameObject.layer = BattleUiLayer;
 
 			var game = Node("Game", root.transform).AddComponent<TorroRen>();

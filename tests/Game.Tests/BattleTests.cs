@@ -91,12 +91,11 @@ namespace Game.Tests
 			Assert.Equal(new[] { "miner", "conscript" }, Game.GetUnitsList().Where(u => u.IsEnemy()).Select(u => u.GetConfigBalance().sid));
 			Assert.Equal("40", GameObject.Find("skeleton(Clone)/unitInfo(Clone)/Hp").GetComponent<TextMesh>().text);
 
-			// The HUD opens the encyclopedia (the first press makes the panel, which its Start hides); an entry opens its message.
-			Do("click Encyclopedia");
+			// The HUD opens the encyclopedia; an entry opens its message.
 			Do("click Encyclopedia");
 			Assert.Equal("Creation", Label("encElement(Clone)/Text").text);
 			Do("click encElement(Clone)");
-			Assert.False(GameObject.Find("panelEncyclopedia(Clone)"));
+			Assert.False(GameObject.Find("panelEncyclopedia"));
 			Assert.Equal("Creation", Label("tutorialMessage(Clone)/Caption").text);
 			Do("click tutorialMessage(Clone)/Close");
 
