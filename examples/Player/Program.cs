@@ -27,7 +27,7 @@ namespace Player
 			Application.dataPath = root;
 			Application.streamingAssetsPath = Path.Combine(root, "StreamingAssets");
 			Application.persistentDataPath = Path.GetFullPath(profile);
-			Application.temporaryCachePath = Path.Combine(Path.GetTempPath(), "game-player");
+			Application.temporaryCachePath = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "game-player")).FullName;
 			Console.WriteLine($"profiles: {Application.persistentDataPath}");
 
 			SceneManager.sceneLoaded += (scene, mode) =>
@@ -89,7 +89,7 @@ namespace Player
 					else if (!Act(cmd, go, rest)) return;
 					break;
 				default:
-					Console.WriteLine("commands: show | click <object> | rclick <object> | drag <object> <object> | type <object> <text> | set <object> <number> | key <KeyCode>[+<KeyCode>] | frames <n> | quit");
+					Console.WriteLine("commands: show | click <object> [x y] | rclick <object> [x y] | drag <object> <object> | type <object> <text> | set <object> <number or option> | key <KeyCode>[+<KeyCode>] | frames <n> | quit");
 					return;
 			}
 			EngineLoop.Frames(FramesPerCommand);
@@ -123,6 +123,14 @@ namespace Player
 			}
 			if (cmd == "set")
 			{
+				if (go.GetComponent<Dropdown>() is Dropdown dropdown)
+				{
+					// An option by its text (the part before the first space will do) or by its index.
+					int index = dropdown.options.FindIndex(o => o.text == text || o.text.StartsWith(text + " "));
+					if (index < 0 && !int.TryParse(text, out index)) { Console.WriteLine($"'{go.name}' has no option '{text}'"); return false; }
+					dropdown.value = index;
+					return true;
+				}
 				if (!float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float v)) { Console.WriteLine($"'{text}' is not a number"); return false; }
 				if (go.GetComponent<Scrollbar>() is Scrollbar bar) bar.value = v;
 				else if (go.GetComponent<Slider>() is Slider slider) slider.value = v;
@@ -131,7 +139,7 @@ namespace Player
 			}
 			var button = cmd == "rclick" ? PointerEventData.InputButton.Right : PointerEventData.InputButton.Left;
 			if (Handler<IPointerDownHandler>(go) == null && Handler<IPointerUpHandler>(go) == null && Handler<IPointerClickHandler>(go) == null)
-				return ClickInWorld(go, button);
+				return ClickInWorld(go, button, text);
 			// As the engine's input module does: down, up and click, each to the nearest handler above the object.
 			var e = Pointer(go, button);
 			e.clickCount = 1;
@@ -141,14 +149,17 @@ namespace Player
 			return true;
 		}
 
-		/// <summary>A press on a world object: the mouse over its collider through the camera that sees its layer, then the button.</summary>
-		static bool ClickInWorld(GameObject go, PointerEventData.InputButton button)
+		/// <summary>A press on a world object: the mouse over its collider (or "x y" from the collider's centre, in the object's
+		/// units) through the camera that sees its layer, then the button.</summary>
+		static bool ClickInWorld(GameObject go, PointerEventData.InputButton button, string at)
 		{
 			var collider = go.GetComponentsInChildren<Collider2D>().FirstOrDefault(c => c.enabled);
 			if (collider == null) { Console.WriteLine($"'{go.name}' has nothing to click"); return false; }
 			var camera = Camera.allCameras.Where(c => (c.cullingMask & (1 << collider.gameObject.layer)) != 0).OrderByDescending(c => c.depth).FirstOrDefault();
 			if (camera == null) { Console.WriteLine($"no camera sees '{go.name}'"); return false; }
-			Input.mousePosition = camera.WorldToScreenPoint(collider.transform.TransformPoint(collider.offset));
+			var xy = at.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f) ? f : 0f).ToArray();
+			var offset = xy.Length == 2 ? new Vector2(xy[0], xy[1]) : Vector2.zero;
+			Input.mousePosition = camera.WorldToScreenPoint(collider.transform.TransformPoint(collider.offset + offset));
 			var key = KeyCode.Mouse0 + (int)button;
 			Input.PressKey(key);
 			EngineLoop.Frame();
@@ -236,7 +247,9 @@ namespace Player
 			var d = g.data;
 			if (d == null) return "no save loaded";
 			var units = d.allUnits == null ? "" : string.Join(", ", d.allUnits.Where(u => u != null && !string.IsNullOrEmpty(u.sid)).Select(u => u.sid));
-			return $"save '{g.savePath}': difficulty {d.gameDifficulty}, mode {d.gameType}, units [{units}], items {d.allItems?.Count(i => i != null && !string.IsNullOrEmpty(i.sid)) ?? 0}";
+			// A test battle (battle tester, anim tester, squad editor) is set up in the save's parties and arena.
+			var test = d.fromGLOBAL ? "" : $", test battle [{string.Join(", ", d.partyUnitsPlayer)}] against [{string.Join(", ", d.partyUnitsEnemy)}] in {d.arena}";
+			return $"save '{g.savePath}': difficulty {d.gameDifficulty}, mode {d.gameType}, units [{units}], items {d.allItems?.Count(i => i != null && !string.IsNullOrEmpty(i.sid)) ?? 0}{test}";
 		}
 	}
 }

@@ -135,7 +135,7 @@ namespace Player
 		// ---------------- Disclaimer: boot objects and the disclaimer panel ----------------
 		static void BuildDisclaimer()
 		{
-			Node("GLOBAL", null).AddComponent<GLOBAL>();
+			Node("GLOBAL", null, typeof(GLOBAL), typeof(CACheatCode));
 			Node("AssetBundleLoader", null).AddComponent<AssetBundleLoader>();
 			var music = Node("MusicPlayer", null);
 			var source = music.AddComponent<AudioSource>();

@@ -1,9 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using EventEditor;
 using Garvador;
+using Garvador.AnimTester;
+using Garvador.BattleTester;
 using Garvador.Map;
 using UnityEngine;
 using UnityEngine.Events;
@@ -12,31 +13,28 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using static Garvador.SaveData;
-using static Player.Scenes;
 using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
 	/// <summary>
-	/// The developer tools: the cheat code and the F-keys it opens, the event, map, difficulty and squad
-	/// editors and their saves, and the autosave browser. The editors write into StreamingAssets, so the tests
-	/// that save work on a throwaway copy of the data.
+	/// The developer tools in the Player's scenes: the cheat code and the F-keys it opens, the event, map, difficulty and
+	/// squad editors and their saves, the battle and animation testers and the autosave browser. The editors write into
+	/// StreamingAssets, so every test works on a throwaway copy of the data.
 	/// </summary>
 	public class ToolsTests : EngineTest
 	{
 		static readonly KeyCode[] cheatKeys = { KeyCode.F1, KeyCode.F2, KeyCode.F3, KeyCode.F4, KeyCode.F5, KeyCode.F7, KeyCode.F12 };
 		static readonly KeyCode[] code = { KeyCode.UpArrow, KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.LeftArrow,
 			KeyCode.RightArrow, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.B, KeyCode.A };
-		string data;
-		GLOBAL cheats;
+		readonly string data = Path.Combine(Path.GetTempPath(), "game-tools-" + Environment.ProcessId);
 
-		/// <summary>Points the game at a copy of the data, so no editor writes the repository's.</summary>
-		void CopyData()
+		/// <summary>Points the game at a copy of the data, so no editor writes the repository's, and registers the Player's scenes.</summary>
+		public ToolsTests()
 		{
-			data = Path.Combine(Path.GetTempPath(), "game-tools-" + Environment.ProcessId);
 			if (Directory.Exists(data)) Directory.Delete(data, true);
 			var from = Path.Combine(RepoRoot, "StreamingAssets");
-			foreach (var file in Directory.GetFiles(from, "*.json", SearchOption.AllDirectories))
+			foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
 			{
 				var to = Path.Combine(data, Path.GetRelativePath(from, file));
 				Directory.CreateDirectory(Path.GetDirectoryName(to));
@@ -46,6 +44,7 @@ namespace Game.Tests
 			Application.temporaryCachePath = data;
 			Configs.ReloadConfigs();
 			new Garvador.System.Res();
+			Player.Scenes.Register();
 		}
 
 		public override void Dispose()
@@ -65,68 +64,71 @@ namespace Game.Tests
 				Application.streamingAssetsPath = Path.Combine(RepoRoot, "StreamingAssets");
 				Application.temporaryCachePath = null;
 				Configs.ReloadConfigs();
-				if (data != null) Directory.Delete(data, true);
+				Directory.Delete(data, true);
 			}
 		}
 
-		// ---------------- scene and prefab builders ----------------
-		/// <summary>A prefab asset: built outside any scene, instantiated by the code.</summary>
-		static T Prefab<T>(string path, Func<GameObject> build) where T : Component
+		GLOBAL cheats;
+
+		/// <summary>The boot scene (GLOBAL with the cheat code's listener), then the code typed.</summary>
+		void BootWithCheats()
 		{
-			Resources.RegisterPrefab(path, build);
-			return Resources.Load<T>(path);
+			SceneManager.LoadScene(Player.Scenes.First);
+			EngineLoop.Frames(2);
+			foreach (var key in code) Tap(key);
+			cheats = GLOBAL.Instance;
 		}
 
-		/// <summary>Gives every unset UI field of a scene component a child object named after the field, as the scene file does.</summary>
-		static void Fill(Component owner)
+		/// <summary>The boot scene, then a tool's scene as its F-key loads it; gives the tool's component.</summary>
+		static T Open<T>(string scene) where T : Component
 		{
-			foreach (var f in owner.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-			{
-				if (f.GetValue(owner) is Object o && o != null) continue;
-				var t = f.FieldType;
-				if (t == typeof(GameObject)) f.SetValue(owner, Node(f.Name, owner.transform));
-				else if (t == typeof(Transform)) f.SetValue(owner, Node(f.Name, owner.transform).transform);
-				else if (t.Namespace == "UnityEngine.UI" && typeof(Component).IsAssignableFrom(t))
-				{
-					var c = Node(f.Name, owner.transform).AddComponent(t);
-					if (c is Button) Add<Text>("Text", c.transform);
-					f.SetValue(owner, c);
-				}
-			}
+			SceneManager.LoadScene(Player.Scenes.First);
+			EngineLoop.Frames(2);
+			SceneManager.LoadScene(scene);
+			EngineLoop.Frames(2);
+			return Object.FindObjectOfType<T>();
 		}
 
 		static Button ButtonNamed(Transform list, string label) => list.GetComponentsInChildren<Button>().First(b => b.GetComponentInChildren<Text>().text == label);
+		static Button Named(string name) => GameObject.Find(name).GetComponent<Button>();
+		static void Click(Toggle toggle) => toggle.OnPointerClick(new PointerEventData(EventSystem.current));
 		static void Pick(Dropdown dropdown, string option) => dropdown.value = dropdown.options.FindIndex(o => o.text == option);
 
-		// ---------------- cheat code and F-keys ----------------
-		/// <summary>The boot scene as the Player builds it (GLOBAL among its objects), and the cheat code's listener beside it.</summary>
-		static void Boot()
+		// ---------------- cheat code, F-keys and the autosave browser ----------------
+		[Fact]
+		public void TheCodeTurnsCheatsOnAndF10ListsTheProfilesAutosavesNewestFirstAndLoadsThePickedOne()
 		{
-			Player.Scenes.Register();
 			SceneManager.LoadScene(Player.Scenes.First);
 			EngineLoop.Frames(2);
-			Node("CheatCode").AddComponent<CACheatCode>();
-			EngineLoop.Frame();
-		}
-
-		[Fact]
-		public void TheCheatCodeTurnsCheatsOnAndFKeysThenRequestTheAutosaveBrowserAndTheMapEditor()
-		{
-			Boot();
-			foreach (var key in code) Tap(key);
+			var profiles = ProfilesData.Instance();
+			var folder = profiles.SaveProfile("Anna");
+			profiles.Load();
+			profiles.SetActiveProfile("Anna");
+			GLOBAL.Instance.NewPlayer(folder, GameDifficulty.Normal, GameType.NONE);
+			var autosaves = Path.Combine(folder, "Autosave");
+			Directory.SetLastWriteTime(Directory.GetDirectories(autosaves).Single(), DateTime.Now.AddMinutes(-1));
+			GameData.Instance().data.talantsPoint = 9;
+			GameData.Instance().Save("TalantOpen");
+			BootWithCheats();
 			Assert.True(CACheatCode.cheatActived);
-			cheats = GLOBAL.Instance;
 
 			Tap(KeyCode.F10);
-			Assert.Equal("autoSaveTester", SceneManager.requested.Last());
-			Tap(KeyCode.F4);
-			Assert.Equal("mapEditor", SceneManager.requested.Last());
+			var buttons = Object.FindObjectOfType<CAAutoSaveMenu>().content.GetComponentsInChildren<CAAutoSaveBtn>();
+			Assert.Equal(new[] { "TalantOpen", "NewSave" }, buttons.Select(b => b.text.text.Split('-').Last()));
+			Click(buttons[1].GetComponent<Button>());
+			EngineLoop.Frame();
+			Assert.Equal((3, "main"), (GameData.Instance().data.talantsPoint, SceneManager.requested.Last()));
+
+			GameData.Instance().Save("EndBattle");
+			Assert.Equal(2, Directory.GetDirectories(autosaves).Length);
+			Assert.False(Directory.Exists(Path.Combine(buttons[1].file, "Autosave")));
 		}
 
 		[Fact]
 		public void AWrongKeyStartsTheCodeOverAndFKeysStayDeadWithoutIt()
 		{
-			Boot();
+			SceneManager.LoadScene(Player.Scenes.First);
+			EngineLoop.Frames(2);
 			foreach (var key in code.Take(9).Append(KeyCode.UpArrow).Append(KeyCode.A)) Tap(key);
 			Tap(KeyCode.F4);
 			Tap(KeyCode.F10);
@@ -134,33 +136,26 @@ namespace Game.Tests
 			Assert.Equal(new[] { Player.Scenes.First }, SceneManager.requested);
 		}
 
+		[Theory]
+		[InlineData(KeyCode.F2, "animTester", typeof(CAUiAnimTester))]
+		[InlineData(KeyCode.F3, "squadEditor", typeof(SquadEditor))]
+		[InlineData(KeyCode.F4, "mapEditor", typeof(CAMapEditor))]
+		[InlineData(KeyCode.F5, "battleTester", typeof(CAUIBattleTester))]
+		[InlineData(KeyCode.F7, "difficultyEditor", typeof(DifficultyEditor))]
+		[InlineData(KeyCode.F12, "eventsEditor", typeof(MapEventEditor))]
+		public void AfterTheCodeEachFKeyOpensItsTool(KeyCode key, string scene, Type tool)
+		{
+			BootWithCheats();
+			Tap(key);
+			Assert.Equal(scene, SceneManager.requested.Last());
+			Assert.NotNull(Object.FindObjectOfType(tool));
+		}
+
 		// ---------------- event editor: the action grammar ----------------
-		static Transform Labelled<T>(string name) where T : Component => Prefab<Transform>("tools/" + name, () =>
-		{
-			var go = Node(name);
-			Add<Text>("Label", go.transform);
-			Add<T>("Value", go.transform);
-			return go;
-		});
-
-		/// <summary>An action or option row prefab: its type dropdown first, the button on the row itself.</summary>
-		static W Row<W>(string path) where W : EventActionEditorWindow => Prefab<W>(path, () =>
-		{
-			var go = Node(path);
-			go.AddComponent<Image>();
-			var row = go.AddComponent<W>();
-			row.button = go.AddComponent<Button>();
-			row.actionSid = Add<Dropdown>("Type", go.transform);
-			row.inputFieldPrefab = Labelled<InputField>("field");
-			row.dropdownPrefab = Labelled<Dropdown>("dropdown");
-			if (row is EventOptionEditorWindow option) option.conditionPrefab = Labelled<Dropdown>("condition");
-			return go;
-		});
-
 		static EventActionEditorWindow ShowAction(Type type, string value)
 		{
 			Configs.Instance().LoadDifDependedConfigs(GameDifficulty.Normal);
-			var row = Object.Instantiate(Row<EventActionEditorWindow>("tools/action"), Node("Actions").transform);
+			var row = Object.Instantiate(Resources.Load<EventActionEditorWindow>("dev/eventEditor/action"), Player.Scenes.Node("Actions").transform);
 			row.Init((IEventAction)Activator.CreateInstance(type), "", value, (i, s) => { }, (i, t) => { });
 			return row;
 		}
@@ -220,34 +215,10 @@ namespace Game.Tests
 		}
 
 		// ---------------- event editor: the scene and its save ----------------
-		static MapEventEditor EventEditorScene()
-		{
-			Node("EventSystem").AddComponent<EventSystem>();
-			var root = Node("EventsEditor", null, false);
-			var editor = root.AddComponent<MapEventEditor>();
-			editor.actionPrefab = Row<EventActionEditorWindow>("tools/action");
-			editor.optionPrefab = Row<EventOptionEditorWindow>("tools/option");
-			editor.actionsDropdown = editor.actionPrefab.actionSid;
-			editor.optionsDropdown = editor.optionPrefab.actionSid;
-			editor.conditionsDropdown = editor.optionPrefab.conditionPrefab.GetComponentInChildren<Dropdown>(true);
-			editor.button = Prefab<Button>("tools/eventButton", () =>
-			{
-				var button = Node("eventButton").AddComponent<Button>();
-				Add<Text>("Text", button.transform);
-				return button.gameObject;
-			});
-			Fill(editor);
-			editor.statusDropdown.AddOptions(Enum.GetNames(typeof(MapEventConfig.MapEventStatus)).ToList());
-			root.SetActive(true);
-			EngineLoop.Frame();
-			return editor;
-		}
-
 		[Fact]
 		public void TheEventEditorSavesAnEventsActionsAndOptionsAndReadsThemBack()
 		{
-			CopyData();
-			var editor = EventEditorScene();
+			var editor = Open<MapEventEditor>("eventsEditor");
 			Click(ButtonNamed(editor.eventList, "ev_shrine"));
 			Click(editor.newAction);
 			editor.actionsList.GetChild(0).GetComponentInChildren<InputField>().TypeText("3");
@@ -270,9 +241,7 @@ namespace Game.Tests
 		[Fact]
 		public void AnInvalidActionStopsTheSaveAndLeavingUnsavedEditsAsksFirst()
 		{
-			CopyData();
-			var editor = EventEditorScene();
-			editor.assertionWindow.SetActive(false);
+			var editor = Open<MapEventEditor>("eventsEditor");
 			string file = Path.Combine(data, "DB", "mapEvents.json"), events = File.ReadAllText(file);
 			Click(ButtonNamed(editor.eventList, "ev_shrine"));
 			Click(editor.newAction);
@@ -287,77 +256,44 @@ namespace Game.Tests
 		}
 
 		// ---------------- map editor ----------------
-		static (CAMapEditor, CAUiMapEditorSelectFile) MapEditorScene()
-		{
-			foreach (var skin in new[] { "Prison", "Cave" })
-				Resources.RegisterPrefab("map2d/elements/" + skin + "/room", () =>
-				{
-					var room = Node("room");
-					room.AddComponent<SpriteRenderer>().sprite = new Sprite();
-					room.AddComponent<CAMapElement>().glow = Add<SpriteRenderer>("glow", room.transform);
-					return room;
-				});
-			Resources.RegisterPrefab("map2d/editorElement", () => new GameObject("editorElement", typeof(RectTransform), typeof(Image), typeof(LayoutElement), typeof(CAEditorElement)));
-			Resources.RegisterPrefab("dev/mapEditor/btnFile", () =>
-			{
-				var file = Node("btnFile").AddComponent<CAUiMapEditorSelectFileButton>();
-				file.text = Add<Text>("Text", file.transform);
-				return file.gameObject;
-			});
-			Node("EventSystem").AddComponent<EventSystem>();
-			var root = Node("MapEditor", null, false);
-			var editor = root.AddComponent<CAMapEditor>();
-			editor.mainCamera = Node("Camera").AddComponent<Camera>();
-			editor.nodeViewer = Add<CANodeViewer>("Grid", root.transform);
-			editor.nodeViewer.meshFilter = editor.nodeViewer.gameObject.AddComponent<MeshFilter>();
-			editor.editorFon = Add<CAEditorFon>("Fon", root.transform);
-			editor.editorFon.meshFilter = editor.editorFon.gameObject.AddComponent<MeshFilter>();
-			Fill(editor);
-			var select = Add<CAUiMapEditorSelectFile>("SelectFile", root.transform);
-			Fill(select);
-			Add<Button>("Ok", select.transform).onClick.AddListener(select.OnOk);
-			root.SetActive(true);
-			EngineLoop.Frame();
-			return (editor, select);
-		}
-
-		/// <summary>A click on a file button of the dialog (the newest one: the list is rebuilt at each opening).</summary>
-		static void PickFile(CAUiMapEditorSelectFile select, string file) =>
-			select.goButtonsContent.GetComponentsInChildren<CAUiMapEditorSelectFileButton>().Last(b => b.text.text == file).OnBtn();
+		static (string sid, int x, int y, string trigger)[] Rooms(string map) =>
+			JsonUtility.FromJson<MapData>(File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "DB", "maps", map))).elements.Select(e => (e.sid, e.x, e.y, e.trigger)).ToArray();
 
 		[Fact]
-		public void TheMapEditorLoadsAMapAddsARoomAndSavesItUnderANewName()
+		public void TheMapEditorPlacesMovesAndRemovesRoomsWhereTheMapCameraClicksAndSavesUnderANewName()
 		{
-			CopyData();
-			var (editor, select) = MapEditorScene();
-			editor.Load();
-			PickFile(select, "map01.json");
-			Input.mousePosition = editor.mainCamera.WorldToScreenPoint(new Vector3(3, 0));
-			Tap(KeyCode.Mouse0);
-			editor.Save();
+			var editor = Open<CAMapEditor>("mapEditor");
+			var select = CAUiMapEditorSelectFile.me;
+			Click(Named("Load"));
+			Click(ButtonNamed(select.goButtonsContent.transform, "map01.json"));
+			Player.Program.Run("click Grid 3 0");	// a new room at (66, 5)
+			Player.Program.Run("key Mouse2");
+			Player.Program.Run("click room(Clone)#2");	// picks up (61, 5)
+			Player.Program.Run("click Grid 5 2");	// and drops it at (68, 7)
+			Player.Program.Run("key Space");
+			Player.Program.Run("click room(Clone)#3");	// removes (63, 5)
+			Click(Named("Save"));
 			select.ifFileName.TypeText("copy");
-			Click(select.transform.Find("Ok").GetComponent<Button>());
+			Click(Named("Ok"));
 
-			var original = JsonUtility.FromJson<MapData>(File.ReadAllText(Path.Combine(data, "DB", "maps", "map01.json")));
-			var copy = JsonUtility.FromJson<MapData>(File.ReadAllText(Path.Combine(data, "DB", "maps", "copy.json")));
-			Assert.Equal(original.elements.Select(e => (e.id, e.sid, e.x, e.y, e.trigger)).Append((6, "room", 66, 5, "")),
-				copy.elements.Select(e => (e.id, e.sid, e.x, e.y, e.trigger)));
-			Assert.Equal((original.sizeX, original.sizeY, original.roomsType), (copy.sizeX, copy.sizeY, copy.roomsType));
+			var rooms = Rooms("map01.json");
+			Assert.Equal(new[] { rooms[0], rooms[2], rooms[4], rooms[5], ("room", 66, 5, ""), ("room", 68, 7, "") }, Rooms("copy.json"));
+			Assert.Equal("copy", editor.mapNameText.text);
 		}
 
 		[Fact]
 		public void CtrlSAsksForANameForAnUnnamedMapAndSavesANamedOneInPlace()
 		{
-			CopyData();
-			var (editor, select) = MapEditorScene();
+			var editor = Open<CAMapEditor>("mapEditor");
+			var select = CAUiMapEditorSelectFile.me;
 			string file = Path.Combine(data, "DB", "maps", "map01.json"), map = File.ReadAllText(file);
 			Input.PressKey(KeyCode.LeftControl);
 			Tap(KeyCode.S);
 			Assert.True(select.gameObject.activeSelf);
-			select.Close();
+			Click(Named("Close"));
 
 			editor.Load();
-			PickFile(select, "map01.json");
+			Click(ButtonNamed(select.goButtonsContent.transform, "map01.json"));
 			Assert.Equal(map, File.ReadAllText(file));
 			Tap(KeyCode.S);
 			Assert.False(select.gameObject.activeSelf);
@@ -365,26 +301,6 @@ namespace Game.Tests
 		}
 
 		// ---------------- difficulty editor ----------------
-		static DifficultyEditor DifficultyEditorScene()
-		{
-			Player.Scenes.Register();
-			new Garvador.System.Res();
-			var root = Node("DifficultyEditor", null, false);
-			for (int i = 0; i < 4; i++) Node("Panel" + i, root.transform);
-			Node("Floors", root.transform.GetChild(2));
-			Node("Rarities", root.transform.GetChild(2));
-			var editor = root.AddComponent<DifficultyEditor>();
-			Fill(editor);
-			editor.sliders = root.GetComponentsInChildren<Slider>(true);
-			editor.texts = editor.sliders.Select(slider => Add<Text>("Value", slider.transform)).ToArray();
-			foreach (var slider in editor.sliders) slider.maxValue = 100;
-			editor.diff.onValueChanged.AddListener(on => { if (on) editor.SetDifficulty((int)GameDifficulty.Normal); });
-			editor.floors.onValueChanged.AddListener(on => { if (on) editor.SetFloorNumber(0); });
-			root.SetActive(true);
-			EngineLoop.Frame();
-			return editor;
-		}
-
 		static DropConfig SavedDrop(GameDifficulty difficulty)
 		{
 			Configs.Instance().LoadDifDependedConfigs(difficulty, true);
@@ -392,26 +308,26 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheDifficultyEditorSavesTheMovedSlidersToThatDifficultysDropTable()
+		public void TheDifficultyEditorSavesTheMovedSlidersToThatDifficultysDropTableAndEscapeAsksForTheMenu()
 		{
-			CopyData();
-			var editor = DifficultyEditorScene();
+			var editor = Open<DifficultyEditor>("difficultyEditor");
 			Assert.Equal(10, editor.dropChance.value);
 			editor.dropChance.value = 20;
 			editor.dropChanceVampire.value = 40;
 			editor.hpRessurection.value = 75;
-			editor.SaveConfig();
+			Click(Named("Save"));
 
 			var drop = SavedDrop(GameDifficulty.Normal);
 			Assert.Equal((20, 40, 0.75f), (drop.chanceByLevel[0].chanceDrop, drop.vampireChance, drop.hpRessurection));
 			Assert.Equal(0, SavedDrop(GameDifficulty.Easy).vampireChance);
+			Tap(KeyCode.Escape);
+			Assert.Equal("EscMenu", SceneManager.requested.Last());
 		}
 
 		[Fact]
 		public void RarityChancesKeepTheirTotalThroughCommonAndARiseCommonCannotPayIsRefused()
 		{
-			CopyData();
-			var editor = DifficultyEditorScene();
+			var editor = Open<DifficultyEditor>("difficultyEditor");
 			editor.rare.value = 11;
 			editor.legendary.value = 90;
 			Assert.Equal((2f, 70f), (editor.legendary.value, editor.common.value));
@@ -422,10 +338,9 @@ namespace Game.Tests
 		[Fact]
 		public void SwitchingDifficultyWithUnsavedEditsAsksAndYesSavesTheFirstOne()
 		{
-			CopyData();
-			var editor = DifficultyEditorScene();
+			var editor = Open<DifficultyEditor>("difficultyEditor");
 			editor.dropChanceVampire.value = 40;
-			editor.SetDifficulty((int)GameDifficulty.Hard);
+			Click(GameObject.Find("Hard").GetComponent<Toggle>());
 			Assert.Equal(40, editor.dropChanceVampire.value);
 			Click(editor.transform.Find("modalDialog(Clone)/Yes").GetComponent<Button>());
 
@@ -434,53 +349,40 @@ namespace Game.Tests
 		}
 
 		// ---------------- squad editor ----------------
-		static SquadEditor SquadEditorScene()
-		{
-			var root = Node("SquadEditor", null, false);
-			var editor = root.AddComponent<SquadEditor>();
-			editor.squadList = Node("Squads", root.transform).transform;
-			editor.buttonPrefab = Add<Button>("Squad", editor.squadList);
-			Add<Text>("Text", editor.buttonPrefab.transform);
-			editor.placePrefab = Prefab<Transform>("tools/place", () => Node("place"));
-			editor.lablePrefab = Prefab<Text>("tools/label", () => new GameObject("label", typeof(RectTransform), typeof(Text)));
-			editor.dropdowns = Enumerable.Range(0, 4).Select(i => Add<Dropdown>("Unit" + i, root.transform)).ToArray();
-			Fill(editor);
-			editor.assetionWindow.SetActive(false);
-			root.SetActive(true);
-			EngineLoop.Frame();
-			return editor;
-		}
-
 		static void PickUnit(Dropdown dropdown, string sid) => dropdown.value = dropdown.options.FindIndex(o => o.text.Split(' ')[0] == sid);
 		static string SquadFile => Path.Combine(Application.streamingAssetsPath, "DB", "difficulties", "Tutorial", "mapBattles.json");
 
 		[Fact]
-		public void TheSquadEditorSavesANewSquadToTheDifficultysBattlesAndListsIt()
+		public void TheSquadEditorSavesANewSquadToTheDifficultysBattlesListsItAndStartsABattleWithIt()
 		{
-			CopyData();
-			var editor = SquadEditorScene();
+			var editor = Open<SquadEditor>("squadEditor");
 			editor.squadSid.TypeText("l1_test");
 			editor.squadLevel.TypeText("1");
 			editor.difficulty.TypeText("2");
 			PickUnit(editor.dropdowns[0], "miner");
 			PickUnit(editor.dropdowns[2], "foreman");
-			editor.isNormalType.isOn = editor.isNormalIcon.isOn = false;
-			editor.isEliteType.isOn = editor.isEliteIcon.isOn = true;
+			Click(editor.isNormalType);
+			Click(editor.isEliteType);
+			Click(editor.isNormalIcon);
+			Click(editor.isEliteIcon);
 			Click(editor.saveButton);
-			Assert.NotNull(ButtonNamed(editor.squadList, "l1_test"));
+			Click(ButtonNamed(editor.squadList, "l1_test"));
 
 			Configs.Instance().LoadDifDependedConfigs(GameDifficulty.Tutorial, true);
 			var squad = Configs.Battle("l1_test");
 			Assert.Equal(new[] { "miner", "foreman" }, squad.enemies);
 			Assert.Equal((BattleConfig.BattleType.Elite, BattleConfig.BattleType.Elite, 1, 2), (squad.type, squad.icon, squad.level, squad.difficulty));
 			Assert.Equal(4, Configs.ListBattles().Count);
+			Click(editor.toBattleButton);
+			EngineLoop.Frame();
+			Assert.Equal(("battle", false), (SceneManager.requested.Last(), GameData.Instance().data.fromGLOBAL));
+			Assert.Equal(squad.enemies, GameData.Instance().data.partyUnitsEnemy);
 		}
 
 		[Fact]
 		public void ASquadWithoutUnitsIsNotSavedAndSwitchingWithUnsavedEditsAsksFirst()
 		{
-			CopyData();
-			var editor = SquadEditorScene();
+			var editor = Open<SquadEditor>("squadEditor");
 			var battles = File.ReadAllText(SquadFile);
 			Click(ButtonNamed(editor.squadList, "tutorial_battle_1"));
 			Assert.Equal(new[] { "miner", "conscript", "", "" }, editor.dropdowns.Select(d => d.options[d.value].text.Split(' ')[0]));
@@ -494,46 +396,40 @@ namespace Game.Tests
 			Assert.Equal(("tutorial_battle_3", "conscript", battles), (editor.squadSid.text, editor.dropdowns[0].options[editor.dropdowns[0].value].text.Split(' ')[0], File.ReadAllText(SquadFile)));
 		}
 
-		// ---------------- autosave browser ----------------
-		static CAAutoSaveMenu AutoSaveScene()
+		// ---------------- battle and animation testers ----------------
+		[Fact]
+		public void TheBattleTesterStartsABattleOfThePickedPartiesInThePickedArena()
 		{
-			var root = Node("AutoSaves", null, false);
-			var menu = root.AddComponent<CAAutoSaveMenu>();
-			menu.btnPrototype = Prefab<Transform>("tools/autosave", () =>
-			{
-				var button = Node("autosave").AddComponent<CAAutoSaveBtn>();
-				button.text = Add<Text>("Text", button.transform);
-				return button.gameObject;
-			}).gameObject;
-			Fill(menu);
-			root.SetActive(true);
+			GameData.Instance().data = new SaveData { partyUnitsPlayer = new[] { "zombie" }, partyUnitsEnemy = new[] { "miner", "noSuchUnit" } };
+			var tester = Open<CAUIBattleTester>("battleTester");
+			Assert.Equal(new[] { "zombie", "miner" }, tester.GetComponentsInChildren<CAUIUnitInParty>().Select(u => u.textName.text));
+			Transform Unit(string sid) => tester.goListUnits.GetComponentsInChildren<CAUIUnitInList>().First(u => u.textName.text == sid).transform;
+			Click(Unit("skeleton").Find("ToPlayer").GetComponent<Button>());
+			Click(Unit("skeleton").Find("ToPlayer").GetComponent<Button>());
+			Click(Unit("foreman").Find("ToEnemy").GetComponent<Button>());
+			Click(tester.goListPlayerUnits.transform.GetChild(1).Find("Delete").GetComponent<Button>());
+			Click(ButtonNamed(tester.goListArenas.transform, "Cave_default"));
+			tester.toggleCheatMoreCrit.isOn = true;
+			tester.textCheatDmgMultipler.TypeText("2");
+			Click(Named("Play"));
 			EngineLoop.Frame();
-			return menu;
+
+			var d = GameData.Instance().data;
+			Assert.Equal(("battle", false, "Cave_default", true, 2f), (SceneManager.requested.Last(), d.fromGLOBAL, d.arena, d.cheatMoreCrit, d.cheatDmgMultipler));
+			Assert.Equal(new[] { "zombie", "skeleton" }, d.partyUnitsPlayer);
+			Assert.Equal(new[] { "miner", "foreman" }, d.partyUnitsEnemy);
 		}
 
 		[Fact]
-		public void TheAutosaveBrowserListsTheProfilesSavesNewestFirstAndLoadsThePickedOne()
+		public void TheAnimTesterStartsABattleOfFourOfThePickedUnitOnEachSideInAnimationMode()
 		{
-			Node("GLOBAL").AddComponent<GLOBAL>();
-			var profiles = ProfilesData.Instance();
-			var folder = profiles.SaveProfile("Anna");
-			profiles.Load();
-			profiles.SetActiveProfile("Anna");
-			GLOBAL.Instance.NewPlayer(folder, GameDifficulty.Normal, GameType.NONE);
-			var autosaves = Path.Combine(folder, "Autosave");
-			Directory.SetLastWriteTime(Directory.GetDirectories(autosaves).Single(), DateTime.Now.AddMinutes(-1));
-			GameData.Instance().data.talantsPoint = 9;
-			GameData.Instance().Save("TalantOpen");
-
-			var buttons = AutoSaveScene().content.GetComponentsInChildren<CAAutoSaveBtn>();
-			Assert.Equal(new[] { "TalantOpen", "NewSave" }, buttons.Select(b => b.text.text.Split('-').Last()));
-			buttons[1].OnBtn();
+			var tester = Open<CAUiAnimTester>("animTester");
+			Click(ButtonNamed(tester.uTransformContent, "darkKnight"));
 			EngineLoop.Frame();
-			Assert.Equal((3, "main"), (GameData.Instance().data.talantsPoint, SceneManager.requested.Last()));
 
-			GameData.Instance().Save("EndBattle");
-			Assert.Equal(2, Directory.GetDirectories(autosaves).Length);
-			Assert.False(Directory.Exists(Path.Combine(buttons[1].file, "Autosave")));
+			var d = GameData.Instance().data;
+			Assert.Equal(("battle", true, true), (SceneManager.requested.Last(), GLOBAL.Instance.animationTestMode, d.cheatNoMiss));
+			Assert.Equal(Enumerable.Repeat("darkKnight", 8), d.partyUnitsPlayer.Concat(d.partyUnitsEnemy));
 		}
 	}
 }

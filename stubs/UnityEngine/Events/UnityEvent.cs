@@ -1,6 +1,7 @@
 // Stand-in for Unity's Events module (UnityEngine.Events), written from the game's calls: UnityEvent and its
-// one-argument form. No persistent (inspector) listeners exist here; runtime listeners live in a
-// [NonSerialized] list, so the copy that Instantiate makes of an event starts with none, as in Unity.
+// one-argument form. Runtime listeners live in a [NonSerialized] list, so the copy that Instantiate makes of an
+// event starts with none, as in Unity; persistent (inspector) listeners are a target object and a method name,
+// serialized, so a clone's button calls the clone of its target, as a prefab's links do.
 using System;
 using System.Collections.Generic;
 
@@ -10,6 +11,33 @@ namespace UnityEngine.Events
 	public abstract class UnityEventBase
 	{
 		[NonSerialized] private List<Delegate> m_Calls;
+		[SerializeField] private List<PersistentCall> m_PersistentCalls;
+
+		/// <summary>An inspector link: a method without arguments on an object.</summary>
+		[Serializable]
+		class PersistentCall
+		{
+			public Object target;
+			public string methodName;
+		}
+
+		/// <summary>Links a method of an engine object as a scene or prefab file does (not a Unity member: the Player's
+		/// builders call it where the inspector would link).</summary>
+		protected void AddPersistentCall(Delegate call)
+		{
+			if (m_PersistentCalls == null)
+				m_PersistentCalls = new List<PersistentCall>();
+			m_PersistentCalls.Add(new PersistentCall { target = (Object)call.Target, methodName = call.Method.Name });
+		}
+
+		// As in Unity, persistent calls run first; one whose target is gone is skipped.
+		protected void InvokePersistent()
+		{
+			if (m_PersistentCalls == null) return;
+			foreach (var call in m_PersistentCalls.ToArray())
+				if (call.target != null)
+					((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), call.target, call.methodName))();
+		}
 
 		protected void AddCall(Delegate call)
 		{
@@ -44,8 +72,12 @@ namespace UnityEngine.Events
 
 		public void RemoveListener(UnityAction call) { RemoveCall(call); }
 
+		/// <summary>An inspector link to a method of an engine object (see AddPersistentCall).</summary>
+		public void AddPersistentListener(UnityAction call) { AddPersistentCall(call); }
+
 		public void Invoke()
 		{
+			InvokePersistent();
 			foreach (Delegate call in PrepareInvoke())
 				((UnityAction)call)();
 		}
