@@ -28,6 +28,7 @@ namespace Game.Tests
 		static readonly KeyCode[] code = { KeyCode.UpArrow, KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.LeftArrow,
 			KeyCode.RightArrow, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.B, KeyCode.A };
 		readonly string data = Path.Combine(Path.GetTempPath(), "game-tools-" + Environment.ProcessId);
+		GLOBAL cheats;
 
 		/// <summary>Points the game at a copy of the data, so no editor writes the repository's, and registers the Player's scenes.</summary>
 		public ToolsTests()
@@ -67,8 +68,6 @@ namespace Game.Tests
 				Directory.Delete(data, true);
 			}
 		}
-
-		GLOBAL cheats;
 
 		/// <summary>The boot scene (GLOBAL with the cheat code's listener), then the code typed.</summary>
 		void BootWithCheats()
