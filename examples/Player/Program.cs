@@ -140,6 +140,9 @@ namespace Player
 			var button = cmd == "rclick" ? PointerEventData.InputButton.Right : PointerEventData.InputButton.Left;
 			if (Handler<IPointerDownHandler>(go) == null && Handler<IPointerUpHandler>(go) == null && Handler<IPointerClickHandler>(go) == null)
 				return ClickInWorld(go, button, text);
+			// The canvas's raycaster finds the object only while it is on (the battle HUD turns its own off between turns).
+			var raycaster = Above(go).Select(g => g.GetComponent<GraphicRaycaster>()).FirstOrDefault(r => r != null);
+			if (raycaster != null && !raycaster.isActiveAndEnabled) { Console.WriteLine($"'{go.name}' can't be clicked now"); return false; }
 			// As the engine's input module does: down, up and click, each to the nearest handler above the object.
 			var e = Pointer(go, button);
 			e.clickCount = 1;
