@@ -78,6 +78,7 @@ namespace Player
 					foreach (var k in keys) Input.ReleaseKey(k);
 					break;
 				case "click": case "rclick": case "type": case "set": case "drag":
+					if (cmd == "click" || cmd == "rclick") arg = line.Substring(parts[0].Length).Trim();	// names may hold spaces
 					var go = Find(arg);
 					if (go == null) { Console.WriteLine($"no object '{arg}'"); return; }
 					if (cmd == "drag")
@@ -226,6 +227,9 @@ namespace Player
 			if (go.GetComponent<Scrollbar>() is Scrollbar s) bits.Add($"[value {s.value:0.##}]");
 			if (go.GetComponent<Slider>() is Slider sl) bits.Add($"[value {sl.value:0.##}]");
 			if (go.GetComponent<Text>() is Text text && go.GetComponentInParent<InputField>() == null) bits.Add($"\"{text.text}\"");
+			if (go.GetComponent<TextMesh>() is TextMesh mesh && mesh.text.Length > 0) bits.Add($"\"{mesh.text}\"");
+			if (go.GetComponent<Image>() is Image image && image.enabled && image.sprite != null && image.sprite.name.Length > 0) bits.Add($"<{image.sprite.name}>");
+			if (go.GetComponent<SpriteRenderer>() is SpriteRenderer sprite && sprite.enabled && sprite.sprite != null && sprite.sprite.name.Length > 0) bits.Add($"<{sprite.sprite.name}>");
 			return string.Join(" ", bits);
 		}
 

@@ -358,9 +358,11 @@ namespace UnityEngine
 			SceneManager.RunPending();
 		}
 
+		/// <summary>As the player quits: OnApplicationQuit, then every object is destroyed (OnDisable, OnDestroy), as in Unity.</summary>
 		internal static void Quit()
 		{
 			foreach (var b in behaviours.ToArray()) if (b is MonoBehaviour && !b.isDestroyed) CallByName(b, "OnApplicationQuit");
+			foreach (var root in scenes.SelectMany(s => s.roots).Concat(keptScene?.roots ?? new List<GameObject>()).ToList()) DestroyNow(root);
 		}
 
 		// ---------------- scene loading (called by SceneManager) ----------------

@@ -164,6 +164,7 @@ namespace Game.Tests
 			Menu.StartChooseNewPlayerName(3);
 			Menu.CreateSaveAndLoad("", GameDifficulty.Normal, GameType.NONE);
 			Assert.True(Directory.Exists(Path.Combine(profile, "Player 3")));
+			EngineLoop.Frames(2);	// the room starts before the menu is opened again
 
 			OpenMenu();
 			Menu.StartChooseNewPlayerName(4);

@@ -227,9 +227,9 @@ namespace Iratus.GameMenu
             // The button reads "Craft" when the recipe can be made and "Fill" otherwise, matching
             // what Create does.
             if (currentWindow.CanCreate(choosenItems))
-                createButton.GetComponentInChildren<Text>().text = LocKit.Get("Craft", false).text;
+                createButton.GetComponentInChildren<Text>(true).text = LocKit.Get("Craft", false).text;
             else
-                createButton.GetComponentInChildren<Text>().text = LocKit.Get("Fill", false).text;
+                createButton.GetComponentInChildren<Text>(true).text = LocKit.Get("Fill", false).text;
         }
 
         public List<Item> GetSave()
