@@ -130,12 +130,15 @@ namespace UnityEngine
 		public Object asset => m_Asset;
 	}
 
+	/// <summary>A bundle file here is the list of its assets' names, one a line (sounds, the only bundle the game has): a listed
+	/// name, with or without a file extension, loads as a blank clip; any other as nothing.</summary>
 	public class AssetBundle : Object
 	{
-		public static AssetBundle LoadFromFile(string path) => File.Exists(path) ? new AssetBundle { name = Path.GetFileName(path) } : null;
-		public T LoadAsset<T>(string name) where T : Object => null;
-		public string[] GetAllAssetNames() => new string[0];
-		public Object LoadAsset(string name) => null;
+		string[] names = new string[0];
+		public static AssetBundle LoadFromFile(string path) => File.Exists(path) ? new AssetBundle { name = Path.GetFileName(path), names = File.ReadAllLines(path).Where(l => l.Length > 0).ToArray() } : null;
+		public T LoadAsset<T>(string name) where T : Object => LoadAsset(name) as T;
+		public string[] GetAllAssetNames() => (string[])names.Clone();
+		public Object LoadAsset(string name) => names.Contains(name) || names.Contains(Path.ChangeExtension(name, null)) ? new AudioClip { name = Path.GetFileNameWithoutExtension(name) } : null;
 		public void Unload(bool unloadAllLoadedObjects) { }
 	}
 
