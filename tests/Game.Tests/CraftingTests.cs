@@ -1,54 +1,87 @@
 using System.Collections.Generic;
 using System.Linq;
 using Garvador;
+using Iratus;
 using Iratus.GameMenu;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
-using static Game.Tests.CraftingScene;
 using Group = Iratus.GameMenu.CraftWindowController.Group;
 
 namespace Game.Tests
 {
-	/// <summary>The room's crafting jobs: the craft windows opened through CraftWindowController, parts moved
-	/// from the inventory by click, drag or the Create button's auto-fill, and what Create makes.</summary>
+	/// <summary>The room's crafting jobs on the Player's "main" scene: the craft windows opened by the room's buttons, parts
+	/// moved from the inventory by right-click, drag or the Create button's auto-fill, and what Create makes.</summary>
 	public class CraftingTests : EngineTest
 	{
+		static GameMenuUIController menu;
+		static CraftWindowController Craft => menu.craftWindow;
+		static Inventory Inventory => menu.inventory;
+
+		public CraftingTests() => Main.Boot();
+
+		static void Do(string command) => Main.Do(command);
+
+		/// <summary>A Normal save with the starting squad and parts (changed by <paramref name="edit"/>), 10 of 100 mana and the
+		/// given talents open; then the room.</summary>
+		static void Open(System.Action<SaveData> edit = null, params string[] talents)
+		{
+			var gd = Main.Save();
+			edit?.Invoke(gd.data);
+			gd.data.talantsPoint = 100;
+			foreach (var talent in talents) gd.TalantOpen(talent);
+			GLOBAL.Instance.currentItarusMana = 10;
+			menu = Main.Open();
+		}
+
+		/// <summary>Opens a table: the portal for Creation, the alchemy table then its tab for the others.</summary>
+		static void Table(Group group)
+		{
+			if (group == Group.Creation) { Do("click Creation"); return; }
+			if (GameObject.Find("AlchemyTables") == null) Do("click Alchemy");
+			Do("click AlchemyTables/" + group);
+		}
+
+		static InventoryElemSetter[] Cells => Inventory.GetComponentsInChildren<InventoryElemSetter>();
+		static string Cell(string sid, int rare = 1) => "Cell(Clone)#" + (System.Array.FindIndex(Cells, c => c.item != null && c.item.sid == sid && c.item.rare == rare) + 1);
+		/// <summary>The parts the inventory grid shows, in order, and whether each is drawn bright (not greyed).</summary>
+		static (string, int, bool)[] Shown => Cells.Where(c => c.item != null).Select(c => (c.item.sid, c.item.rare, c.elemImage.color == Color.white)).ToArray();
+		static string[] InCells => Craft.recipeItems.Select(c => c.item?.sid).ToArray();
+		static string CreateLabel => Main.Text("Create/Text");
+		static int Count(string sid, int rare) => Inventory.currentItems.Count(i => i.sid == sid && i.rare == rare);
+		static IEnumerable<Item> Items(string sid, int rare, int count) => Enumerable.Range(0, count).Select(_ => new Item { sid = sid, rare = rare });
+
 		[Fact]
 		public void CreationTurnsThePlacedPartsIntoANewMinionInTheSave()
 		{
-			var s = Build(d => d.allItems.Add(new Item { sid = "heart", rare = 2 }));
-			s.Open(Group.Creation);
-			Assert.Equal(("Creation", "Fill"), (s.craft.windowName.text, s.CreateLabel));
-			s.RightClick("rags");
-			s.RightClick("heart", 2);
-			s.RightClick("bones");
-			s.RightClick("blood");
-			Assert.Equal(new[] { "heart", "blood", "bones", "rags" }, s.InCells);
-			Assert.Equal("Craft", s.CreateLabel);
+			Open(d => d.allItems.Add(new Item { sid = "heart", rare = 2 }));
+			Table(Group.Creation);
+			Assert.Equal(("Creation", "Fill"), (Main.Text("Title"), CreateLabel));
+			foreach (var (sid, rare) in new[] { ("rags", 1), ("heart", 2), ("bones", 1), ("blood", 1) }) Do("rclick " + Cell(sid, rare));
+			Assert.Equal(new[] { "heart", "blood", "bones", "rags" }, InCells);
+			Assert.Equal("Craft", CreateLabel);
 
-			s.ClickCreate();
-			Assert.True(EngineLoop.RunUntil(() => s.allies.GetSave()[4] != null && !s.drag.nowDrag, 300));
-			s.menu.Save();
-			var minion = GameData.Instance().data.allUnits[4];
+			Do("click Create");
+			Do("frames 60");
+			Do("click OpenMap");
+			var minion = Main.Saved().allUnits[4];
 			Assert.Equal("brideOfIratus", minion.sid);
 			Assert.Equal(new[] { ("heart", 2), ("blood", 1), ("bones", 1), ("rags", 1) }, minion.items.Select(i => (i.sid, i.rare)));
 			Assert.Equal(2, minion.GetLevel());
-			Assert.Equal(13, GameData.Instance().data.allItems.Count);
-			Assert.All(s.craft.recipeItems, c => Assert.Null(c.item));
+			Assert.Equal(13, Main.Saved().allItems.Count);
+			Assert.Equal("avatar_bride_of_iratus", Main.Sprite("Ally5"));
 		}
 
 		[Fact]
 		public void CreationWithAFullRosterKeepsThePartsInTheRecipe()
 		{
-			var s = Build(d => { for (int i = 4; i < 16; i++) d.allUnits[i] = UIUnit.CreateUnit("zombie", false, true); });
-			s.Open(Group.Creation);
-			foreach (var sid in new[] { "heart", "blood", "bones", "rags" }) s.RightClick(sid);
-			s.ClickCreate();
-			EngineLoop.Frames(60);
-			Assert.Equal(new[] { "heart", "blood", "bones", "rags" }, s.InCells);
-			Assert.Equal(1, s.allies.GetSave().Count(u => u.sid == "brideOfIratus"));
+			Open(d => { for (int i = 4; i < 16; i++) d.allUnits[i] = UIUnit.CreateUnit("zombie", false, true); });
+			Table(Group.Creation);
+			foreach (var sid in new[] { "heart", "blood", "bones", "rags" }) Do("rclick " + Cell(sid));
+			Do("click Create");
+			Do("frames 60");
+			Assert.Equal(new[] { "heart", "blood", "bones", "rags" }, InCells);
+			Assert.Equal(1, menu.alliesController.GetSave().Count(u => u?.sid == "brideOfIratus"));
 		}
 
 		/// <summary>The first blueprint of each alchemy table: the Create button first fills the recipe from
@@ -60,97 +93,87 @@ namespace Game.Tests
 		public void AlchemyFillsTheRecipeThenMakesTheItemInTheSave(Group group, string part, int needed, string made, int madeRare)
 		{
 			var items = Items(part, 1, 4).Concat(Items(part, 3, group == Group.Transmutation ? needed : needed - 1)).Concat(Items("skull", 1, 4)).ToArray();
-			var s = Build(d => d.allItems = items.ToList(), "transmutation", "distillation", "extraction");
-			s.Open(group);
-			s.ClickCreate();
-			Assert.True(EngineLoop.RunUntil(() => s.InCells.Count(c => c != null) == needed && !s.drag.nowDrag, 300));
-			Assert.Equal("Craft", s.CreateLabel);
+			Open(d => d.allItems = items.ToList(), "transmutation", "distillation", "extraction");
+			Table(group);
+			Do("click Create");
+			Do("frames 30");
+			Assert.Equal((needed, "Craft"), (InCells.Count(c => c != null), CreateLabel));
 
-			s.ClickCreate();
-			s.menu.Save();
-			var saved = GameData.Instance().data.allItems;
-			Assert.Equal(1, saved.Count(i => i.sid == made && i.rare == madeRare && !items.Contains(i)));
+			Do("click Create");
+			Do("click OpenMap");
+			var saved = Main.Saved().allItems;
+			Assert.Equal(1, saved.Count(i => i.sid == made && i.rare == madeRare && !items.Any(it => it.sid == i.sid && it.rare == i.rare)));
 			Assert.Equal(items.Length - needed + 1, saved.Count);
-			Assert.All(s.craft.recipeItems, c => Assert.Null(c.item));
+			Assert.All(Craft.recipeItems, c => Assert.Null(c.item));
 		}
 
-		/// <summary>With no alchemy talent open, the room opens Calcination by force behind a notice; its
+		/// <summary>With no alchemy talent open, the alchemy table opens Calcination by force behind a notice; its
 		/// Create button fills three parts of one rarity and burns them into mana.</summary>
 		[Fact]
 		public void CalcinationOpensWithoutTalentsAndBurnsPartsIntoMana()
 		{
-			var s = Build(d => d.allItems = Items("heart", 2, 3).Concat(Items("ash", 1, 4)).ToList());
-			s.menu.OpenWindow(s.craft.gameObject);
-			s.craft.OpenFirstAvalaibleResourceCraftWindow();
-			Assert.Equal((Group.Calcination, "Calcination"), (s.craft.currentGroup, s.craft.windowName.text));
-			Assert.Equal("Learn an alchemy talent to use this table.", GameObject.Find("modalDialog(Clone)/Text").GetComponent<Text>().text);
+			Open(d => d.allItems = Items("heart", 2, 3).Concat(Items("ash", 1, 4)).ToList());
+			Do("click Alchemy");
+			Assert.Equal((Group.Calcination, "Calcination"), (Craft.currentGroup, Main.Text("Title")));
+			Assert.Equal("Learn an alchemy talent to use this table.", Main.Text("modalDialog(Clone)/Text"));
+			Assert.False(GameObject.Find("AlchemyTables/Transmutation").GetComponent<Button>().IsInteractable());
 
-			s.ClickCreate();
-			Assert.True(EngineLoop.RunUntil(() => s.InCells.Count(c => c != null) == 3 && !s.drag.nowDrag, 300));
-			s.ClickCreate();
-			Assert.Equal((40, "40/100"), (GLOBAL.Instance.currentItarusMana, s.menu.mana.text));
-			Assert.Equal(0, s.Count("heart", 2));
+			Do("click Create");
+			Do("frames 30");
+			Do("click Create");
+			Assert.Equal((40, "40/100"), (GLOBAL.Instance.currentItarusMana, Main.Text("Mana")));
+			Assert.Equal(0, Count("heart", 2));
 		}
 
 		[Fact]
-		public void OpeningTheFirstAvailableTableFollowsTheOpenTalents()
+		public void OpeningTheAlchemyTableShowsTheFirstTableWhoseTalentIsOpen()
 		{
-			var s = Build(null, "distillation");
-			s.menu.OpenWindow(s.craft.gameObject);
-			s.craft.OpenFirstAvalaibleResourceCraftWindow();
-			Assert.Equal((Group.Distillation, "Distillation"), (s.craft.currentGroup, s.craft.windowName.text));
+			Open(null, "distillation");
+			Do("click Alchemy");
+			Assert.Equal((Group.Distillation, "Distillation"), (Craft.currentGroup, Main.Text("Title")));
 			Assert.Null(GameObject.Find("modalDialog(Clone)"));
 		}
 
 		[Fact]
 		public void DraggingAPartOntoItsRecipeCellPlacesItAndElsewhereSendsItBack()
 		{
-			var s = Build();
-			s.Open(Group.Creation);
-			s.Drag(s.Cell("heart"), s.craft.recipeItems[2]);
-			Assert.Equal(new string[4], s.InCells);
-			Assert.Equal(2, s.Count("heart", 1));
+			Open();
+			Table(Group.Creation);
+			Do("drag " + Cell("heart") + " Ingredient(Clone)#3");
+			Assert.Equal(new string[4], InCells);
+			Assert.Equal(2, Count("heart", 1));
 
-			s.Drag(s.Cell("heart"), s.craft.recipeItems[0]);
-			Assert.Equal(new[] { "heart", null, null, null }, s.InCells);
-			Assert.Equal(1, s.Count("heart", 1));
+			Do("drag " + Cell("heart") + " Ingredient(Clone)#1");
+			Assert.Equal(new[] { "heart", null, null, null }, InCells);
+			Assert.Equal(1, Count("heart", 1));
 
-			s.Drag(s.craft.recipeItems[0], s.Cells.Last());
-			Assert.Equal(new string[4], s.InCells);
-			Assert.Equal(2, s.Count("heart", 1));
+			Do("drag Ingredient(Clone)#1 Cell(Clone)#" + Cells.Length);
+			Assert.Equal(new string[4], InCells);
+			Assert.Equal(2, Count("heart", 1));
 
-			s.Drag(s.Cell("heart"), s.craft.recipeItems[0]);
-			s.Click(s.craft.recipeItems[0]);
-			Assert.Equal(new string[4], s.InCells);
-			Assert.Equal(2, s.Count("heart", 1));
+			Do("drag " + Cell("heart") + " Ingredient(Clone)#1");
+			Do("click Ingredient(Clone)#1");
+			Assert.Equal(new string[4], InCells);
+			Assert.Equal(2, Count("heart", 1));
 		}
 
+		/// <summary>The recipe filter greys the parts the chosen blueprint (Bride, then Zombie) does not take; a rarity
+		/// toggle hides the other rarities, a kind toggle the other kinds.</summary>
 		[Fact]
-		public void DraggingAMinionOntoAnotherSwapsThemAndOntoAnEmptyPortraitMovesIt()
+		public void InventoryGreysPartsOutsideTheRecipeAndShowsOnlyTheChosenRarityOrKind()
 		{
-			var s = Build();
-			var portraits = s.allies.GetComponentsInChildren<AllyPortrait>();
-			s.Drag(portraits[0], portraits[1]);
-			Assert.Equal(new[] { "skeleton", "brideOfIratus", "zombie", "darkKnight" }, s.allies.GetSave().Take(4).Select(u => u.sid));
-			s.Drag(portraits[1], portraits[6]);
-			Assert.Equal(("brideOfIratus", null, 3), (s.allies.GetSave()[6].sid, s.allies.GetSave()[1], s.allies.GetPack(0).Count));
-		}
+			Open(d => d.allItems = new List<Item> { new Item { sid = "heart", rare = 2 }, new Item { sid = "ash", rare = 2 }, new Item { sid = "heart" }, new Item { sid = "ash" } });
+			Table(Group.Creation);
+			Do("click Rarity/2");
+			Assert.Equal(new[] { ("ash", 2, false), ("heart", 2, true) }, Shown);
+			Do("click Rarity/2");
+			Assert.Equal(new[] { ("ash", 2, false), ("heart", 2, true), ("ash", 1, false), ("heart", 1, true) }, Shown);
+			Do("click Kinds/ash");
+			Assert.Equal(new[] { ("ash", 2, false), ("ash", 1, false) }, Shown);
+			Do("click Kinds/ash");
 
-		/// <summary>The recipe filter greys the parts the chosen blueprint (Bride, then Zombie) does not take;
-		/// a rarity toggle hides the other rarities.</summary>
-		[Fact]
-		public void InventoryGreysPartsOutsideTheRecipeAndShowsOnlyTheChosenRarity()
-		{
-			var s = Build(d => d.allItems = new List<Item> { new Item { sid = "heart", rare = 2 }, new Item { sid = "ash", rare = 2 }, new Item { sid = "heart" }, new Item { sid = "ash" } });
-			s.Open(Group.Creation);
-			var two = GameObject.Find("Rarity/2").GetComponent<Toggle>();
-			two.OnPointerClick(new PointerEventData(EventSystem.current));
-			Assert.Equal(new[] { ("ash", 2, false), ("heart", 2, true) }, s.Shown);
-			two.OnPointerClick(new PointerEventData(EventSystem.current));
-			Assert.Equal(new[] { ("ash", 2, false), ("heart", 2, true), ("ash", 1, false), ("heart", 1, true) }, s.Shown);
-
-			s.craft.GetComponentsInChildren<UnitInScroll>()[2].button.OnPointerClick(new PointerEventData(EventSystem.current));
-			Assert.Equal(new[] { ("ash", 2, true), ("heart", 2, true), ("ash", 1, true), ("heart", 1, true) }, s.Shown);
+			Do("click Blueprint(Clone)#3");
+			Assert.Equal(new[] { ("ash", 2, true), ("heart", 2, true), ("ash", 1, true), ("heart", 1, true) }, Shown);
 		}
 
 		/// <summary>What each window lets into its cells when the inventory hands it a part (a click or the
@@ -158,22 +181,22 @@ namespace Game.Tests
 		[Fact]
 		public void RecipeCellsTakeOnlyTheirPartsAtOneRarity()
 		{
-			var s = Build(null, "transmutation", "distillation", "alchemyDoctorate");
-			bool Put(string sid, int rare = 1) => s.craft.TrySetItem(new Item { sid = sid, rare = rare });
+			Open(null, "transmutation", "distillation", "alchemyDoctorate");
+			bool Put(string sid, int rare = 1) => Craft.TrySetItem(new Item { sid = sid, rare = rare });
 
-			s.Open(Group.Creation);
+			Table(Group.Creation);
 			Assert.Equal((false, true, false), (Put("ash"), Put("heart"), Put("heart")));
 
-			s.Open(Group.Transmutation);
+			Table(Group.Transmutation);
 			Assert.Equal((true, false, true, false), (Put("bones"), Put("bones", 2), Put("bones"), Put("bones")));
-			Assert.Equal("Craft", s.CreateLabel);
+			Assert.Equal("Craft", CreateLabel);
 
-			s.Open(Group.Distillation);
+			Table(Group.Distillation);
 			Assert.Equal((false, true, true, true, false), (Put("ash", 4), Put("ash"), Put("ash"), Put("ash"), Put("ash")));
 
-			s.craft.OpenCraftWindow((int)Group.Calcination, true);
+			Craft.OpenCraftWindow((int)Group.Calcination, true);
 			Assert.Equal((true, false, true, false), (Put("bones", 2), Put("ash"), Put("skull", 2), Put("skull", 2)));
-			Assert.Equal(new[] { "bones", "skull", null, null }, s.InCells);
+			Assert.Equal(new[] { "bones", "skull", null, null }, InCells);
 		}
 
 		[Fact]

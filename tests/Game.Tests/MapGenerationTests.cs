@@ -12,12 +12,12 @@ namespace Game.Tests
 		[Fact]
 		public void NewFloorIsSavedAndLoadsBackWithAPathFromStartToTheLevelBoss()
 		{
-			MapScene.Register();
+			Main.Boot();
 			var gameData = GameData.Instance();
 			gameData.savePath = profile + "/";
 			gameData.data = new SaveData();
 			gameData.data.gameDifficulty = SaveData.GameDifficulty.Normal;
-			var scene = Object.Instantiate(Resources.Load<GameObject>("tests/map")).GetComponent<CAMapGame>();
+			var scene = Object.Instantiate(Resources.Load<GameObject>("main/map")).GetComponent<CAMapGame>();
 
 			scene.Create(0, "save");
 

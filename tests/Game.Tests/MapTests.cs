@@ -19,29 +19,26 @@ namespace Game.Tests
 	{
 		static CAMapGame Map => CAMapGame.me;
 		static SaveData Save => GameData.Instance().data;
-		static CAMapElement Room(int id) => Object.FindObjectsOfType<CAMapElement>().Single(e => e.nodeData.id == id);
 		static string MapSave => GameData.Instance().savePath + "save_level0map.mapsave";
 		static MapData Saved => JsonUtility.FromJson<MapData>(File.ReadAllText(MapSave));
+
+		static void Do(string command) => Main.Do(command);
 
 		/// <summary>A new Normal game with the starting squad, started from the menu as the Player boots it; it loads "main".</summary>
 		static void NewGame()
 		{
-			Player.Scenes.Register();
-			MapScene.Register();
-			SceneManager.LoadScene(Player.Scenes.First);
-			EngineLoop.Frames(2);
+			Main.Boot();
 			ProfilesData.Instance().data.activeProfile = "Map";
 			SettingsData.Save(new SettingsData { generateParty = true });	// the settings' "start with a squad"
 			MainMenuController.StartGame(GameDifficulty.Normal, GameType.NONE);
 			EngineLoop.Frame();
 		}
 
-		/// <summary>The game menu's Start builds the floor (CreateMap), its map button opens it (OpenMap).</summary>
+		/// <summary>The room's Start builds the floor, its map button opens it.</summary>
 		static void Enter()
 		{
 			EngineLoop.Frame();
-			GameMenuUIController.me.OpenMap(false);
-			EngineLoop.Frame();
+			Do("click OpenMap");
 		}
 
 		/// <summary>A floor of rooms ("trigger:value") at the given places (1x1 rooms share a door with each side neighbour), the party in the first.</summary>
@@ -61,16 +58,13 @@ namespace Game.Tests
 		}
 
 		static CAUiMapEventButton[] Options => CAUiMapEvent.me.content.GetComponentsInChildren<CAUiMapEventButton>();
-		/// <summary>Clicks an option: its button calls OnBtn when it is interactable (the stand-in has no inspector
-		/// listeners, so the call the prefab links is made here).</summary>
-		static void Choose(int i) { if (Options[i].GetComponentInChildren<Button>().IsInteractable()) Options[i].OnBtn(); }
+		static void Choose(int i) => Do("click mapEventButton(Clone)#" + (i + 1));
 
-		/// <summary>Puts the mouse over the room, clicks, and waits until the party has stopped there.</summary>
-		static void ClickOn(CAMapElement room)
+		/// <summary>Clicks the room through the map camera and waits until the party has stopped there (and a battle's fade has ended).</summary>
+		static void ClickOn(int room)
 		{
-			Input.mousePosition = Map.mapCamera.uCamera.WorldToScreenPoint(room.GetActionPos());
-			Tap(KeyCode.Mouse0);
-			EngineLoop.Frames(40);
+			Do("click room(Clone)#" + (room + 1));
+			Do("frames 60");
 		}
 
 		[Fact]
@@ -83,7 +77,7 @@ namespace Game.Tests
 			var room = Map.activeElements.Single();
 			Assert.Equal("battle", room.nodeData.trigger);
 
-			ClickOn(room);
+			ClickOn(room.nodeData.id);
 
 			Assert.Equal("battle", SceneManager.requested.Last());
 			Assert.Equal((room.nodeData.triggerValue, room.nodeData.id, 0, GameData.BATTLE_RESULT_WAIT), (Save.currentEventSid, Save.idBattleRoom, Save.idPrevRoom, Save.battleResultToMap));
@@ -98,7 +92,7 @@ namespace Game.Tests
 		public void TheBattleResultIsAppliedToItsRoomWhenTheGameMenuBuildsTheFloorAgain(int result, bool enemiesLeft, string trigger, int partyX, int squad)
 		{
 			EnterFloor((4, 3, "start"), (5, 3, "battle:l1_battle1"), (6, 3, "event:ev_shrine"));
-			ClickOn(Room(1));
+			ClickOn(1);
 			var floor = Saved;
 			if (enemiesLeft) floor.elements[1].units = GLOBAL.Instance.EnemyUnitsForBattle;	// as the battle writes its survivors
 			File.WriteAllText(MapSave, JsonUtility.ToJson(floor));
@@ -116,14 +110,14 @@ namespace Game.Tests
 		{
 			EnterFloor((4, 3, "start"), (5, 3, "event:ev_shrine"));
 			GLOBAL.Instance.currentItarusMana = 50;
-			ClickOn(Room(1));
+			ClickOn(1);
 			Assert.Equal((LocKit.Get("ev_shrine").text, 2), (CAUiMapEvent.me.caption.text, Options.Length));
 
 			Choose(0);	// accept: the prayer's mana is given at once and shown on the end screen
 
 			Assert.Equal(70, GLOBAL.Instance.currentItarusMana);
 			Assert.Equal(string.Format(LocKit.Get("event_mana_add").text, 20), CAUiMapEvent.me.endScreenText.text);
-			CAUiMapEvent.me.OnCloseBtn();
+			Do("click CloseEvent");
 			Assert.False(CAUiMapEvent.me.gameObject.activeSelf || Map.bPause);
 			Assert.Equal("", Saved.elements[1].trigger);
 		}
@@ -181,11 +175,11 @@ namespace Game.Tests
 		public void ABossRoomAsksFirstAndItsOptionStartsTheBossBattle()
 		{
 			EnterFloor((4, 3, "start"), (5, 3, "battle:l1_boss"));
-			ClickOn(Room(1));
+			ClickOn(1);
 			Assert.Equal(LocKit.Get("level0map_boss_text").text, CAUiMapEvent.me.caption.text);
 
 			Choose(0);
-			EngineLoop.Frame();
+			Do("frames 30");
 
 			Assert.Equal("battle", SceneManager.requested.Last());
 			Assert.Equal(("l1_boss", 1, "Prison_default"), (Save.currentEventSid, Save.idBattleRoom, Save.arena));
@@ -196,7 +190,7 @@ namespace Game.Tests
 		{
 			EnterFloor((4, 3, "start"), (5, 3, "end"));
 
-			ClickOn(Room(1));
+			ClickOn(1);
 
 			Assert.Equal(1, Save.mapIndex);
 			Assert.Equal("Cave", JsonUtility.FromJson<MapData>(File.ReadAllText(GameData.Instance().savePath + "save_level1map.mapsave")).roomsType);
@@ -208,12 +202,12 @@ namespace Game.Tests
 		{
 			EnterFloor((4, 3, "start"), (5, 3, "fountain"));
 			GLOBAL.Instance.currentItarusMana = 10;
-			ClickOn(Room(1));
+			ClickOn(1);
 			var special = CASpecialEventController.me;
 			Assert.True(special.fountain.activeSelf && Map.bPause);
 
-			special.OnFountainButton(false);	// its mana bowl, clicked
-			EngineLoop.Frames(40);	// the fountain's "Out"
+			Do("click Fountain/Mana");
+			Do("frames 30");	// the fountain's "Out"
 
 			Assert.Equal(100, GLOBAL.Instance.currentItarusMana);
 			Assert.False(special.fountain.activeSelf || Map.bPause);
@@ -223,7 +217,7 @@ namespace Game.Tests
 		[Fact]
 		public void PathsAndNeighboursPassEmptyRoomsAndStopAtRoomsWithATrigger()
 		{
-			MapScene.Register();
+			Main.Boot();
 			var map = new Map();
 			map.Load(Floor((2, 1, "start"), (3, 1, "fountain"), (4, 1, ""), (1, 1, ""), (1, 2, ""), (1, 3, "treasure")), new GameObject("floor").transform, false);
 			map.BuildDoors();	// a tree: the pathfinder walks every path and is not made for loops
