@@ -440,14 +440,16 @@ namespace Player
 		}
 
 		/// <summary>The special rooms, each a Spine figure with a caption (the grave's "Out" raises "choice", when the chosen minion
-		/// rises), and the choices a click picks (their onClick links to the controller, with the choice's index).</summary>
+		/// rises), and the choices a click picks (their onClick links to the controller, with the choice's index). A room's figure
+		/// and the sacrifice button's caption are found while the room is still hidden, so they stand active with no animation until
+		/// opened; the fountain, which the code shows first, and the choices, which it shows with their content, are hidden.</summary>
 		static void BuildSpecialRooms(Transform map)
 		{
 			var go = Node("Special", map);
 			var special = go.AddComponent<CASpecialEventController>();
 			GameObject Place(string name, params Spine.Animation[] animations)
 			{
-				var place = Node(name, go.transform, false, typeof(BoxCollider2D));
+				var place = Node(name, go.transform, typeof(BoxCollider2D));
 				var skeleton = ScriptableObject.CreateInstance<SkeletonDataAsset>();
 				foreach (var animation in animations) skeleton.GetSkeletonData(false).Animations.Add(animation);
 				Node("spine", place.transform, typeof(MeshRenderer), typeof(SkeletonAnimation)).GetComponent<SkeletonAnimation>().skeletonDataAsset = skeleton;
@@ -461,11 +463,13 @@ namespace Player
 				return cell;
 			}
 			SpecialEventElement[] Choices(string name, Transform parent, int count, UnityAction<int> call) =>
-				Enumerable.Range(0, count).Select(i => Choice(name + (i + 1), parent, onClick => onClick.AddPersistentListener(call, i))).ToArray();
+				Enumerable.Range(0, count).Select(i => Choice(name + (i + 1), parent, onClick => { if (call != null) onClick.AddPersistentListener(call, i); })).ToArray();
+			void Hide(IEnumerable<Component> parts) { foreach (var part in parts) part.gameObject.SetActive(false); }
 
 			special.altar = Place("Altar");
 			special.altarCells = Choices("Artefact", special.altar.transform, 3, special.OnAltarButton);
 			special.fountain = Place("Fountain");
+			special.fountain.SetActive(false);
 			// The fountain's bowls take clicks once its figure has risen (the code enables their boxes then).
 			Choice("Heal", special.fountain.transform, onClick => onClick.AddPersistentListener(special.OnFountainButton, true)).GetComponent<BoxCollider2D>().enabled = false;
 			Choice("Mana", special.fountain.transform, onClick => onClick.AddPersistentListener(special.OnFountainButton, false)).GetComponent<BoxCollider2D>().enabled = false;
@@ -479,7 +483,7 @@ namespace Player
 			var altar = special.sacrificeAltar = Place("SacrificeAltar");
 			var spine = altar.transform.GetChild(0);
 			foreach (var fx in new[] { "Blood", "Glow", "Souls" }) Node(fx, spine, typeof(ParticleSystem));
-			special.sacrificeCells = Enumerable.Range(1, 4).Select(i => Choice("Part" + i, altar.transform, _ => { })).ToArray();
+			special.sacrificeCells = Choices("Part", altar.transform, 4, null);
 			var place = Node("Victim", altar.transform, typeof(BoxCollider2D));
 			var level = Node("LevelHolder", place.transform);
 			special.sacrificeCell = Part<AllyPortraitNonUI>(place, ("mainPortrait", place.AddComponent<SpriteRenderer>()), ("levelGO", level),
@@ -487,6 +491,7 @@ namespace Player
 				("parts", Enumerable.Range(1, 6).Select(i => Add<SpriteRenderer>("Gem" + i, place.transform)).ToArray()));
 			special.sacrificeButton = Choice("Sacrifice", altar.transform, onClick => onClick.AddPersistentListener(special.OnSacrificeAltarButton)).gameObject;
 			Node("label", special.sacrificeButton.transform, typeof(MeshRenderer), typeof(TextMesh));
+			Hide(special.altarCells.Concat(special.cells).Concat(special.allies).Concat(special.sacrificeCells).Append<Component>(special.sacrificeCell));
 			(special.globalRaycastBlocker, special.sacrificeRaycastBlocker) = (Node("Blocker", go.transform, false, typeof(BoxCollider2D)), Node("SacrificeBlocker", go.transform, false, typeof(BoxCollider2D)));
 			WithLayer(go, MapLayer);
 		}
