@@ -73,7 +73,15 @@ namespace Player
 					("btnClose", MakeButton("CloseMessage", go.transform, "Close")));
 				return go;
 			});
-			Resources.RegisterPrefab("ui/panelAbilityInfo", () => Part<CAUiAbilityPopupInfo>(Node("panelAbilityInfo", null, typeof(VerticalLayoutGroup), typeof(ContentSizeFitter))).gameObject);
+			Resources.RegisterPrefab("ui/panelAbilityInfo", () =>
+			{
+				var go = Node("panelAbilityInfo", null, typeof(VerticalLayoutGroup), typeof(ContentSizeFitter));
+				var t = go.transform;
+				var info = go.AddComponent<CAUiAbilityPopupInfo>();	// its camera is the one that opens it
+				(info.text, info.text2, info.textLevel, info.aoeConnector, info.panelMoves) = (Label("Name", t), Label("Description", t), Label("Cost", t), Add<Image>("AoeConnector", t), Node("Moves", t));
+				(info.abilityPoses, info.moves) = (Images("Place", t, 8), Images("Move", info.panelMoves.transform, 4));
+				return go;
+			});
 		}
 
 		static T Part<T>(GameObject go, params (string field, object value)[] links) where T : Component => (T)Part(go, typeof(T), roomParts, links);
