@@ -283,6 +283,8 @@ namespace Player
 			return craft;
 		}
 
+		/// <summary>The unit window (also the Creation blueprint's stat window): stats, the name field (a typed name renames the
+		/// minion), skills with their hints, the artefact slots; its item slots are left empty, so the code takes the recipe cells.</summary>
 		static ReadyUnitStatWindow BuildUnitWindow(Transform w, Transform canvas)
 		{
 			var go = Node("UnitWindow", w, false, typeof(Image));
