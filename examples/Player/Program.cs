@@ -78,6 +78,7 @@ namespace Player
 					foreach (var k in keys) Input.ReleaseKey(k);
 					break;
 				case "click": case "rclick": case "type": case "set": case "drag":
+					if (cmd == "click" || cmd == "rclick") (arg, rest) = ClickTarget(line.Substring(parts[0].Length).Trim());
 					var go = Find(arg);
 					if (go == null) { Console.WriteLine($"no object '{arg}'"); return; }
 					if (cmd == "drag")
@@ -93,6 +94,16 @@ namespace Player
 					return;
 			}
 			EngineLoop.Frames(FramesPerCommand);
+		}
+
+		/// <summary>What a click names: the whole rest of the line (names may hold spaces), or a world object and a point "x y"
+		/// from its collider's centre.</summary>
+		static (string name, string point) ClickTarget(string text)
+		{
+			var words = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			bool Number(string w) => float.TryParse(w, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _);
+			if (Find(text) != null || words.Length < 3 || !Number(words[^1]) || !Number(words[^2])) return (text, "");
+			return (string.Join(" ", words[..^2]), words[^2] + " " + words[^1]);
 		}
 
 		/// <summary>An active object by name or path end; "name#2" is the second of several with that name.</summary>
@@ -240,8 +251,9 @@ namespace Player
 			if (go.GetComponent<Scrollbar>() is Scrollbar s) bits.Add($"[value {s.value:0.##}]");
 			if (go.GetComponent<Slider>() is Slider sl) bits.Add($"[value {sl.value:0.##}]");
 			if (go.GetComponent<Text>() is Text text && go.GetComponentInParent<InputField>() == null) bits.Add($"\"{text.text}\"");
-			if (go.GetComponent<TextMesh>() is TextMesh mesh) bits.Add($"\"{mesh.text}\"");
-			if (go.GetComponent<Image>() is Image image && image.sprite != null) bits.Add($"[image {image.sprite.name}]");
+			if (go.GetComponent<TextMesh>() is TextMesh mesh && mesh.text.Length > 0) bits.Add($"\"{mesh.text}\"");
+			if (go.GetComponent<Image>() is Image image && image.enabled && image.sprite != null && image.sprite.name.Length > 0) bits.Add($"<{image.sprite.name}>");
+			if (go.GetComponent<SpriteRenderer>() is SpriteRenderer sprite && sprite.enabled && sprite.sprite != null && sprite.sprite.name.Length > 0) bits.Add($"<{sprite.sprite.name}>");
 			return string.Join(" ", bits);
 		}
 

@@ -52,7 +52,6 @@ namespace Player
 			Resources.RegisterPrefab("ui/initiativeUnit", () => InitStripEntry<CAUiInitUnit>("initiativeUnit", typeof(CAUiPortrait)));
 			BattlePrefab("ui/buffIconInHud", typeof(Image), typeof(CAUiBuffIconInHud));
 			BattlePrefab("ui/unitDialog", typeof(VerticalLayoutGroup), typeof(CAUiUnitDialog));
-			BattlePrefab("ui/panelAbilityInfo", typeof(CAUiAbilityPopupInfo));
 			Resources.RegisterPrefab("ui/UnitDescription", BuildUnitDescription);
 			Resources.RegisterPrefab("ui/RecipeElem", () => BattlePart<ItemCell>(Node("RecipeElem", null, typeof(Image))).gameObject);
 			BattlePrefab("ui/endBattleElement", typeof(CAUiBattleEndItem));
@@ -70,7 +69,7 @@ namespace Player
 		}
 
 		/// <summary>The unit and fx prefabs that the room draws too: unit skeletons (one "hit" event in each attack
-		/// animation, as the art has), shadows, mana and cursor effects, floating numbers and unit effects.</summary>
+		/// animation, as the art has), shadows, mana and cursor effects, floating numbers, the ability hint and unit effects.</summary>
 		static void RegisterSharedPrefabs()
 		{
 			foreach (var mesh in sharedUnitMeshes)
@@ -88,6 +87,15 @@ namespace Player
 					BattlePart<CADmgNumbers>(go, ("textMesh", Node("Text", go.transform, typeof(MeshRenderer)).AddComponent<TextMesh>()));
 					return go;
 				});
+			Resources.RegisterPrefab("ui/panelAbilityInfo", () =>
+			{
+				var go = Node("panelAbilityInfo", null, typeof(VerticalLayoutGroup), typeof(ContentSizeFitter));
+				var t = go.transform;
+				var info = go.AddComponent<CAUiAbilityPopupInfo>();	// its camera is the one that opens it
+				(info.text, info.text2, info.textLevel, info.aoeConnector, info.panelMoves) = (Label("Name", t), Label("Description", t), Label("Cost", t), Add<Image>("AoeConnector", t), Node("Moves", t));
+				(info.abilityPoses, info.moves) = (Images("Place", t, 8), Images("Move", info.panelMoves.transform, 4));
+				return go;
+			});
 			foreach (var fx in new[] { "Die", "Escape_FX", "Blood_Demage", "Blood_Demage_Monsters", "Fire_Demage", "Block_FX", "Ward_FX", "Heart_FX", "Insanity_FX", "Enrage_FX" })
 				BattlePrefab("fx/Prefabs/" + fx, typeof(SpriteRenderer), typeof(CAUnitFxController));
 		}

@@ -20,9 +20,6 @@ namespace Player
 	/// </summary>
 	public static partial class Scenes
 	{
-		/// <summary>The click boxes of map rooms: CAMapEditor raycasts with the mask int.MinValue, layer 31 alone.</summary>
-		const int RoomClickLayer = 31;
-		const int UiLayer = 5;
 		/// <summary>The tools link no project component as a plain part: Part makes children for their engine-type fields only.</summary>
 		static readonly Dictionary<Type, Type[]> noParts = new Dictionary<Type, Type[]>();
 
@@ -36,7 +33,6 @@ namespace Player
 			Scene("animTester", BuildAnimTester);
 			Scene("autoSaveTester", BuildAutoSaves);
 
-			foreach (var skin in new[] { "Prison", "Cave" }) Resources.RegisterPrefab("map2d/elements/" + skin + "/room", BuildRoom);
 			Resources.RegisterPrefab("map2d/editorElement", () => Node("editorElement", null, typeof(Image), typeof(LayoutElement), typeof(CAEditorElement)));
 			Resources.RegisterPrefab("dev/mapEditor/btnFile", () => Row<CAUiMapEditorSelectFileButton>("btnFile", "text", b => b.OnBtn));
 			Resources.RegisterPrefab("dev/eventEditor/field", () => Labelled<InputField>("Field"));
@@ -110,18 +106,6 @@ namespace Player
 		}
 
 		// ---------------- mapEditor (F4): rooms on a grid, saved to DB/maps ----------------
-		/// <summary>A map room: sprite, glow and a click box on the rooms' click layer, which the editor's raycast hits.</summary>
-		static GameObject BuildRoom()
-		{
-			var room = Node("room", null, typeof(SpriteRenderer));
-			room.GetComponent<SpriteRenderer>().sprite = new Sprite();
-			room.AddComponent<CAMapElement>().glow = Node("glow", room.transform, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
-			var click = Node("click", room.transform, typeof(BoxCollider2D));
-			click.layer = RoomClickLayer;
-			click.GetComponent<BoxCollider2D>().size = new Vector2(0.6f, 0.6f);
-			return room;
-		}
-
 		static void BuildMapEditor()
 		{
 			var ui = ToolCanvas("MapEditorCanvas");

@@ -61,9 +61,11 @@ namespace UnityEngine
 				foreach (var d in Walk(c)) yield return d;
 		}
 
-		/// <summary>Drops every object, scene, coroutine and invoke, and sets time back to zero (for tests).</summary>
+		/// <summary>Ends the run as a closing player does (every object destroyed, with OnDisable and OnDestroy), then drops every
+		/// scene, coroutine and invoke, and sets time back to zero (for tests).</summary>
 		public static void Reset()
 		{
+			foreach (var root in scenes.SelectMany(s => s.roots).Concat(keptScene?.roots ?? new List<GameObject>()).ToList()) DestroyNow(root);
 			foreach (var go in SceneObjects().ToList()) MarkDestroyed(go);
 			scenes.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); errors.Clear();
 			activeScene = loadingScene = keptScene = null;
@@ -358,9 +360,11 @@ namespace UnityEngine
 			SceneManager.RunPending();
 		}
 
+		/// <summary>As the player quits: OnApplicationQuit, then every object is destroyed (OnDisable, OnDestroy), as in Unity.</summary>
 		internal static void Quit()
 		{
 			foreach (var b in behaviours.ToArray()) if (b is MonoBehaviour && !b.isDestroyed) CallByName(b, "OnApplicationQuit");
+			foreach (var root in scenes.SelectMany(s => s.roots).Concat(keptScene?.roots ?? new List<GameObject>()).ToList()) DestroyNow(root);
 		}
 
 		// ---------------- scene loading (called by SceneManager) ----------------

@@ -340,8 +340,7 @@ namespace Game.Tests
 		public void SurrenderLosesTheBattleAndLeavesTheWoundedEnemiesInTheirMapRoom()
 		{
 			var gd = StartBattle("l1_battle1");
-			var mapSave = Path.Combine(profile, "save_level0map.mapsave");
-			File.WriteAllText(mapSave, JsonUtility.ToJson(new Garvador.Map.MapData { playerX = 1, playerY = 2, elements = new[] { new Garvador.Map.MapEData { x = 1, y = 2 } } }));
+			Main.WriteMap(4, "battle");	// the battle's room is the fifth, the party came from the fourth
 			At(4).currentStat.hp = 5;
 			EngineLoop.RunUntil(() => !Game.waitLoading);
 			Do("click Surrender");
@@ -349,14 +348,16 @@ namespace Game.Tests
 			EngineLoop.RunUntil(() => Game.gameEnded);
 			EngineLoop.Frames(30);
 			Assert.Equal("Defeat", Label("endBattleSplash(Clone)/SplashCanvas/Caption").text);
-			Do("click endBattleSplash(Clone)/SplashCanvas/Close");
-			Assert.Equal("main", SceneManager.requested.Last());
-
 			Assert.Equal(GameData.BATTLE_RESULT_DEFEAT, gd.data.battleResultToMap);
 			Assert.Empty(Game.dropGenerator.dropItems);
 			Assert.All(gd.data.allUnits.Take(4), u => Assert.Equal("", u.sid));
-			var room = JsonUtility.FromJson<Garvador.Map.MapData>(File.ReadAllText(mapSave)).elements[0];
-			Assert.Equal(new[] { ("miner", 5, true), ("miner", 28, true) }, room.units.Select(u => (u.sid, u.hp, u.alreadyUsed)));
+
+			// Back in the room, the map puts the party in the room it came from; the wounded enemies hold theirs.
+			Do("click endBattleSplash(Clone)/SplashCanvas/Close");
+			Assert.Equal("main", SceneManager.GetActiveScene().name);
+			var map = Main.SavedMap();
+			Assert.Equal(4, map.playerX);
+			Assert.Equal(new[] { ("miner", 5, true), ("miner", 28, true) }, map.elements[4].units.Select(u => (u.sid, u.hp, u.alreadyUsed)));
 		}
 
 		[Fact]
