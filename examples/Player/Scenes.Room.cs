@@ -151,6 +151,7 @@ namespace Player
 			(ireMode.alchemyTable, ireMode.talants, ireMode.manaTextComponent) = (alchemy, talents, Label("IreMana", ireMode.transform));
 
 			BuildDebug(m, craft, inventory, allies);
+			BuildEncyclopedia(m);	// hidden once its Start has listed the entries; GLOBAL's F1 shows it
 			Part<CAUiPopupInfo>(Node("PopupInfo", m, typeof(VerticalLayoutGroup)), ("uCamera", uiCamera), ("canvasRT", (RectTransform)canvas));
 			var fade = Node("Fade", m, typeof(Image));
 			fade.AddComponent<FadeScreen>().fadeImage = fade.GetComponent<Image>();
@@ -299,10 +300,10 @@ namespace Player
 		static void BuildDebug(Transform m, CraftWindowController craft, Inventory inventory, AlliesMenuController allies)
 		{
 			var button = MakeButton("Debug", m, "Debug");
-			var panel = Node("DebugPanel", m, false);
+			var panel = Node("DebugPanel", m);
 			var p = panel.transform;
 			var parts = Node("PartButtons", p).transform;
-			for (int i = 0; i < 9; i++) MakeButton("Part" + i, parts, "");
+			for (int i = 0; i < 8; i++) MakeButton("Part" + i, parts, "");	// one a part kind that GLOBAL names
 			var iratusButtons = Node("IratusItemButtons", p).transform;
 			MakeButton("IratusItem", iratusButtons, "");
 			var rarity = Add<ToggleGroup>("DebugRarity", p);
@@ -311,6 +312,7 @@ namespace Player
 				("isArtefactToggle", MakeToggle("Artefact", p)), ("craftController", craft), ("inventory", inventory), ("alliesController", allies), ("mapGenIndex", Add<InputField>("MapIndex", p)),
 				("convDropdown", Add<Dropdown>("Convention", p)), ("perkDropdown", Add<Dropdown>("Perk", p)), ("mapEventType", Add<Dropdown>("RoomKind", p)), ("battles", Add<Dropdown>("Battles", p)), ("events", Add<Dropdown>("Events", p)));
 			button.onClick.AddListener(debug.OpenDebug);
+			panel.AddComponent<HideOnStart>();	// shown while DebugUI's Start fills it, as its lookups need
 			foreach (var (name, call) in new (string, UnityAction)[] { ("AddMana", debug.AddMana), ("AddSoul", debug.AddSoul), ("AddIratusItem", debug.AddIratusItem),
 				("AddTalentPoints", debug.AddTalPoints), ("GetVampire", debug.GetVampire), ("PutEvent", debug.OnPutEventButtonClicked) })
 				MakeButton(name, p, name, call);

@@ -55,9 +55,8 @@ namespace Garvador
 
         private void Init()
         {
-            // Only the first nine children of buttons are wired and labelled, so buttons needs at
-            // least nine children and itemNames at least nine entries.
-            for (int i = 0; i < 9; i++)
+            // One child of buttons is wired and labelled for each entry of itemNames.
+            for (int i = 0; i < GLOBAL.Instance.itemNames.Count; i++)
             {
                 AddListenerHelper(i);
 

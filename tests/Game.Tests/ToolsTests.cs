@@ -6,6 +6,7 @@ using Garvador;
 using Garvador.AnimTester;
 using Garvador.BattleTester;
 using Garvador.Map;
+using Iratus.GameMenu;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -148,6 +149,21 @@ namespace Game.Tests
 			Tap(key);
 			Assert.Equal(scene, SceneManager.requested.Last());
 			Assert.NotNull(Object.FindObjectOfType(tool));
+		}
+
+		[Fact]
+		public void WithCheatsOnF1ShowsTheRoomsEncyclopediaAndTheDebugPanelAddsAPart()
+		{
+			BootWithCheats();
+			Main.Save();
+			Main.Open();
+			Tap(KeyCode.F1);
+			Assert.Equal("Creation", Main.Text("encElement(Clone)/Text"));
+			Main.Do("click Debug");
+			Assert.Equal("armor", Main.Text("DebugPanel/PartButtons/Part0/Text"));
+			int armor = GameMenuUIController.me.inventory.currentItems.Count(i => i.sid == "armor");
+			Main.Do("click Part0");
+			Assert.Equal(armor + 1, GameMenuUIController.me.inventory.currentItems.Count(i => i.sid == "armor"));
 		}
 
 		// ---------------- event editor: the action grammar ----------------
