@@ -26,6 +26,9 @@ namespace Game.Tests
 			Application.dataPath = RepoRoot;
 			Application.streamingAssetsPath = Path.Combine(RepoRoot, "StreamingAssets");
 			Application.persistentDataPath = profile;
+			// JSONLoader keeps the data path it first sees (a run's path never changes): it is bound to the repository's data
+			// before any test points the game at a copy.
+			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(JSONLoader).TypeHandle);
 		}
 
 		public static string RepoRoot => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(ThisFile()), "..", ".."));
