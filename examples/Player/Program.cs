@@ -101,10 +101,11 @@ namespace Player
 		static (string name, string point) ClickTarget(string text)
 		{
 			var words = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-			bool Number(string w) => float.TryParse(w, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _);
-			if (Find(text) != null || words.Length < 3 || !Number(words[^1]) || !Number(words[^2])) return (text, "");
+			if (Find(text) != null || words.Length < 3 || !Number(words[^1], out _) || !Number(words[^2], out _)) return (text, "");
 			return (string.Join(" ", words[..^2]), words[^2] + " " + words[^1]);
 		}
+
+		static bool Number(string text, out float value) => float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value);
 
 		/// <summary>An active object by name or path end; "name#2" is the second of several with that name.</summary>
 		static GameObject Find(string name)
@@ -142,7 +143,7 @@ namespace Player
 					dropdown.value = index;
 					return true;
 				}
-				if (!float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float v)) { Console.WriteLine($"'{text}' is not a number"); return false; }
+				if (!Number(text, out float v)) { Console.WriteLine($"'{text}' is not a number"); return false; }
 				if (go.GetComponent<Scrollbar>() is Scrollbar bar) bar.value = v;
 				else if (go.GetComponent<Slider>() is Slider slider) slider.value = v;
 				else { Console.WriteLine($"'{go.name}' has no value to set"); return false; }
@@ -171,7 +172,7 @@ namespace Player
 			if (collider == null) { Console.WriteLine($"'{go.name}' has nothing to click"); return false; }
 			var camera = Camera.allCameras.Where(c => (c.cullingMask & (1 << collider.gameObject.layer)) != 0).OrderByDescending(c => c.depth).FirstOrDefault();
 			if (camera == null) { Console.WriteLine($"no camera sees '{go.name}'"); return false; }
-			var xy = at.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f) ? f : 0f).ToArray();
+			var xy = at.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => Number(v, out float f) ? f : 0f).ToArray();
 			var offset = xy.Length == 2 ? new Vector2(xy[0], xy[1]) : Vector2.zero;
 			Input.mousePosition = camera.WorldToScreenPoint(collider.transform.TransformPoint(collider.offset + offset));
 			var key = KeyCode.Mouse0 + (int)button;

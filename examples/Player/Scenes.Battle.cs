@@ -186,7 +186,8 @@ namespace Player
 			buffRow.transform.SetParent(buffInfo.transform, false);
 			BattlePart<CAUiBattleLoadScreen>(Node("LoadScreen", constCanvas.transform));
 			BuildEncyclopedia(canvas.transform);
-			foreach (var t in canvas.GetComponentsInChildren<Transform>(true).Concat(constCanvas.GetComponentsInChildren<Transform>(true))) t.gameObject.layer = BattleUiLayer;
+			WithLayer(canvas, BattleUiLayer);
+			WithLayer(constCanvas, BattleUiLayer);
 
 			var game = Node("Game", root.transform).AddComponent<TorroRen>();
 			(game.cameraMain, game.unitsPlaces, game.unitsSelector, game.unitMarker) = (camera, places, selector, marker);
@@ -281,7 +282,7 @@ namespace Player
 				("caption", Label("Caption", canvas.transform)), ("goItemContent", Node("Drop", canvas.transform, typeof(VerticalLayoutGroup))),
 				("units", Enumerable.Range(0, 4).Select(i => BattlePart<CAUiBattleEndUnit>(Node("Unit" + i, canvas.transform, typeof(Image)))).ToArray()));
 			MakeButton("Close", canvas.transform, "Close").onClick.AddPersistentListener(splash.OnBtnClose);
-			foreach (var t in go.GetComponentsInChildren<Transform>(true)) t.gameObject.layer = BattleSplashLayer;
+			WithLayer(go, BattleSplashLayer);
 			return go;
 		}
 
@@ -305,7 +306,7 @@ namespace Player
 				return element;
 			}).ToArray();
 			Wire(pick, ("cells", cells), ("countSetter", counter));
-			foreach (var t in go.GetComponentsInChildren<Transform>(true)) t.gameObject.layer = BattleSplashLayer;
+			WithLayer(go, BattleSplashLayer);
 			return go;
 		}
 

@@ -52,13 +52,6 @@ namespace Player
 
 		static T Part<T>(GameObject go, params (string field, object value)[] links) where T : Component => (T)Part(go, typeof(T), roomParts, links);
 
-		static GameObject WithLayer(GameObject go, int layer)
-		{
-			go.layer = layer;
-			foreach (Transform child in go.transform) WithLayer(child.gameObject, layer);
-			return go;
-		}
-
 		static Camera MakeCamera(string name, Transform parent, int cullingMask, float depth)
 		{
 			var camera = Node(name, parent).AddComponent<Camera>();

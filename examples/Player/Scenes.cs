@@ -65,6 +65,14 @@ namespace Player
 
 		public static T Add<T>(string name, Transform parent) where T : Component => Node(name, parent).AddComponent<T>();
 
+		/// <summary>Puts the object and everything under it on the layer.</summary>
+		static GameObject WithLayer(GameObject go, int layer)
+		{
+			go.layer = layer;
+			foreach (Transform child in go.transform) WithLayer(child.gameObject, layer);
+			return go;
+		}
+
 		/// <summary>Adds the component, sets the given links, then links each empty serialized field of an engine type or part type
 		/// (array elements too, four for a missing array) to a child made for it, as a scene file holds them. <paramref name="parts"/>
 		/// holds the project types that are parts and, for any type, what the child made for it also holds.</summary>

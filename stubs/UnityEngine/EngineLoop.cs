@@ -65,7 +65,7 @@ namespace UnityEngine
 		/// scene, coroutine and invoke, and sets time back to zero (for tests).</summary>
 		public static void Reset()
 		{
-			foreach (var root in scenes.SelectMany(s => s.roots).Concat(keptScene?.roots ?? new List<GameObject>()).ToList()) DestroyNow(root);
+			DestroyAll();
 			foreach (var go in SceneObjects().ToList()) MarkDestroyed(go);
 			scenes.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); errors.Clear();
 			activeScene = loadingScene = keptScene = null;
@@ -361,10 +361,16 @@ namespace UnityEngine
 		}
 
 		/// <summary>As the player quits: OnApplicationQuit, then every object is destroyed (OnDisable, OnDestroy), as in Unity.</summary>
+		/// <summary>Destroys every object of the loaded scenes, the kept ones too, with OnDisable and OnDestroy.</summary>
+		static void DestroyAll()
+		{
+			foreach (var root in scenes.SelectMany(s => s.roots).Concat(keptScene?.roots ?? new List<GameObject>()).ToList()) DestroyNow(root);
+		}
+
 		internal static void Quit()
 		{
 			foreach (var b in behaviours.ToArray()) if (b is MonoBehaviour && !b.isDestroyed) CallByName(b, "OnApplicationQuit");
-			foreach (var root in scenes.SelectMany(s => s.roots).Concat(keptScene?.roots ?? new List<GameObject>()).ToList()) DestroyNow(root);
+			DestroyAll();
 		}
 
 		// ---------------- scene loading (called by SceneManager) ----------------
