@@ -1,17 +1,18 @@
 namespace Garvador
 {
 	/// <summary>
-	/// Tutorial stage, saved as a number in SaveTutorialData.progress. Stages are compared with
-	/// &lt;= and the save tag uses progress - 1, so the order must stay as it is.
+	/// Tutorial stage, saved as a number in SaveTutorialData.progress. A won battle sets the room's
+	/// stage in memory (TwoRoom, FourRoom), and TutorialGameMenuManager.Init takes the first block
+	/// whose &lt;= bound it meets, so TwoRoom sorts before TwoBattle and FourRoom before ThreeRoom.
 	/// </summary>
 	public enum ETutorialProgress
 	{
 		FirstBattle = 0,
 		FirstRoom,
-		TwoBattle,
 		TwoRoom,
-		ThreeRoom,
+		TwoBattle,
 		ThreeBattle,
-		FourRoom
+		FourRoom,
+		ThreeRoom
 	}
 }

@@ -22,17 +22,14 @@ namespace Garvador
 		/// <summary>
 		/// Opens the message under parent, posY above its centre (the battle HUD passes 50), and
 		/// records sid as shown in the tutorial save at once. A message already shown opens again
-		/// only with force (the encyclopedia), so callers that ask every frame get it once. An
-		/// unknown sid counts as closed at once, so onClose still runs.
+		/// only with force (the encyclopedia), so callers that ask every frame get it once. A shown
+		/// message or an unknown sid counts as closed at once, so onClose still runs.
 		/// </summary>
 		public static void Open(Transform parent, string sid, DOnClose onClose = null, float posY = 0f, bool force = false)
 		{
 			TutorialData td = TutorialData.Instance();
-			if (!force && td.IsMsgShowed(sid))
-				return;
-
 			TutorialMsgConfig config = Configs.TutorialMsg(sid);
-			if (config == null)
+			if (config == null || (!force && td.IsMsgShowed(sid)))
 			{
 				if (onClose != null)
 				{

@@ -351,6 +351,39 @@ namespace Game.Tests
 			Assert.Equal(LocKit.Get("msg_map_caption").text, Main.Text("tutorialMessage(Clone)/Caption"));
 			Do("click tutorialMessage(Clone)/Close");
 			Assert.True(GameObject.Find("OpenMap").GetComponent<Button>().IsInteractable());
+
+			Main.Open();	// as Continue does: the map message, already shown, still opens the map
+			Assert.True(GameObject.Find("OpenMap").GetComponent<Button>().IsInteractable());
+		}
+
+		/// <summary>In one sitting a won battle sets the next room's stage in memory: after the map's first battle the trinket,
+		/// talents and magic; after its second the relics, and the tutorial counts as finished.</summary>
+		[Fact]
+		public void TheTutorialRoomsAfterTheMapBattlesRunTheirOwnStagesAndTheLastFinishesTheTutorial()
+		{
+			ProfilesData.Instance().data.activeProfile = "Tut";
+			MainMenuController.StartGame(GameDifficulty.Tutorial, GameType.NONE);
+			GameData.Instance().data.allUnits[3] = UIUnit.CreateUnit("brideOfIratus", false, true);
+			GameData.Instance().data.battleResultToMap = GameData.BATTLE_RESULT_VICTORY;
+			GlobalData.Instance().data.maxFinishedDifficulty = GameDifficulty.NONE;
+			TutorialData.Instance().data.progress = ETutorialProgress.TwoRoom;
+			EngineLoop.Frame();
+
+			Main.Open();
+			Assert.Equal(LocKit.Get("msg_trinket_caption").text, Main.Text("tutorialMessage(Clone)/Caption"));
+			Do("click tutorialMessage(Clone)/Close");
+			Do("click CloseCraft");
+			Assert.Equal(LocKit.Get("msg_talants_caption").text, Main.Text("tutorialMessage(Clone)/Caption"));
+			Do("click tutorialMessage(Clone)/Close");
+			Do("click Talents");
+			Assert.Equal(LocKit.Get("msg_magic_caption").text, Main.Text("tutorialMessage(Clone)/Caption"));
+			Do("click tutorialMessage(Clone)/Close");
+			Assert.True(GameObject.Find("OpenMap").GetComponent<Button>().IsInteractable());
+
+			TutorialData.Instance().data.progress = ETutorialProgress.FourRoom;
+			Main.Open();
+			Assert.Equal(LocKit.Get("msg_iratusItem_caption").text, Main.Text("tutorialMessage(Clone)/Caption"));
+			Assert.Equal(GameDifficulty.Tutorial, GlobalData.Instance().data.maxFinishedDifficulty);
 		}
 	}
 }
