@@ -383,6 +383,8 @@ namespace Player
 			var go = Node("Map", null);
 			var map = go.AddComponent<CAMapGame>();
 			map.dungeonMapFon = Node("Fon", go.transform, typeof(SpriteRenderer));
+			// A blank background over the whole grid of a floor (128 x 12 cells, one unit each, centred on the map): the camera keeps within it.
+			map.dungeonMapFon.GetComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(128, 12), new Rect(0, 0, 128, 12), new Vector2(64, 6), 1);
 			map.mapBG = Add<BoxCollider2D>("Background", go.transform);
 			var rig = Node("MapCamera", go.transform);
 			var camera = MakeCamera("Camera", rig.transform, 1 << MapLayer | 1 << ClickLayer, 2);

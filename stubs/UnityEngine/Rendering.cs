@@ -75,7 +75,7 @@ namespace UnityEngine
 		public string sortingLayerName = "Default";
 		public int sortingLayerID;
 		public bool isVisible => enabled && gameObject.activeInHierarchy;
-		public Bounds bounds => new Bounds(transform.position, Vector3.one);
+		public virtual Bounds bounds => new Bounds(transform.position, Vector3.one);
 		MaterialPropertyBlock block;
 		public void SetPropertyBlock(MaterialPropertyBlock properties) => block = properties?.Copy();
 		public void GetPropertyBlock(MaterialPropertyBlock dest) { dest.Clear(); if (block != null) dest.CopyFrom(block); }
@@ -87,6 +87,8 @@ namespace UnityEngine
 		public Color color = Color.white;
 		public bool flipX, flipY;
 		public Vector2 size = Vector2.one;
+		/// <summary>The sprite's extent in the object's scale, as the engine gives it; without a sprite, a unit box.</summary>
+		public override Bounds bounds => sprite == null ? base.bounds : new Bounds(transform.position, Vector3.Scale(sprite.bounds.size, transform.lossyScale));
 	}
 	public class MeshRenderer : Renderer { }
 	public class ParticleSystemRenderer : Renderer { }

@@ -10,8 +10,9 @@ namespace Game.Tests
 	public class MapGenerationTests : EngineTest
 	{
 		[Fact]
-		public void NewFloorIsSavedAndLoadsBackWithAPathFromStartToTheLevelBoss()
+		public void NewFloorIsSavedAndLoadsBackWithSpecialRoomsAndAPathFromStartToTheLevelBoss()
 		{
+			Random.InitState(1);
 			Main.Boot();
 			var gameData = GameData.Instance();
 			gameData.savePath = profile + "/";
@@ -28,6 +29,7 @@ namespace Game.Tests
 			var boss = map.ListElements.Single(e => e.nodeData.triggerValue == "l1_boss");
 			var path = new MapPathfinder(map).PlotPath(start, boss, map.mapData.activatedRooms);
 			Assert.Equal((start.nodeData.id, boss.nodeData.id), (path.First(), path.Last()));
+			Assert.Contains(map.ListElements, e => new[] { "fountain", "treasure", "altar", "grave" }.Contains(e.nodeData.trigger));	// special rooms come after the fourth room of a way
 		}
 	}
 }

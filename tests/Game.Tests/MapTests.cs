@@ -197,6 +197,25 @@ namespace Game.Tests
 			Assert.Equal(LocKit.Get("level1map_start_text").text, CAUiMapEvent.me.caption.text);
 		}
 
+		/// <summary>The shipped floor mirrored, as the generator may place it, the party in the room before the exit at its far
+		/// end: the map camera is over the party, so the exit can be clicked.</summary>
+		[Fact]
+		public void TheMapCameraFollowsThePartyToTheFarEndOfAShippedFloor()
+		{
+			var layout = JsonUtility.FromJson<MapData>(File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "DB", "maps", "map01.json")));
+			foreach (var room in layout.elements)
+				(room.x, room.flip, room.trigger) = (127 - (room.x + 1), room.flip ^ 2, room.trigger == "end" ? "end" : "");
+			var here = layout.elements[layout.elements.Length - 2];
+			(layout.playerX, layout.playerY) = (here.x, here.y);
+			NewGame();
+			File.WriteAllText(MapSave, JsonUtility.ToJson(layout));
+			Enter();
+
+			ClickOn(layout.elements.Length - 1);
+
+			Assert.Equal(1, Save.mapIndex);
+		}
+
 		[Fact]
 		public void AFountainRoomRefillsManaAndIsClearedWhenTheFountainHasClosed()
 		{

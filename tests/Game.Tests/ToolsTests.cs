@@ -281,7 +281,7 @@ namespace Game.Tests
 			var select = CAUiMapEditorSelectFile.me;
 			Click(Named("Load"));
 			Click(ButtonNamed(select.goButtonsContent.transform, "map01.json"));
-			Player.Program.Run("click Grid 3 0");	// a new room at (66, 5)
+			Player.Program.Run("click Grid 3 1");	// a new room at (66, 6)
 			Player.Program.Run("key Mouse2");
 			Player.Program.Run("click room(Clone)#2");	// picks up (61, 5)
 			Player.Program.Run("click Grid 5 2");	// and drops it at (68, 7)
@@ -292,7 +292,7 @@ namespace Game.Tests
 			Click(Named("Ok"));
 
 			var rooms = Rooms("map01.json");
-			Assert.Equal(new[] { rooms[0], rooms[2], rooms[4], rooms[5], ("room", 66, 5, ""), ("room", 68, 7, "") }, Rooms("copy.json"));
+			Assert.Equal(rooms.Take(1).Append(rooms[2]).Concat(rooms.Skip(4)).Append(("room", 66, 6, "")).Append(("room", 68, 7, "")), Rooms("copy.json"));
 			Assert.Equal("copy", editor.mapNameText.text);
 		}
 
