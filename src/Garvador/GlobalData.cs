@@ -49,11 +49,11 @@ namespace Garvador
       // Keeps only the hardest difficulty beaten; a null difficulty still records the level.
       if (difficulty is SaveData.GameDifficulty && (int)difficulty > (int)Instance().data.maxFinishedDifficulty)
       {
-        // Uses 'me', which the Instance() call in the condition above has already created.
+        // Here 'me' exists: the condition called Instance(). A null difficulty skips that call.
         me.data.maxFinishedDifficulty = (SaveData.GameDifficulty)difficulty;
       }
       // Levels form a stack, so the most recent finish is the one peeked and popped.
-      me.data.finishedLevels.Push(level);
+      Instance().data.finishedLevels.Push(level);
       me.Save();
     }
 

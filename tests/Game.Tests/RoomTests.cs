@@ -112,7 +112,7 @@ namespace Game.Tests
 			if (parts) gd.data.allItems.AddRange(new[] { "bones", "weapon", "rags", "skull" }.Select(sid => ItemGenerator.Generate(sid, 1)));
 			gd.data.battleResultToMap = GameData.BATTLE_RESULT_DEFEAT;
 			gd.data.idPrevRoom = 0;
-			GlobalData.Instance().data.finishedLevels.Clear();
+			typeof(GlobalData).GetField("me", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);	// no menu made it before, as after a tester's battle
 			Main.WriteMap(1, "battle");
 
 			var room = Main.Open();
