@@ -40,7 +40,10 @@ namespace Player
 			Scene("battle", BuildBattle);
 			Scene("EscMenu", BuildEscMenu);
 			RegisterSharedPrefabs();
-			foreach (var arena in new[] { "Cave_default", "Prison_default" }) BattlePrefab("arenas/" + arena, typeof(SpriteRenderer));
+			// The arenas a battle asks for: <skin>_<arena> of levels.json's skins and lists (the tutorial map's Cave with floor 0's list),
+			// <skin>_default, and the battle tester's names.
+			foreach (var arena in new[] { "Cave_default", "Prison_default", "Prison_mine", "Prison_barracks", "Cave_cave", "Cave_mine", "Cave_barracks", "Mine", "Lab", "Mine3", "Prison2" })
+				BattlePrefab("arenas/" + arena, typeof(SpriteRenderer));
 			Resources.RegisterPrefab("system/unitInfo", BuildUnitInfo);
 			BattlePrefab("system/buffInfo", typeof(CAUnitBuffsInfo));
 			BattlePrefab("system/moveDir", typeof(CAUnitMoveDir));

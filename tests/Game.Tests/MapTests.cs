@@ -83,6 +83,7 @@ namespace Game.Tests
 			Assert.Equal((room.nodeData.triggerValue, room.nodeData.id, 0, GameData.BATTLE_RESULT_WAIT), (Save.currentEventSid, Save.idBattleRoom, Save.idPrevRoom, Save.battleResultToMap));
 			Assert.Equal(Configs.Battle(room.nodeData.triggerValue).enemies, GLOBAL.Instance.EnemyUnitsForBattle.Select(u => u.sid));
 			Assert.Equal((room.nodeData.x, room.nodeData.y), (Saved.playerX, Saved.playerY));
+			Assert.NotNull(GameObject.Find(Save.arena + "(Clone)"));	// the arena of the floor's skin and list
 		}
 
 		[Theory]

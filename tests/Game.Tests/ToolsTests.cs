@@ -423,16 +423,18 @@ namespace Game.Tests
 			Click(Unit("skeleton").Find("ToPlayer").GetComponent<Button>());
 			Click(Unit("foreman").Find("ToEnemy").GetComponent<Button>());
 			Click(tester.goListPlayerUnits.transform.GetChild(1).Find("Delete").GetComponent<Button>());
-			Click(ButtonNamed(tester.goListArenas.transform, "Cave_default"));
+			Click(ButtonNamed(tester.goListArenas.transform, "Mine"));
 			tester.toggleCheatMoreCrit.isOn = true;
 			tester.textCheatDmgMultipler.TypeText("2");
 			Click(Named("Play"));
 			EngineLoop.Frame();
 
 			var d = GameData.Instance().data;
-			Assert.Equal(("battle", false, "Cave_default", true, 2f), (SceneManager.requested.Last(), d.fromGLOBAL, d.arena, d.cheatMoreCrit, d.cheatDmgMultipler));
+			Assert.Equal(("battle", false, "Mine", true, 2f), (SceneManager.requested.Last(), d.fromGLOBAL, d.arena, d.cheatMoreCrit, d.cheatDmgMultipler));
 			Assert.Equal(new[] { "zombie", "skeleton" }, d.partyUnitsPlayer);
 			Assert.Equal(new[] { "miner", "foreman" }, d.partyUnitsEnemy);
+			EngineLoop.Frames(2);
+			Assert.NotNull(GameObject.Find("Mine(Clone)"));
 		}
 
 		[Fact]
