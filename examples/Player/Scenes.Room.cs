@@ -27,6 +27,8 @@ namespace Player
 		const int UiLayer = 5, MapLayer = 8, ClickLayer = 31;
 		const string MapPrefab = "main/map", CellPrefab = "main/inventoryCell", IngredientPrefab = "main/ingredient", BlueprintPrefab = "main/blueprint";
 		static readonly string[] roomIcons = { "battle", "boss", "elite", "event_bad", "treasure", "altar", "sacrifice_altar", "fountain", "grave", "exit" };
+		/// <summary>The debug panel's room kinds: "Battle", "Event", and the special rooms and exit whose lower case is a trigger CAMapGame opens.</summary>
+		static readonly string[] roomKinds = { "Battle", "Event", "Grave", "Fountain", "Altar", "Treasure", "Sacrifice_altar", "End" };
 		/// <summary>The kinds of body parts (the inventory's kind toggles and counters are named after them) and "uniq", the artefacts.</summary>
 		static readonly string[] partKinds = { "armor", "blood", "heart", "ash", "rags", "skull", "weapon", "bones", "uniq" };
 
@@ -303,7 +305,7 @@ namespace Player
 			foreach (var rare in new[] { "1", "2", "3", "4" }) MakeToggle(rare, rarity.transform, rarity).isOn = rare == "1";
 			var debug = Part<DebugUI>(button.gameObject, ("debugUI", panel), ("buttons", parts), ("iratusItemsButtons", iratusButtons), ("toggle", rarity),
 				("isArtefactToggle", MakeToggle("Artefact", p)), ("craftController", craft), ("inventory", inventory), ("alliesController", allies), ("mapGenIndex", Add<InputField>("MapIndex", p)),
-				("convDropdown", Add<Dropdown>("Convention", p)), ("perkDropdown", Add<Dropdown>("Perk", p)), ("mapEventType", Add<Dropdown>("RoomKind", p)), ("battles", Add<Dropdown>("Battles", p)), ("events", Add<Dropdown>("Events", p)));
+				("convDropdown", Add<Dropdown>("Convention", p)), ("perkDropdown", Add<Dropdown>("Perk", p)), ("mapEventType", MakeDropdown("RoomKind", p, roomKinds)), ("battles", Add<Dropdown>("Battles", p)), ("events", Add<Dropdown>("Events", p)));
 			button.onClick.AddListener(debug.OpenDebug);
 			panel.AddComponent<HideOnStart>();	// shown while DebugUI's Start fills it, as its lookups need
 			foreach (var (name, call) in new (string, UnityAction)[] { ("AddMana", debug.AddMana), ("AddSoul", debug.AddSoul), ("AddIratusItem", debug.AddIratusItem),

@@ -166,6 +166,23 @@ namespace Game.Tests
 			Assert.Equal(armor + 1, GameMenuUIController.me.inventory.currentItems.Count(i => i.sid == "armor"));
 		}
 
+		[Theory]
+		[InlineData("Event", "event")]
+		[InlineData("Fountain", "fountain")]
+		public void TheDebugPanelPutsARoomOfTheChosenKindNextToTheParty(string kind, string trigger)
+		{
+			BootWithCheats();
+			Main.Save();
+			Main.Open();
+			Main.Do("click OpenMap");
+			Main.Do("click mapEventButton(Clone)#1");	// the floor's intro
+			Main.Do("click CloseMap");
+			Main.Do("click Debug");
+			Main.Do("set RoomKind " + kind);
+			Main.Do("click PutEvent");
+			Assert.Equal(trigger, CAMapGame.me.activeElements.Last().nodeData.trigger);
+		}
+
 		// ---------------- event editor: the action grammar ----------------
 		static EventActionEditorWindow ShowAction(Type type, string value)
 		{
