@@ -109,7 +109,7 @@ namespace Player
 		{
 			var go = Node("panelEncyclopedia", parent);
 			var panel = BattlePart<CAUiEncyclopedia>(go, ("content", Node("Content", go.transform).GetComponent<RectTransform>()));
-			MakeButton("Close", panel.transform, "Close").onClick.AddPersistentListener(panel.Hide);
+			Localised(MakeButton("Close", panel.transform, "Close")).onClick.AddPersistentListener(panel.Hide);
 			return go;
 		}
 
@@ -248,7 +248,7 @@ namespace Player
 			var go = Node("tutorialMessage", null, typeof(Image));
 			var subMessage = BattlePart<CATutorialSubMsg>(Node("subMsg", null));
 			BattlePart<ScTutorialMessage>(go, ("caption", Label("Caption", go.transform)), ("content", Node("Content", go.transform).transform),
-				("subMsgPrefab", subMessage), ("btnClose", MakeButton("Close", go.transform, "Close")));
+				("subMsgPrefab", subMessage), ("btnClose", Localised(MakeButton("Close", go.transform, "Close"))));
 			return go;
 		}
 
@@ -269,7 +269,7 @@ namespace Player
 				("abilityHints", skills.Select((skill, i) => BattlePart<CARoomUiAbilityHint>(skill, ("abilityIndex", i), ("hintCanvas", go.transform))).ToArray()),
 				("group", Node("Stats", window.transform).AddComponent<VerticalLayoutGroup>()), ("inventoryItems", new ItemCell[0]),
 				("artefactsItems", Enumerable.Range(0, 2).Select(i => BattlePart<ItemCell>(Node("Curio" + i, curios.transform, typeof(Image)))).ToArray()));
-			MakeButton("Close", go.transform, "Close").onClick.AddPersistentListener(go.SetActive, false);
+			Localised(MakeButton("Close", go.transform, "Close")).onClick.AddPersistentListener(go.SetActive, false);
 			Node("Items", go.transform);
 			return go;
 		}
@@ -284,7 +284,7 @@ namespace Player
 			BattlePart<CAuiBattleEndSplash>(go, ("uCamera", BattleCamera(Node("SplashCamera", go.transform), 5, BattleSplashLayer)), ("uCanvas", canvas),
 				("caption", Label("Caption", canvas.transform)), ("goItemContent", Node("Drop", canvas.transform, typeof(VerticalLayoutGroup))),
 				("units", Enumerable.Range(0, 4).Select(i => BattlePart<CAUiBattleEndUnit>(Node("Unit" + i, canvas.transform, typeof(Image)))).ToArray()));
-			MakeButton("Close", canvas.transform, "Close").onClick.AddPersistentListener(splash.OnBtnClose);
+			Localised(MakeButton("Close", canvas.transform, "Close")).onClick.AddPersistentListener(splash.OnBtnClose);
 			WithLayer(go, BattleSplashLayer);
 			return go;
 		}
@@ -322,8 +322,8 @@ namespace Player
 			MakeButton("Resume", panel.transform, "Resume", menu.Resume);
 			MakeButton("Restart", panel.transform, "Restart", menu.Restart);
 			MakeButton("MainMenu", panel.transform, "Main menu", menu.MainMenu);
-			MakeButton("Settings", panel.transform, "Settings", menu.OpenSettings);
-			MakeButton("Exit", panel.transform, "Exit", menu.Exit);
+			Localised(MakeButton("Settings", panel.transform, "Settings", menu.OpenSettings));
+			Localised(MakeButton("Exit", panel.transform, "Exit", menu.Exit));
 		}
 	}
 }

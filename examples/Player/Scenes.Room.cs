@@ -121,9 +121,9 @@ namespace Player
 			var buttons = Node("Buttons", m).transform;
 			var openMap = RoomButton("OpenMap", buttons, "Map", () => menu.OpenMap(false));
 			var creation = RoomButton("Creation", buttons, "Create a minion", () => menu.OpenWindow(craft.gameObject), () => craft.OpenCraftWindow((int)CraftWindowController.Group.Creation));
-			var alchemy = RoomButton("Alchemy", buttons, "Alchemy", () => menu.OpenWindow(craft.gameObject), craft.OpenFirstAvalaibleResourceCraftWindow);
+			var alchemy = Localised(RoomButton("Alchemy", buttons, "none_name", () => menu.OpenWindow(craft.gameObject), craft.OpenFirstAvalaibleResourceCraftWindow));
 			var talents = RoomButton("Talents", buttons, "Talents", () => menu.OpenWindow(talants.gameObject));
-			var armory = RoomButton("Armory", buttons, "Iratus", menu.OpenIratusWindow);
+			var armory = Localised(RoomButton("Armory", buttons, "Iratus", menu.OpenIratusWindow));
 			var wardrobe = RoomButton("Wardrobe", buttons, "Body parts", inventory.SwitchInventory);
 			menu.resourceCraftHighlight = alchemy.GetComponent<MouseOverScript>();
 
@@ -225,7 +225,7 @@ namespace Player
 			var alchemy = windows.alchemyWindow = Node("AlchemyTables", w, false).AddComponent<AlchemyWindow>();
 			Button Table(CraftWindowController.Group group)
 			{
-				var button = MakeButton(group.ToString(), alchemy.transform, group.ToString(), () => craft.OpenCraftWindow((int)group));
+				var button = Localised(MakeButton(group.ToString(), alchemy.transform, group.ToString().ToLower() + "_name", () => craft.OpenCraftWindow((int)group)));
 				button.gameObject.AddComponent<CAUiPopupShowing>();
 				return button;
 			}
@@ -241,7 +241,7 @@ namespace Player
 			}).ToArray();
 			craft.unitDesc = Node("UnitDesc", w, typeof(Image));
 			craft.createButton = MakeButton("Create", w, "Create", craft.Create).gameObject;
-			MakeButton("CloseCraft", w, "Close", () => menu.CloseWindow(window));
+			Localised(MakeButton("CloseCraft", w, "Close", () => menu.CloseWindow(window)));
 			return craft;
 		}
 
@@ -286,7 +286,7 @@ namespace Player
 			talants.tiers = Enumerable.Range(0, 5).Select(i => { var tier = (RectTransform)Node("Tier" + i, t, typeof(Image)).transform; tier.sizeDelta = new Vector2(200 * (i + 1), 200 * (i + 1)); return tier; }).ToArray();
 			talants.graphics = new[] { "alchemy", "magic", "tactics" }.Select(tree => new ScTalants.TreeGraphics
 				{ tree = tree, tierRunes = Images(tree + "Rune", t, 4), tierShadow = Images(tree + "Shadow", t, 4) }).ToList();
-			MakeButton("CloseTalants", t, "Close", () => menu.CloseWindow(go));
+			Localised(MakeButton("CloseTalants", t, "Close", () => menu.CloseWindow(go)));
 			return talants;
 		}
 
@@ -392,13 +392,13 @@ namespace Player
 			var canvas = Node("MapCanvas", go.transform, typeof(Canvas)).transform;
 			map.mapCamera = Part<CAMapCamera>(rig, ("uCamera", camera), ("uTransform", rig.transform), ("uiDrawMapZone", (RectTransform)Node("Zone", canvas).transform));
 			map.floorImages = Enumerable.Range(1, 2).Select(i => { var floor = Add<Image>("Floor" + i, canvas); Node("Current", floor.transform, typeof(Image)); return floor; }).ToArray();
-			map.CloseButton = MakeButton("CloseMap", canvas, "Close");
+			map.CloseButton = Localised(MakeButton("CloseMap", canvas, "Close"));
 
 			var back = Node("EventBack", canvas, false, typeof(Image));
 			var eventWindow = Node("Event", canvas, typeof(Image));
 			var e = eventWindow.transform;
 			var end = Node("EndScreen", e, false);
-			var close = MakeButton("CloseEvent", e, "Close");
+			var close = Localised(MakeButton("CloseEvent", e, "Close"));
 			var mapEvent = Part<CAUiMapEvent>(eventWindow, ("backFon", back), ("content", Node("Options", e, typeof(VerticalLayoutGroup))), ("eventHeader", Label("Header", e)),
 				("caption", Label("Caption", e)), ("image", Add<Image>("Picture", e)), ("endScreenText", Label("Rewards", end.transform)),
 				("endScreenIconPlace", Node("RewardIcons", e, false).transform), ("closeButton", close.gameObject), ("debugText", Label("Sid", Node("Debug", e, false).transform)));

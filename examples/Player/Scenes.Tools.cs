@@ -150,7 +150,7 @@ namespace Player
 			dialog.goButtonsContent = Node("Files", dialog.transform);
 			dialog.ifFileName = Node("FileName", dialog.transform).AddComponent<InputField>();
 			MakeButton("Ok", dialog.transform, "Ok", dialog.OnOk);
-			MakeButton("Close", dialog.transform, "Close", dialog.Close);
+			Localised(MakeButton("Close", dialog.transform, "Close", dialog.Close));
 			root.SetActive(true);
 		}
 
@@ -248,7 +248,7 @@ namespace Player
 			var r = root.transform;
 			var difficulties = Node("Difficulties", r).transform;
 			foreach (var difficulty in toolDifficulties)
-				MakeButton(difficulty.ToString(), difficulties, difficulty.ToString(), () => editor.SetDifficulty((int)difficulty));
+				Localised(MakeButton(difficulty.ToString(), difficulties, difficulty.ToString(), () => editor.SetDifficulty((int)difficulty)));
 			editor.squadList = Node("Squads", r).transform;
 			editor.buttonPrefab = MakeButton("Squad", editor.squadList, "");	// the template, kept in the list
 			editor.placePrefab = Resources.Load<Transform>("dev/squadEditor/place");
@@ -277,7 +277,7 @@ namespace Player
 			tester.toggleCheatShowDebugInfo = MakeToggle("ShowDebugInfo", r);
 			tester.toggleCheatMoreCrit = MakeToggle("MoreCrit", r);
 			tester.textCheatDmgMultipler = Node("DamageMultiplier", r).AddComponent<InputField>();
-			MakeButton("Play", r, "Play", tester.OnButtonPlay);
+			Localised(MakeButton("Play", r, "Play", tester.OnButtonPlay));
 			root.SetActive(true);
 		}
 
@@ -301,7 +301,7 @@ namespace Player
 			menu.btnPrototype = Row<CAAutoSaveBtn>("AutoSave", "text", b => b.OnBtn);
 			menu.btnPrototype.transform.SetParent(r, false);
 			menu.btnPrototype.SetActive(false);
-			MakeButton("Exit", r, "Exit", menu.OnBtnExit);
+			Localised(MakeButton("Exit", r, "Exit", menu.OnBtnExit));
 			root.SetActive(true);
 		}
 	}

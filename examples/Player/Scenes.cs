@@ -123,6 +123,13 @@ namespace Player
 			return button;
 		}
 
+		/// <summary>The label under <paramref name="c"/> holds a token's sid: CALocaleGetter puts in the chosen language's text, as a scene's labels get it.</summary>
+		static T Localised<T>(T c) where T : Component
+		{
+			c.GetComponentInChildren<Text>(true).gameObject.AddComponent<CALocaleGetter>();
+			return c;
+		}
+
 		static Toggle MakeToggle(string name, Transform parent, ToggleGroup group = null)
 		{
 			var toggle = Node(name, parent).AddComponent<Toggle>();
@@ -206,11 +213,11 @@ namespace Player
 			var menu = menuObject.AddComponent<MainMenuController>();
 			var m = menuObject.transform;
 
-			menu.continueButton = MakeButton("Continue", m, "Continue");
-			menu.newGameButton = MakeButton("NewGame", m, "New game");
+			menu.continueButton = Localised(MakeButton("Continue", m, "Continue"));
+			menu.newGameButton = Localised(MakeButton("NewGame", m, "New Game"));
 			menu.chooseProfileButton = MakeButton("ChooseProfile", m, "Choose profile");
-			MakeButton("Settings", m, "Settings", menu.OpenSettings);
-			MakeButton("Exit", m, "Exit", menu.Exit);
+			Localised(MakeButton("Settings", m, "Settings", menu.OpenSettings));
+			Localised(MakeButton("Exit", m, "Exit", menu.Exit));
 			menu.activeProfileText = Label("ActiveProfile", m);
 
 			menu.blocker = Node("Blocker", canvas, false);
@@ -227,7 +234,7 @@ namespace Player
 				menu.profilesOnNewGame[i] = menu.profileButtons[i].GetComponentInChildren<Text>(true);
 				menu.deleteButtons[i] = MakeButton("Delete" + i, slots.transform, "Delete", () => menu.DeleteSave(slot));
 			}
-			MakeButton("Close", slots.transform, "Close", () => menu.CloseWindow(slots));
+			Localised(MakeButton("Close", slots.transform, "Close", () => menu.CloseWindow(slots)));
 
 			var screen = Node("DifficultyScreen", canvas, false);
 			menu.difficultyScreen = screen;
@@ -237,7 +244,7 @@ namespace Player
 			{
 				int value = (int)difficulties[i].difficulty;
 				var holder = Node(difficulties[i].name, screen.transform);
-				var button = MakeButton("Choose", holder.transform, difficulties[i].name, () => menu.CheckForNextScreen(value));
+				var button = Localised(MakeButton("Choose", holder.transform, difficulties[i].name, () => menu.CheckForNextScreen(value)));
 				button.gameObject.AddComponent<MouseOverScript>().toShow = Node("Highlight", holder.transform).AddComponent<Image>();
 				button.gameObject.AddComponent<CAUiPopupShowing>();
 				menu.difficultyButtons[i] = button;
@@ -280,7 +287,7 @@ namespace Player
 			settings.subtitles = MakeToggle("Subtitles", p);
 			settings.subtitles.onValueChanged.AddListener(settings.SetSubtitles);
 			settings.testSettings = Node("TestSettings", p, false);
-			MakeButton("Close", p, "Close", settings.CloseOptions);
+			Localised(MakeButton("Close", p, "Close", settings.CloseOptions));
 		}
 	}
 

@@ -202,5 +202,25 @@ namespace Game.Tests
 			Assert.Equal("NotAlowThisDifficultyWithModeWarning!", Label("modalDialog(Clone)/Text").text);
 			Assert.NotNull(GameObject.Find("NewNameDialog"));
 		}
+
+		[Theory]
+		[InlineData("english", "New game", "Close", "Alchemy")]
+		[InlineData("russian", "Новая игра", "Закрыть", "Алхимия")]
+		public void TheScenesLabelsAreInTheLanguageOfTheSettings(string locale, string newGame, string close, string alchemy)
+		{
+			SettingsData.Save(new SettingsData { locale = locale });
+			var kit = typeof(Garvador.System.LocKit).GetField("me", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+			kit.SetValue(null, null);	// the game reads the language once, when it starts
+			try
+			{
+				OpenMenu();
+				Do("click Settings");
+				Assert.Equal((newGame, close), (Label("NewGame/Text").text, Label("Options/Close/Text").text));
+				Main.Save();
+				Main.Open();
+				Assert.Equal(alchemy, Label("Alchemy/Text").text);
+			}
+			finally { kit.SetValue(null, null); }
+		}
 	}
 }
