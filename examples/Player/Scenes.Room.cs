@@ -27,6 +27,8 @@ namespace Player
 		const int UiLayer = 5, MapLayer = 8, ClickLayer = 31;
 		const string MapPrefab = "main/map", CellPrefab = "main/inventoryCell", IngredientPrefab = "main/ingredient", BlueprintPrefab = "main/blueprint";
 		static readonly string[] roomIcons = { "battle", "boss", "elite", "event_bad", "treasure", "altar", "sacrifice_altar", "fountain", "grave", "exit" };
+		/// <summary>The debug panel's room kinds: "Battle", "Event", and the special rooms and exit whose lower case is a trigger CAMapGame opens.</summary>
+		static readonly string[] roomKinds = { "Battle", "Event", "Grave", "Fountain", "Altar", "Treasure", "Sacrifice_altar", "End" };
 		/// <summary>The kinds of body parts (the inventory's kind toggles and counters are named after them) and "uniq", the artefacts.</summary>
 		static readonly string[] partKinds = { "armor", "blood", "heart", "ash", "rags", "skull", "weapon", "bones", "uniq" };
 
@@ -119,9 +121,9 @@ namespace Player
 			var buttons = Node("Buttons", m).transform;
 			var openMap = RoomButton("OpenMap", buttons, "Map", () => menu.OpenMap(false));
 			var creation = RoomButton("Creation", buttons, "Create a minion", () => menu.OpenWindow(craft.gameObject), () => craft.OpenCraftWindow((int)CraftWindowController.Group.Creation));
-			var alchemy = RoomButton("Alchemy", buttons, "Alchemy", () => menu.OpenWindow(craft.gameObject), craft.OpenFirstAvalaibleResourceCraftWindow);
+			var alchemy = Localised(RoomButton("Alchemy", buttons, "none_name", () => menu.OpenWindow(craft.gameObject), craft.OpenFirstAvalaibleResourceCraftWindow));
 			var talents = RoomButton("Talents", buttons, "Talents", () => menu.OpenWindow(talants.gameObject));
-			var armory = RoomButton("Armory", buttons, "Iratus", menu.OpenIratusWindow);
+			var armory = Localised(RoomButton("Armory", buttons, "Iratus", menu.OpenIratusWindow));
 			var wardrobe = RoomButton("Wardrobe", buttons, "Body parts", inventory.SwitchInventory);
 			menu.resourceCraftHighlight = alchemy.GetComponent<MouseOverScript>();
 
@@ -223,7 +225,7 @@ namespace Player
 			var alchemy = windows.alchemyWindow = Node("AlchemyTables", w, false).AddComponent<AlchemyWindow>();
 			Button Table(CraftWindowController.Group group)
 			{
-				var button = MakeButton(group.ToString(), alchemy.transform, group.ToString(), () => craft.OpenCraftWindow((int)group));
+				var button = Localised(MakeButton(group.ToString(), alchemy.transform, group.ToString().ToLower() + "_name", () => craft.OpenCraftWindow((int)group)));
 				button.gameObject.AddComponent<CAUiPopupShowing>();
 				return button;
 			}
@@ -239,7 +241,7 @@ namespace Player
 			}).ToArray();
 			craft.unitDesc = Node("UnitDesc", w, typeof(Image));
 			craft.createButton = MakeButton("Create", w, "Create", craft.Create).gameObject;
-			MakeButton("CloseCraft", w, "Close", () => menu.CloseWindow(window));
+			Localised(MakeButton("CloseCraft", w, "Close", () => menu.CloseWindow(window)));
 			return craft;
 		}
 
@@ -284,7 +286,7 @@ namespace Player
 			talants.tiers = Enumerable.Range(0, 5).Select(i => { var tier = (RectTransform)Node("Tier" + i, t, typeof(Image)).transform; tier.sizeDelta = new Vector2(200 * (i + 1), 200 * (i + 1)); return tier; }).ToArray();
 			talants.graphics = new[] { "alchemy", "magic", "tactics" }.Select(tree => new ScTalants.TreeGraphics
 				{ tree = tree, tierRunes = Images(tree + "Rune", t, 4), tierShadow = Images(tree + "Shadow", t, 4) }).ToList();
-			MakeButton("CloseTalants", t, "Close", () => menu.CloseWindow(go));
+			Localised(MakeButton("CloseTalants", t, "Close", () => menu.CloseWindow(go)));
 			return talants;
 		}
 
@@ -303,7 +305,7 @@ namespace Player
 			foreach (var rare in new[] { "1", "2", "3", "4" }) MakeToggle(rare, rarity.transform, rarity).isOn = rare == "1";
 			var debug = Part<DebugUI>(button.gameObject, ("debugUI", panel), ("buttons", parts), ("iratusItemsButtons", iratusButtons), ("toggle", rarity),
 				("isArtefactToggle", MakeToggle("Artefact", p)), ("craftController", craft), ("inventory", inventory), ("alliesController", allies), ("mapGenIndex", Add<InputField>("MapIndex", p)),
-				("convDropdown", Add<Dropdown>("Convention", p)), ("perkDropdown", Add<Dropdown>("Perk", p)), ("mapEventType", Add<Dropdown>("RoomKind", p)), ("battles", Add<Dropdown>("Battles", p)), ("events", Add<Dropdown>("Events", p)));
+				("convDropdown", Add<Dropdown>("Convention", p)), ("perkDropdown", Add<Dropdown>("Perk", p)), ("mapEventType", MakeDropdown("RoomKind", p, roomKinds)), ("battles", Add<Dropdown>("Battles", p)), ("events", Add<Dropdown>("Events", p)));
 			button.onClick.AddListener(debug.OpenDebug);
 			panel.AddComponent<HideOnStart>();	// shown while DebugUI's Start fills it, as its lookups need
 			foreach (var (name, call) in new (string, UnityAction)[] { ("AddMana", debug.AddMana), ("AddSoul", debug.AddSoul), ("AddIratusItem", debug.AddIratusItem),
@@ -392,13 +394,13 @@ namespace Player
 			var canvas = Node("MapCanvas", go.transform, typeof(Canvas)).transform;
 			map.mapCamera = Part<CAMapCamera>(rig, ("uCamera", camera), ("uTransform", rig.transform), ("uiDrawMapZone", (RectTransform)Node("Zone", canvas).transform));
 			map.floorImages = Enumerable.Range(1, 2).Select(i => { var floor = Add<Image>("Floor" + i, canvas); Node("Current", floor.transform, typeof(Image)); return floor; }).ToArray();
-			map.CloseButton = MakeButton("CloseMap", canvas, "Close");
+			map.CloseButton = Localised(MakeButton("CloseMap", canvas, "Close"));
 
 			var back = Node("EventBack", canvas, false, typeof(Image));
 			var eventWindow = Node("Event", canvas, typeof(Image));
 			var e = eventWindow.transform;
 			var end = Node("EndScreen", e, false);
-			var close = MakeButton("CloseEvent", e, "Close");
+			var close = Localised(MakeButton("CloseEvent", e, "Close"));
 			var mapEvent = Part<CAUiMapEvent>(eventWindow, ("backFon", back), ("content", Node("Options", e, typeof(VerticalLayoutGroup))), ("eventHeader", Label("Header", e)),
 				("caption", Label("Caption", e)), ("image", Add<Image>("Picture", e)), ("endScreenText", Label("Rewards", end.transform)),
 				("endScreenIconPlace", Node("RewardIcons", e, false).transform), ("closeButton", close.gameObject), ("debugText", Label("Sid", Node("Debug", e, false).transform)));
