@@ -25,7 +25,7 @@ namespace Player
 	{
 		const int BattleUnitsLayer = TorroRen.ilayerDefualt, BattleFrontLayer = TorroRen.ilayerFront, BattleFinalLayer = TorroRen.ilayerFinal;
 		const int BattleUiLayer = 5, BattleSplashLayer = 29, UnitClickLayer = 31;
-		static readonly string[] sharedUnitMeshes = { "skeleton", "zombie", "brideOfIratus", "darkKnight", "miner", "conscript", "foreman", "overseer" };
+		static readonly string[] sharedUnitMeshes = { "skeleton", "zombie", "brideOfIratus", "darkKnight", "vampire", "banshee", "miner", "conscript", "foreman", "overseer" };
 
 		/// <summary>Project components that objects link to as plain parts, with what their object also holds.</summary>
 		static readonly Dictionary<Type, Type[]> battleParts = new Dictionary<Type, Type[]>

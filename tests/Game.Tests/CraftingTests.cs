@@ -125,12 +125,14 @@ namespace Game.Tests
 			Assert.Equal(0, Count("heart", 2));
 		}
 
-		[Fact]
-		public void OpeningTheAlchemyTableShowsTheFirstTableWhoseTalentIsOpen()
+		[Theory]
+		[InlineData("distillation", Group.Distillation)]
+		[InlineData("calcination", Group.Calcination)]	// a talent of the shipped tree, without which Calcination stays behind its notice
+		public void OpeningTheAlchemyTableShowsTheFirstTableWhoseTalentIsOpen(string talent, Group table)
 		{
-			Open(null, "distillation");
+			Open(null, talent);
 			Do("click Alchemy");
-			Assert.Equal((Group.Distillation, "Distillation"), (Craft.currentGroup, Main.Text("Title")));
+			Assert.Equal((table, table.ToString()), (Craft.currentGroup, Main.Text("Title")));
 			Assert.Null(GameObject.Find("modalDialog(Clone)"));
 		}
 

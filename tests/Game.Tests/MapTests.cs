@@ -235,6 +235,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheSacrificeAltarsButtonSaysSkipWithNoMinionOnTheAltarAndSacrificeWithOne()
+		{
+			EnterFloor((4, 3, "start"), (5, 3, "sacrifice_altar"));
+			ClickOn(1);
+			string Label() => GameObject.Find("SacrificeAltar/Sacrifice/label").GetComponent<TextMesh>().text;
+			Assert.Equal("Skip", Label());
+
+			Do("drag Ally1 Victim");
+
+			Assert.Equal("Sacrifice", Label());
+		}
+
+		[Fact]
 		public void PathsAndNeighboursPassEmptyRoomsAndStopAtRoomsWithATrigger()
 		{
 			Main.Boot();

@@ -164,6 +164,8 @@ namespace Game.Tests
 			int armor = GameMenuUIController.me.inventory.currentItems.Count(i => i.sid == "armor");
 			Main.Do("click Part0");
 			Assert.Equal(armor + 1, GameMenuUIController.me.inventory.currentItems.Count(i => i.sid == "armor"));
+			Main.Do("click GetVampire");
+			Assert.Contains("avatar_vampire", Enumerable.Range(1, 16).Select(i => Main.Sprite("Ally" + i)));
 		}
 
 		[Theory]
@@ -409,6 +411,9 @@ namespace Game.Tests
 			EngineLoop.Frame();
 			Assert.Equal(("battle", false), (SceneManager.requested.Last(), GameData.Instance().data.fromGLOBAL));
 			Assert.Equal(squad.enemies, GameData.Instance().data.partyUnitsEnemy);
+			EngineLoop.Frames(5);
+			Assert.Equal(new[] { "banshee", "vampire", "skeleton", "zombie", "miner", "foreman" },
+				Garvador.Battle.TorroRen.me.unitsPlaces.Select(p => p.GetLifeUnit()?.GetConfigBalance().sid).Where(sid => sid != null));
 		}
 
 		[Fact]
