@@ -546,7 +546,7 @@ public static class MapGenerator
             _generatorInfo.settedEvents.Add(triggerValue);
             _generatorInfo.eventsCount++;
         }
-        else if (trigger == "grave" || trigger == "altar" || trigger == "fountain")
+        else if (trigger == "grave" || trigger == "altar" || trigger == "fountain" || trigger == "sacrifice_altar")
         {
             _generatorInfo.settedSpecEvents.Add(trigger);
             _generatorInfo.eventsCount++;
@@ -1034,7 +1034,8 @@ public static class MapGenerator
             case "treasure":
             case "altar":
             case "fountain":
-                return type2 == "event" || type2 == "grave" || type2 == "treasure" || type2 == "altar" || type2 == "fountain";           
+            case "sacrifice_altar":
+                return type2 == "event" || type2 == "grave" || type2 == "treasure" || type2 == "altar" || type2 == "fountain" || type2 == "sacrifice_altar";           
             case "battle":
             case "elite":
                 return type2 == "battle" || type2 == "elite";

@@ -10,7 +10,7 @@ namespace Game.Tests
 	public class MapGenerationTests : EngineTest
 	{
 		[Fact]
-		public void NewFloorIsSavedAndLoadsBackWithSpecialRoomsAndAPathFromStartToTheLevelBoss()
+		public void NewFloorIsSavedAndLoadsBackWithSpecialRoomsASacrificeAltarAndAPathFromStartToTheLevelBoss()
 		{
 			Random.InitState(1);
 			Main.Boot();
@@ -30,6 +30,7 @@ namespace Game.Tests
 			var path = new MapPathfinder(map).PlotPath(start, boss, map.mapData.activatedRooms);
 			Assert.Equal((start.nodeData.id, boss.nodeData.id), (path.First(), path.Last()));
 			Assert.Contains(map.ListElements, e => new[] { "fountain", "treasure", "altar", "grave" }.Contains(e.nodeData.trigger));	// special rooms come after the fourth room of a way
+			Assert.Contains(map.ListElements, e => e.nodeData.trigger == "sacrifice_altar");	// counted as an event, as the other special rooms are
 		}
 	}
 }

@@ -234,6 +234,24 @@ namespace Game.Tests
 			Assert.Equal("", Saved.elements[1].trigger);
 		}
 
+		/// <summary>The first altar closes its figure when its artefact is taken; the second of the same visit opens that
+		/// figure again and gives its own artefact.</summary>
+		[Fact]
+		public void TwoAltarsInOneVisitOfTheMapEachOpenAndGiveTheirArtefact()
+		{
+			EnterFloor((4, 3, "start"), (5, 3, "altar"), (6, 3, "altar"));
+			int Artefacts() => Object.FindObjectOfType<Iratus.Inventory>().currentItems.Count(i => i.isArtefact);
+			int before = Artefacts();
+			ClickOn(1);
+			Do("click Altar/Artefact1");
+			Do("frames 60");
+
+			ClickOn(2);
+			Do("click Altar/Artefact1");
+
+			Assert.Equal(before + 2, Artefacts());
+		}
+
 		[Fact]
 		public void TheSacrificeAltarsButtonSaysSkipWithNoMinionOnTheAltarAndSacrificeWithOne()
 		{

@@ -80,6 +80,7 @@ namespace Garvador.Map
         }
         SkeletonAnimation StartInitialAnimation(GameObject parent, string loopName)
         {
+            parent.SetActive(true);
             var animation = parent.GetComponentInChildren<SkeletonAnimation>();
             animation.Initialize(true);
             animation.AnimationName = "In";
