@@ -252,11 +252,15 @@ namespace Game.Tests
 			Assert.Equal(before + 2, Artefacts());
 		}
 
+		/// <summary>The first altar is skipped, which closes it; the second of the same visit opens again.</summary>
 		[Fact]
 		public void TheSacrificeAltarsButtonSaysSkipWithNoMinionOnTheAltarAndSacrificeWithOne()
 		{
-			EnterFloor((4, 3, "start"), (5, 3, "sacrifice_altar"));
+			EnterFloor((4, 3, "start"), (5, 3, "sacrifice_altar"), (6, 3, "sacrifice_altar"));
 			ClickOn(1);
+			Do("click Sacrifice");
+			Do("frames 30");
+			ClickOn(2);
 			string Label() => GameObject.Find("SacrificeAltar/Sacrifice/label").GetComponent<TextMesh>().text;
 			Assert.Equal("Skip", Label());
 

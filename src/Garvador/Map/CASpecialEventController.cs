@@ -261,12 +261,13 @@ namespace Garvador.Map
 
         public void OpenSacrificeAltar()
         {
+            sacrificeAltar.SetActive(true);
+            sacrificeButton.SetActive(true);
             sacrificeRaycastBlocker.SetActive(true);
             // The callback updates the button label and portrait whenever an ally is placed or
             // removed.
             sacrificeCell.Init(OnSetAllyToSacrificeAltar);
             sacrificeCell.SetPlace();
-            sacrificeButton.SetActive(true);
             {
                 var text = sacrificeAltar.transform.GetChild(1).GetComponent<TextMesh>().GetComponent<Renderer>();
                 text.sortingLayerName = "fx";
@@ -275,7 +276,6 @@ namespace Garvador.Map
             StartInitialAnimation(sacrificeAltar, "Idle");
             Array.ForEach(sacrificeCells, c => c.gameObject.SetActive(false));
             sacrificeCell.gameObject.SetActive(true);
-            sacrificeAltar.SetActive(true);
         }
         public void OnAltarButton(int index)
         {
