@@ -19,6 +19,8 @@ namespace Game.Tests
 	{
 		static CAMapGame Map => CAMapGame.me;
 		static SaveData Save => GameData.Instance().data;
+		/// <summary>The roster as the portraits show it.</summary>
+		static UIUnit[] Shown => GameMenuUIController.me.alliesController.GetSave();
 		static string MapSave => GameData.Instance().savePath + "save_level0map.mapsave";
 		static MapData Saved => JsonUtility.FromJson<MapData>(File.ReadAllText(MapSave));
 
@@ -130,9 +132,9 @@ namespace Game.Tests
 			"gainExp" => Save.talantsPoint.ToString(),
 			"buffIratus" => string.Join(",", Save.iratusBuffs.Select(b => b.sid + b.battlesLast)),
 			"buffParty" or "buffUnitOnPos" => string.Join(",", GLOBAL.Instance.UnitsForBattle.Select(u => string.Join("+", u.buffs.Select(b => b.sid + b.battlesLast)))),
-			"dropMinion" => string.Join(",", Save.allUnits.Take(5).Select(u => u?.sid)),
+			"dropMinion" => string.Join(",", Shown.Take(5).Select(u => u?.sid)),
 			"dropRndParts" or "looseItem" => GameMenuUIController.me.inventory.currentItems.Count.ToString(),
-			_ => string.Join(",", Save.allUnits.Take(5).Select(u => string.IsNullOrEmpty(u?.sid) ? "-" : u.sid + ":" + (int)u.Health)),
+			_ => string.Join(",", Shown.Take(5).Select(u => string.IsNullOrEmpty(u?.sid) ? "-" : u.sid + ":" + (int)u.Health)),
 		};
 
 		[Theory]
@@ -153,6 +155,7 @@ namespace Game.Tests
 			EnterFloor((4, 3, "start"));
 
 			Map.OpenEvent(new MapEventConfig { sid = "test", text = "ev_shrine", action = { action }, actionParam = { param }, options = { new MapEventOption { text = "ev_close", action = "close" } } });
+			Choose(0);	// its close option: the squad shown is built again from the save data
 
 			Assert.Equal(expected, State(action));
 		}
@@ -267,6 +270,28 @@ namespace Game.Tests
 			Do("drag Ally1 Victim");
 
 			Assert.Equal("Sacrifice", Label());
+		}
+
+		/// <summary>A special room changes the squad shown; an event of the same visit works on the saved roster, and its close
+		/// shows that roster again.</summary>
+		[Theory]
+		[InlineData("sacrifice_altar", "drag Ally1 Victim", "click Sacrifice", "frames 150", "click Special/Blocker", "frames 60")]
+		[InlineData("grave", "click Grave/Minion1", "frames 150")]	// the new minion flies into its portrait
+		public void AnEventAfterASpecialRoomThatChangesTheRosterKeepsThatChange(string room, params string[] commands)
+		{
+			EnterFloor((4, 3, "start"), (5, 3, room), (6, 3, "event:ev_shrine"));
+			string Roster() => string.Join(",", Shown.Select(u => u?.sid));
+			string before = Roster();
+			ClickOn(1);
+			foreach (string command in commands) Do(command);
+			string changed = Roster();
+
+			ClickOn(2);
+			Choose(0);
+			Do("click CloseEvent");
+
+			Assert.NotEqual(before, changed);
+			Assert.Equal(changed, Roster());
 		}
 
 		[Fact]

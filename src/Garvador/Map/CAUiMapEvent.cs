@@ -86,6 +86,8 @@ namespace Garvador.Map
         void SetInit()
         {
             init = true;
+            // The outcomes work on the save data's roster: it takes the squad as shown, as HealSquad does.
+            GameData.Instance().data.allUnits = GameMenuUIController.me.alliesController.GetSave();
             endTextReward = new List<string>();
             endIconsReward = new List<EndIconData>();
             onClose.Add(() => 
