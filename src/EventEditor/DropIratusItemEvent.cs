@@ -25,7 +25,7 @@ namespace EventEditor
 		
 		public void SetAction(string triggerValue, Transform parent, InputFieldInstantiate inputFieldPrefab, DropdownInstantiate dropdownPrefab) {
 			_isDirty = false;
-			itemSid = triggerValue;
+			itemSid = string.IsNullOrEmpty(triggerValue) ? "random" : triggerValue;
 			
 			List<string> items = IratusItem.ITEMS.ToList();
 			// "random" is put first so it is the default choice when the stored sid is not found.

@@ -202,7 +202,7 @@ namespace Game.Tests
 		[InlineData(typeof(BuffUnitOnPosEvent), "buffUnitOnPos", "global_minusHP.2.random", "global_minusHP.2.")]
 		[InlineData(typeof(ChooseOneEvent), "chooseOne", "0.30/1.70", "0.30")]
 		[InlineData(typeof(CloseEvent), "close", "", null)]
-		[InlineData(typeof(DropIratusItemEvent), "dropIratusItem", "lancet", "")]
+		[InlineData(typeof(DropIratusItemEvent), "dropIratusItem", "lancet", null)]
 		[InlineData(typeof(DropMinion), "dropMinion", "zombie", "")]
 		[InlineData(typeof(DropRndEvent), "dropRndParts", "2", "")]
 		[InlineData(typeof(DropSpecPartsEvent), "dropSpecParts", "bones.2.1.3", "bones..1.3")]
