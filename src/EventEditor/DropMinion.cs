@@ -31,9 +31,9 @@ namespace EventEditor
 			// Requires at least two units, because units[1] is read below.
 			List<string> units = Configs.GetUnitList().Where(u=>!u.enemy).Select(u=>u.sid).ToList();
 			
-			// The dropdown always starts on units[1], whatever the stored minion is, and a pick
-			// does not mark the action dirty.
-			dropdownPrefab("Minion: ", units, units[1], parent, (int a) => { minion = units[a]; });
+			// The dropdown starts on the stored minion, or on units[1] when it is not in the list,
+			// and a pick marks the action dirty.
+			dropdownPrefab("Minion: ", units, units.Contains(minion) ? minion : units[1], parent, (int a) => { minion = units[a]; _isDirty = true; });
 		}
 		
 		public bool Validate() { return !ArrayUtils.IsNullOrEmpty(minion); }
