@@ -25,9 +25,9 @@ namespace EventEditor
         {
             _isDirty = false;
             values = triggerValue;
-            // This callback stores the text but leaves the dirty flag unset.
+            // This callback stores the text and marks the condition dirty.
             inputFieldPrefab.Invoke("Items types: ", triggerValue, InputField.ContentType.Standard, parent,
-                                    (a) => { values = a; });
+                                    (a) => { values = a; _isDirty = true; });
         }
 
         /// <summary>
