@@ -274,9 +274,13 @@ namespace EventEditor {
 
 		void AddSubEvent() {
 			_isDirty = true;
-			// The new sid comes from the name field plus the current count. For example, "cave"
-			// with two sub-events gives "cave_sub2".
-			var newSubEvent = name.text + "_sub" + currentConfig.subEvents.Count;
+			// The new sid comes from the name field plus the current count, raised until it is
+			// unused. For example, "cave" with two sub-events gives "cave_sub2".
+			var n = currentConfig.subEvents.Count;
+			while(currentConfig.subEvents.Contains(name.text + "_sub" + n) || Configs.MapEvent(name.text + "_sub" + n) != null) {
+				n++;
+			}
+			var newSubEvent = name.text + "_sub" + n;
 			currentConfig.subEvents.Add(newSubEvent);
 			MapEventConfig config = new MapEventConfig() {
 				sid = newSubEvent
@@ -383,8 +387,8 @@ namespace EventEditor {
 
 		/// <summary>
 		/// When there are unsaved edits, the dialog's listeners are rebuilt on every call. On OK
-		/// they run in order: save, open the target, hide the dialog, then pop if asked. Cancel
-		/// skips the save.
+		/// they run in order: save, open the target, hide the dialog, then pop if asked; the target
+		/// opens and the pop runs only when the save went through. Cancel skips the save.
 		/// </summary>
 		void OpenAssertion(string sid, bool isMain, bool needToPopAfter = false) {
 			if(isDirty) {
@@ -394,7 +398,7 @@ namespace EventEditor {
 				cancelButton.onClick.RemoveAllListeners();
 
 				okButton.onClick.AddListener(OnSave);
-				okButton.onClick.AddListener(() => OpenEvent(sid, isMain));
+				okButton.onClick.AddListener(() => { if(!isDirty) OpenEvent(sid, isMain); });
 				okButton.onClick.AddListener(() => assertionWindow.SetActive(false));
 
 				cancelButton.onClick.AddListener(() => OpenEvent(sid, isMain));
@@ -402,7 +406,7 @@ namespace EventEditor {
 
 				if(needToPopAfter) {
 					okButton.onClick.AddListener(() => {
-						if(configsHierarhy.Count > 0) {
+						if(!isDirty && configsHierarhy.Count > 0) {
 							configsHierarhy.Pop();
 						}
 					});
@@ -518,7 +522,7 @@ namespace EventEditor {
 				SaveConfig(events.ToArray());
 				// Reopens the event from the saved file, so the rows are rebuilt and the dirty
 				// state is reset.
-				OpenEvent(currentConfig.sid, currentConfig.status != MapEventConfig.MapEventStatus.NotMain);
+				OnEventChoose(currentConfig.sid);
 			}
 		}
 
@@ -539,7 +543,7 @@ namespace EventEditor {
 		}
 
 		void Back() {
-			OpenAssertion(configsHierarhy.Peek().sid, configsHierarhy.Count == 0, true);
+			OpenAssertion(configsHierarhy.Peek().sid, configsHierarhy.Count == 1, true);
 		}
 
 		void SaveConfig(MapEventConfig[] events) {
@@ -616,9 +620,12 @@ namespace EventEditor {
 			var go = actionsList.GetChild(i).gameObject;
 			listActions.RemoveAll(a => a.gameObject == go);
 			// Destroy is deferred, and the replacement is appended to the end. SetSiblingIndex
-			// then moves it back to the same position.
+			// then moves it back to the same position, and its entry in listActions follows.
 			Destroy(go);
 			AddAction(newTrigger, "", i).SetSiblingIndex(i);
+			var added = listActions[listActions.Count - 1];
+			listActions.RemoveAt(listActions.Count - 1);
+			listActions.Insert(i, added);
 		}
 
 		Transform ShowActionContent(string trigger, string triggerValue, Transform set, int index) {

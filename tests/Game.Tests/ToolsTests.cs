@@ -281,6 +281,10 @@ namespace Game.Tests
 			Click(editor.newAction);
 			Click(editor.saveButton);
 			Assert.Equal(events, File.ReadAllText(file));
+			editor.actionsList.GetChild(0).GetComponentInChildren<InputField>().TypeText("");
+			Click(ButtonNamed(editor.eventList, "ev_cache"));
+			Click(editor.okButton);	// the save is refused, so the edits stay open
+			Assert.Equal(("ev_shrine", false), (editor.name.text, editor.assertionWindow.activeSelf));
 
 			editor.actionsList.GetChild(0).GetComponentInChildren<InputField>().TypeText("2");
 			Click(ButtonNamed(editor.eventList, "ev_cache"));
