@@ -43,13 +43,14 @@ namespace EventEditor
                 battleSid = battles[a];
                 _isDirty = true;
             });
-            // Arena edits go through SetArena, which does not set the dirty flag.
+            // Arena edits go through SetArena, which sets the dirty flag.
             inputFieldPrefab.Invoke("Arena: ", splitted[1], InputField.ContentType.Standard, parent, SetArena);
         }
 
         private void SetArena(string newSid)
         {
             arena = newSid;
+            _isDirty = true;
         }
 
         /// <summary>
