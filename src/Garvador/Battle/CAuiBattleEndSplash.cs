@@ -289,6 +289,9 @@ namespace Garvador.Battle {
                 CAUiHud.me.EnableControl();
                 TorroRen.me.uiConstCanvas.GetComponent<Canvas>().worldCamera = TorroRen.me.cameraMain.uCameraFinal;
                 TorroRen.me.uiConstCanvas.gameObject.layer= LayerMask.NameToLayer("UI");
+                foreach (Transform child in TorroRen.me.uiConstCanvas.GetComponentsInChildren<Transform>(true)) {
+                    child.gameObject.layer = LayerMask.NameToLayer("UI");
+                }
             }
         }
 
