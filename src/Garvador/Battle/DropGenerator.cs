@@ -526,8 +526,8 @@ namespace Garvador.Battle
                 currentChances[i] = 0;
             }
 
-            // With i starting at 0, i > iMaxRare is false at once, so this loop never runs.
-            for (int i = 0; i > iMaxRare; i++)
+            // Clears the tiers above the maximum rarity.
+            for (int i = iMaxRare + 1; i < currentChances.Length; i++)
             {
                 currentChances[i] = 0;
             }
