@@ -188,8 +188,8 @@ namespace Garvador.Battle
                             abilities[i] = new UnitAbility(i, configSystem.abilities[i], configBalance.AbilityWithUpdates[i], j);
             }
 
-            // Unknown ai names get the base AI. "kamikadze" leaves aiModule null, which Init below
-            // depends on.
+            // Unknown ai names get the base AI. "kamikadze" leaves aiModule null, so Init below is
+            // skipped for it.
             switch (configSystem.ai)
             {
                 case "druid": aiModule = new UnitAiDruid(); break;
@@ -219,7 +219,8 @@ namespace Garvador.Battle
             drawer = new UnitDrawer(this);
             released = false;
 
-            aiModule.Init(this);
+            if (aiModule != null)
+                aiModule.Init(this);
 
             sounds = new UnitSound(this);
 
@@ -1910,7 +1911,7 @@ namespace Garvador.Battle
 
             // A skipped or fatal turn ends here, before escape rolls, prepared follow-ups and the
             // AI run.
-            if (TurnBuffs())
+            if (TurnBuffs() || released)
                 return false;
 
             if (eventOnTurnStart != null)
@@ -3339,8 +3340,10 @@ namespace Garvador.Battle
             // flag.
             bool bAfterSanityHardCheck = currentStat.sanity > 0;
             
-            // Sanity is reduced by the pre-crit dread. The crit multiplier below only changes the
-            // number that is shown and logged.
+            // On a crit the dread multiplier is applied before sanity is reduced, so the shown and
+            // logged number matches what is applied.
+            if (isCrit)
+                iDread = (int)(iDread * _affect.critPowerDread);
             currentStat.sanity -= iDread;
             if (iDread > 0 && _affect.caster != null)
             {
@@ -3352,7 +3355,6 @@ namespace Garvador.Battle
                 TorroRen.me.Invoke("ShowMsgDreadDmg", 2);
                 if (isCrit)
                 {
-                    iDread = (int)(iDread * _affect.critPowerDread);
                     if (iDread > 0)
                     {
                         string popt = string.Format(LocKit.Get("popup_CritDreadDamage", false).text, iDread);
