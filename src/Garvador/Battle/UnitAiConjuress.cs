@@ -36,12 +36,9 @@ namespace Garvador.Battle
                 Debug.Log("UnitAiConjuress  UseAbility indexTeleport");
                 UseAbility(indexTeleport);
             }
-            else if (2 == iCountAllyHeroes) {
-                if(UnityEngine.Random.Range(0,100)>50)
-                {
-                    Debug.Log("UnitAiConjuress  UseAbility indexTeleport");
-                    UseAbility(indexTeleport);
-                }
+            else if (2 == iCountAllyHeroes && UnityEngine.Random.Range(0,100)>50) {
+                Debug.Log("UnitAiConjuress  UseAbility indexTeleport");
+                UseAbility(indexTeleport);
             }
             else
             {
