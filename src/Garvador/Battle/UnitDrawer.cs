@@ -734,7 +734,7 @@ namespace Garvador.Battle
 			{
 				return false;
 			}
-			if (dieAnimation != EDieAnimation.Hided)
+			if (dieAnimation == EDieAnimation.ProcessIn)
 			{
 				return false;
 			}
