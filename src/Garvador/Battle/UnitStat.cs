@@ -231,6 +231,8 @@ namespace Garvador.Battle
 			chanceAttackFriendly -= _s.chanceAttackFriendly;
 			escapeChance -= _s.escapeChance;
 			damagePersentPlus -= _s.damagePersentPlus;
+			chanceKillOnDreadDamage -= _s.chanceKillOnDreadDamage;
+			attackByLoseStress -= _s.attackByLoseStress;
 
 			chanceRedirectFromBackUnit -= _s.chanceRedirectFromBackUnit;
 		}
