@@ -116,6 +116,11 @@ namespace Garvador
                 headerText.gameObject.SetActive(false);
             }
 
+            if (descText)
+            {
+                descText.gameObject.SetActive(false);
+            }
+
             this.image.gameObject.SetActive(true);
 
             this.image.sprite = image;
