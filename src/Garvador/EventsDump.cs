@@ -156,12 +156,12 @@ namespace Garvador
                     // are indices into subEvents, for example "2/3".
                     string[] actionParams = actsParams[acts.FindIndex((string a) => { return a == "battleResult"; })].Split('/');
                     array[currentString + 1][level] = "win." + actionParams[0];
-                    array[currentString + 2][level] = "loose." + actionParams[1];
 
                     currentString++;
                     GetEventFullDesc(subevents[int.Parse(actionParams[0])], level + 1);
 
                     currentString++;
+                    array[currentString][level] = "loose." + actionParams[1];
                     GetEventFullDesc(subevents[int.Parse(actionParams[1])], level + 1);
 
                     break;
