@@ -113,12 +113,14 @@ namespace Garvador.Map
 
     public void SetModeElementProp()
     {
+      RestoreMovedElement();
       mapSelectElement.Release();
       mode = EMode.ModeElementProp;
     }
     
     public void SetModeAdd()
     {
+      RestoreMovedElement();
       mode = EMode.ModeAdd;
       // Rebuilds the placement preview that other modes released.
       SelectElementConfig(iSelectElementConfig);
@@ -127,14 +129,38 @@ namespace Garvador.Map
 
     public void SetModeMove()
     {
+      RestoreMovedElement();
       mapSelectElement.Release();
 
       mode = EMode.ModeMove;
       goPanelElementProp.SetActive(false);
     }
 
+    // A picked-up element that was never placed goes back to where it was picked up from.
+    private void RestoreMovedElement()
+    {
+      if (mode != EMode.ModeMove || !mapSelectElement.active)
+      {
+        return;
+      }
+      int x = (int)startMovedPos.x;
+      int y = (int)startMovedPos.y;
+      selectedData.x = x;
+      selectedData.y = y;
+      List<int> affectNodes = new List<int>();
+      if (map.AddElement(selectElementConfig.sid, caveSkin ? "Cave" : "Prison", x, y, mapSelectElement.Flip, mapSelectElement.Rotate, mapSelectElement.Nodes, affectNodes, selectedData, true))
+      {
+        for (int i = 0; i < affectNodes.Count; i++)
+        {
+          nodeViewer.SetNode(affectNodes[i], map.Doors[affectNodes[i]] ? 2 : 1);
+        }
+        nodeViewer.UpdateMesh();
+      }
+    }
+
     public void SetModeRemove()
     {
+      RestoreMovedElement();
       mapSelectElement.Release();
 
       mode = EMode.ModeRemove;
