@@ -98,6 +98,7 @@ namespace UnityEngine
 		public int[] triangles = new int[0];
 		public Vector2[] uv = new Vector2[0];
 		public Color[] colors = new Color[0];
+		public Rendering.IndexFormat indexFormat;
 		public Bounds bounds;
 		public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; colors = new Color[0]; }
 		public void RecalculateBounds() { }
@@ -245,4 +246,9 @@ namespace UnityEngine
 		public static void UnloadAsset(Object assetToUnload) { }
 		public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.SetDone(); return op; }
 	}
+}
+
+namespace UnityEngine.Rendering
+{
+	public enum IndexFormat { UInt16, UInt32 }
 }

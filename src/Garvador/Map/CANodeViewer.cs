@@ -133,6 +133,7 @@ namespace Garvador.Map
             // Clear comes before assigning vertices so the old triangle indices never point past a
             // shorter vertex array.
             mesh.Clear();
+            mesh.indexFormat = verts.Length > 65535 ? UnityEngine.Rendering.IndexFormat.UInt32 : UnityEngine.Rendering.IndexFormat.UInt16;
             mesh.vertices = verts;
             mesh.uv = uvs;
             mesh.colors = colors;
