@@ -59,12 +59,13 @@ namespace Garvador.Map
         }
 
         /// <summary>
-        /// Only the element list and the root object are cleared; the grid arrays and door list
+        /// Only the element list, the door list and the root object are cleared; the grid arrays
         /// stay until the next Create.
         /// </summary>
         public void Release()
         {
             listElements.Clear();
+            listDoors.Clear();
             
             if (null!=goMap)
             {
