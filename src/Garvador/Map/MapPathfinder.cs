@@ -206,9 +206,10 @@ namespace Garvador.Map
 							for (int j = 0; j < key.Value.Count; ++j)
 							{
 								var elem = key.Value[j];
-								// Only the immediate predecessor is excluded, so longer cycles are
-								// not blocked by this check.
-								if (elem.distance != -1 && elem != previousElem)
+								// Besides the immediate predecessor, a room already on this route is
+								// skipped unless it is a plot room, whose exits depend on the way in,
+								// so a loop of rooms ends.
+								if (elem.distance != -1 && elem != previousElem && (elem.connectTo.Count == 0 || !outList.plot.Contains(elem)))
 									RecurseMin(elem, _target, _e, outList.Clone(), allResults, needCheckDeadEnd);
 							}
 						}
@@ -221,7 +222,7 @@ namespace Garvador.Map
 					{
 						// Проверяем, что элемент вообще достижим. И сосед это не тот откуда мы пришли
 						MapPFElement             connect     = _e.connectTo[i];
-						if(connect.distance != -1 && connect != previousElem)
+						if(connect.distance != -1 && connect != previousElem && (connect.connectTo.Count == 0 || !outList.plot.Contains(connect)))
 						{
 							// Находим самый лучший путь
 							RecurseMin(connect, _target, _e, outList.Clone(), allResults, needCheckDeadEnd);
