@@ -62,7 +62,7 @@ namespace Garvador
 				{
 					this.toShow.enabled = true;
 					this.needToShow = true;
-					this.toShow.material.color = new Color(1f, 1f, 1f, 0f);
+					this.toShow.color = new Color(1f, 1f, 1f, 0f);
 				}
 			}
 			get
