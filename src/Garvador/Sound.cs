@@ -178,8 +178,9 @@ namespace Garvador
 				// the existing Sound.
 				sound = new Sound(_sid, group);
 				me.dictSounds[_sid] = sound;
-				// A new sound's _onLoad callback is never attached, so only callers of an already
-				// known sid get notified.
+				// A new sound's _onLoad callback runs when the clip finishes loading.
+				if (_onLoad != null)
+					sound.EventOnLoad += _onLoad;
 				me.queueLoad.Add(sound);
 			}
 			return sound;
@@ -517,7 +518,7 @@ namespace Garvador
 			{
 				SoundManager.Play(null, clip);
 				// Example: a 2.5 s clip with wantedDelay 0.5 waits 3 s before the next set.
-				timeLeft = clip.audioClip.length + wantedDelay;
+				timeLeft = (clip.audioClip != null ? clip.audioClip.length : 0f) + wantedDelay;
 			}
 		}
 		
@@ -654,7 +655,7 @@ namespace Garvador
 					return false;
 				
 				SoundManager.Play(null, snd); 
-				playtimeLeft = snd.audioClip.length;
+				playtimeLeft = snd.audioClip != null ? snd.audioClip.length : 0f;
 			}
 			else
 			{
