@@ -276,10 +276,13 @@ namespace Garvador
 		public int GetLevel()
 		{
 			int res = 0;
-			// Unlike the artefact loop, a null item slot throws here.
+			// Like the artefact loop, a null item slot adds nothing.
 			foreach (Item item in items)
 			{
-				res += item.rare;
+				if (item != null)
+				{
+					res += item.rare;
+				}
 			}
 
 			foreach (Item artefact in artefacts)
