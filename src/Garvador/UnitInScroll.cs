@@ -45,9 +45,9 @@ public class UnitInScroll : AHintable
   public void SetTarget(Sprite sprite, bool needHint, Sprite bgSprite = null, string header = "", string desc = "", bool needChains = false) {
     if (sprite == null)
     {
-      // When bg is unassigned the placeholder sprite is taken from another UnitInScroll found in
+      // When no background sprite is given the placeholder sprite is taken from another UnitInScroll found in
       // the scene.
-      Sprite tempSprite = bg == null ? FindObjectOfType<UnitInScroll>().mainImage.sprite : bgSprite;
+      Sprite tempSprite = bgSprite == null ? FindObjectOfType<UnitInScroll>().mainImage.sprite : bgSprite;
       SetPlace(tempSprite);
       return;
     }
