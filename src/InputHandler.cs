@@ -146,9 +146,9 @@ public class InputHandler
     public void Tick()
     {
         //Temporary
-        foreach (var KVPair in Handled)
+        foreach (var KVPair in Handled.ToArray())
         {
-            if (Input.GetKeyUp(KVPair.Key))
+            if (Input.GetKeyUp(KVPair.Key) && KVPair.Value.Count > 0)
             {
                 var value = KVPair.Value.Peek();
                 if (value != null) value();
