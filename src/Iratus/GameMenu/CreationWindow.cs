@@ -255,7 +255,7 @@ namespace Iratus.GameMenu
         {
             List<Item> usedItems = new List<Item> ();
 
-            for(int i = 0; i < recipeItems.Length; i++)
+            for(int i = 0; i < recipeItems.Length && i < currentActiveRecipe.items.Length; i++)
             {
                 if(recipeItems[i].item != null)
                 {
