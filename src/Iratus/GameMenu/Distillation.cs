@@ -42,9 +42,8 @@ namespace Iratus.GameMenu
             {
                 foreach (var bp in blueprints)
                 {
-                    // This resize only runs when alchemyDoctorate is open, yet it removes
-                    // bonus_level items.
-                    if (GameData.Instance().IsTalantOpen("alchemyDoctorate"))
+                    // Each open talent removes one item from the recipe, bonus_level in total.
+                    if (bonus_level > 0)
                     {
                         System.Array.Resize (ref bp.items, bp.items.Length - bonus_level);
                     }
