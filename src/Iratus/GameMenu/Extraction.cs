@@ -27,13 +27,11 @@ namespace Iratus.GameMenu
             {
                 foreach (var blueprint in blueprints)
                 {
-                    if (GameData.Instance().IsTalantOpen("alchemyDoctorate"))
+                    if (count > 0)
                     {
                         // Each unlocked talent drops that many entries from the end of every
                         // recipe, so with both talents a recipe of 3 keeps only its first entry.
-                        // The resize runs only while "alchemyDoctorate" is open, and the count can
-                        // be 2 only when it is, so "darkIllumination" alone changes the count but
-                        // not the recipes.
+                        // The resize runs for either talent, so the recipes always match the count.
                         System.Array.Resize(ref blueprint.items, blueprint.items.Length - count);
                     }
                 }
