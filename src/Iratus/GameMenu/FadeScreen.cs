@@ -72,12 +72,16 @@ namespace Iratus.GameMenu
 
         void Update()
         {
-            // While idle, onEndFade runs on every frame until the object is deactivated or a new
-            // fade replaces the callback.
+            // While idle, onEndFade runs once and is then cleared, unless the callback starts a new
+            // fade that sets its own callback.
             if (fadeType == 0)
             {
                 if (onEndFade != null)
-                    onEndFade();
+                {
+                    Action callback = onEndFade;
+                    onEndFade = null;
+                    callback();
+                }
 
                 return;
             }
