@@ -27,10 +27,10 @@ namespace Iratus.GameMenu
             {
                 foreach (var blueprint in blueprints)
                 {
-                    if (GameData.Instance().IsTalantOpen("alchemyDoctorate"))
+                    if (count > 0)
                     {
-                        // Same trim as in Extraction: only while "alchemyDoctorate" is open, each
-                        // recipe loses one entry per unlocked talent.
+                        // Same trim as in Extraction: each recipe loses one entry per unlocked
+                        // talent.
                         System.Array.Resize(ref blueprint.items, blueprint.items.Length - count);
                     }
                 }
