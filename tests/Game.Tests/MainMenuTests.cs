@@ -170,6 +170,12 @@ namespace Game.Tests
 			Menu.StartChooseNewPlayerName(4);
 			Menu.CreateSaveAndLoad("Bob", GameDifficulty.Normal, GameType.NONE);
 			Assert.True(Directory.Exists(Path.Combine(profile, "Bob(1)")));
+			EngineLoop.Frames(2);
+
+			OpenMenu();
+			Menu.StartChooseNewPlayerName(0);	// the slot's own profile makes way, and no other
+			Menu.CreateSaveAndLoad("Bob", GameDifficulty.Normal, GameType.NONE);
+			Assert.Equal(new[] { "Bob", "Bob(1)", "Player 3" }, Directory.GetDirectories(profile).Select(Path.GetFileName).Order());
 		}
 
 		[Theory]

@@ -311,16 +311,19 @@ namespace Iratus.MainMenu
                 // "Bob" can become "Bob(1)(1)".
                 if (!string.IsNullOrEmpty(newPlayerName))
                 {
-                    CreateSaveAndLoad(newPlayerName + "(1)", difficulty, type);
-                    return;
+                    while (profiles.data.name.Contains(saveName))
+                        saveName += "(1)";
                 }
-                // Default names try "Player 0" to "Player 4"; if all five exist the last one tried
-                // is reused.
-                for (var i = 0; i < 5; i++)
+                else
                 {
-                    saveName = "Player " + i;
-                    if (!profiles.data.name.Contains(saveName))
-                        break;
+                    // Default names try "Player 0" to "Player 4"; if all five exist the last one tried
+                    // is reused.
+                    for (var i = 0; i < 5; i++)
+                    {
+                        saveName = "Player " + i;
+                        if (!profiles.data.name.Contains(saveName))
+                            break;
+                    }
                 }
             }
             profiles.SetActiveProfile(saveName);
