@@ -93,14 +93,14 @@ public class SquadEditor : MonoBehaviour
 
     public void SetDifficulty(int difficulty)
     {
-        currentDifficulty = (GameDifficulty)difficulty;
-        // The difficulty is switched before saving, so a pending save is written to the newly
-        // chosen difficulty's file.
+        // The difficulty is switched after saving, so a pending save is written to the current
+        // difficulty's file.
         ShowAcception(string.Empty, () => {
             if (isDirty)
             {
                 OnSave(); 
             }
+            currentDifficulty = (GameDifficulty)difficulty;
             Init();
         });
     }
@@ -370,7 +370,7 @@ public class SquadEditor : MonoBehaviour
 
     /// <summary>
     /// With no unsaved changes this switches to newSid or runs onOk at once; otherwise it shows the
-    /// confirm window, where Cancel discards edits and loads newSid.
+    /// confirm window, where Cancel discards edits, loads newSid and runs onOk.
     /// </summary>
     void ShowAcception(string newSid, UnityAction onOk = null)
     {
@@ -402,12 +402,20 @@ public class SquadEditor : MonoBehaviour
             }
             else
             {
-                okButton.onClick.AddListener(onOk);
+                okButton.onClick.AddListener(() =>
+                {
+                    onOk();
+                    assetionWindow.SetActive(false);
+                });
             }
 
             cancelButton.onClick.AddListener(() =>
             {
                 ChooseSquad(newSid);
+                if (onOk != null)
+                {
+                    onOk();
+                }
                 assetionWindow.SetActive(false);
             });
         }
@@ -427,7 +435,8 @@ public class SquadEditor : MonoBehaviour
             currentConfig.level = int.Parse(squadLevel.text);
             currentConfig.difficulty = int.Parse(difficulty.text);
             // Empty slots are dropped before writing, so a saved squad holds only chosen units.
-            currentConfig.enemies = currentConfig.enemies.Where(str => !string.IsNullOrEmpty(str)).ToArray();
+            var savedConfig = currentConfig.Clone();
+            savedConfig.enemies = currentConfig.enemies.Where(str => !string.IsNullOrEmpty(str)).ToArray();
 
             var allBattles = Configs.ListBattles();
             var existBattle = allBattles.Find(c => c.sid == currentConfig.sid);
@@ -439,7 +448,7 @@ public class SquadEditor : MonoBehaviour
                 allBattles.Remove(existBattle);
             }
 
-            allBattles.Add(currentConfig);
+            allBattles.Add(savedConfig);
 
             SaveConfig(allBattles.ToArray());
 
@@ -502,9 +511,9 @@ public class SquadEditor : MonoBehaviour
     {
         OnSave();
         GameData.Instance().data.fromGLOBAL = false;
-        // The test battle uses the edited enemy array even if Validate failed and nothing was
-        // saved.
-        GameData.Instance().data.partyUnitsEnemy = currentConfig.enemies;
+        // The test battle uses the edited enemy array, without its empty slots, even if Validate
+        // failed and nothing was saved.
+        GameData.Instance().data.partyUnitsEnemy = currentConfig.enemies.Where(str => !string.IsNullOrEmpty(str)).ToArray();
 
         GameData.Instance().data.partyUnitsPlayer = new string[] {
             "banshee",

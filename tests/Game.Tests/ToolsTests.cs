@@ -435,6 +435,14 @@ namespace Game.Tests
 			Assert.True(editor.assetionWindow.activeSelf);
 			Click(editor.cancelButton);
 			Assert.Equal(("tutorial_battle_3", "conscript", battles), (editor.squadSid.text, editor.dropdowns[0].options[editor.dropdowns[0].value].text.Split(' ')[0], File.ReadAllText(SquadFile)));
+
+			string normalFile = SquadFile.Replace("Tutorial", "Normal"), normal = File.ReadAllText(normalFile);
+			PickUnit(editor.dropdowns[3], "foreman");
+			Click(Named("Difficulties/Normal"));
+			Click(editor.okButton);
+			Assert.Equal((false, normal), (editor.assetionWindow.activeSelf, File.ReadAllText(normalFile)));
+			Configs.Instance().LoadDifDependedConfigs(GameDifficulty.Tutorial, true);
+			Assert.Equal("foreman", Configs.Battle("tutorial_battle_3").enemies.Last());
 		}
 
 		// ---------------- battle and animation testers ----------------
