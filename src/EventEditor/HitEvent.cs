@@ -38,7 +38,7 @@ namespace EventEditor
             damage = splitted[1];
             var enemyList = Configs.GetUnitList().Where(unit => unit.enemy == false).Select(unit => unit.sid).ToList();
             dropdownPrefab.Invoke("Minion: ", enemyList, splitted[0], parent,
-                                  (a) => { minionSid = enemyList[a]; });
+                                  (a) => { minionSid = enemyList[a]; _isDirty = true; });
             inputFieldPrefab.Invoke("Damage: ", splitted[1], InputField.ContentType.IntegerNumber, parent,
                                     (a) =>
                                     {
