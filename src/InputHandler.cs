@@ -156,7 +156,7 @@ public class InputHandler
         }
 
         //Persitant
-        foreach (var KVPair in PersistantHandled)
+        foreach (var KVPair in PersistantHandled.ToArray())
         {
             if (Input.GetKeyUp(KVPair.Key))
             {
