@@ -231,8 +231,8 @@ namespace Garvador.Battle
 
 			UnitCSystem     move = Configs.UnitSystem("global");
 			UnitCBalance    moveBalance = Configs.UnitBalance("global");
-			unitAbilityMove = new UnitAbility(6, move.abilities[0], moveBalance.AbilityWithUpdates[0], 0 );
-			unitAbilitySkip = new UnitAbility(7, move.abilities[1], moveBalance.AbilityWithUpdates[1], 0 );
+			unitAbilityMove = new UnitAbility(Unit.indexAbilityMove, move.abilities[0], moveBalance.AbilityWithUpdates[0], 0 );
+			unitAbilitySkip = new UnitAbility(Unit.indexAbilitySkip, move.abilities[1], moveBalance.AbilityWithUpdates[1], 0 );
 
 			attackShowParams = new AttackShowParam[3];
 
@@ -1346,7 +1346,7 @@ namespace Garvador.Battle
 
 				// battleResultToMap 1 marks a battle started from the map. It is set to 2 for a
 				// win or 3 for a loss, then saved.
-				if( gameData.data.battleResultToMap == 1 )
+				if( gameData.data.battleResultToMap == GameData.BATTLE_RESULT_WAIT )
 				{
 					if( null != CAMusicPlayer.me )
 					{
@@ -1355,7 +1355,7 @@ namespace Garvador.Battle
 					
 					if( player > 0 )
 					{
-						gameData.data.battleResultToMap = 2;
+						gameData.data.battleResultToMap = GameData.BATTLE_RESULT_VICTORY;
 						Debug.Log("SAVE BATTLE_RESULT_VICTORY");
 						
 						SoundManager.PlaySet(this.transform, me.battleSounds.fight_win);
@@ -1363,7 +1363,7 @@ namespace Garvador.Battle
 					}
 					else 
 					{
-						gameData.data.battleResultToMap = 3;
+						gameData.data.battleResultToMap = GameData.BATTLE_RESULT_DEFEAT;
 						Debug.Log("SAVE BATTLE_RESULT_DEFEAT");
 						SoundManager.PlaySet(this.transform, me.battleSounds.fight_loose);
 						SoundManager.PlaySet(this.transform, battleSounds.voiceCombat_Defeat);
@@ -3009,7 +3009,7 @@ namespace Garvador.Battle
 			
 			// Indexes 6 and 7 are the shared move and skip abilities, so they bypass the per-unit
 			// ability count check.
-			if ( _i != 6 && _i != 7 )
+			if ( _i != Unit.indexAbilityMove && _i != Unit.indexAbilitySkip )
 			if( _i >= currentUnit.GetConfigSystem().abilities.Length ) return;
 
 			iUnitActiveAbility = _i;

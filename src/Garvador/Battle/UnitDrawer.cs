@@ -171,7 +171,7 @@ namespace Garvador.Battle
 			}
             skeletonAnimation.AnimationState.Event += SpineHandleEvent;
             skeletonAnimation.AnimationState.Complete += SpineOnAnimationComplete;
-			SetRenderSortLayer("units",0);
+			SetRenderSortLayer(TorroRen.layerUnitDefualt,TorroRen.ilayerDefualt);
 			AnimIdle();
             Shader shader = Shader.Find("Garvador/Unit");
 			if (shader == null)
@@ -980,14 +980,14 @@ namespace Garvador.Battle
 			TorroRen.me.UnitsAnimNormalSpeed();
 			MoveTo(GetBackPos(), fReturnTime, EMoveTarget.BackPlane);
 			// The unit stays on the front layer until the return move should have finished.
-			SetRenderSortLayerDelay("units", fReturnTime,0);
+			SetRenderSortLayerDelay(TorroRen.layerUnitDefualt, fReturnTime,TorroRen.ilayerDefualt);
 		}
 		public void GoToActionPos()
 		{
 			Vector3 _targetPos = new Vector3(fActionPos, -2.78f, 0);
 			MoveTo(_targetPos, timeToForwardPace, EMoveTarget.ForwardPlane);
 			// Object layer 8 goes with the front sorting layer. SetPlacePos restores layer 0.
-			SetRenderSortLayer("unitsFront", 8);
+			SetRenderSortLayer(TorroRen.layerUnitFont, TorroRen.ilayerFront);
 			buffsInfo.Hide();
 		}
 		/// <summary>
