@@ -29,7 +29,7 @@ namespace Garvador.Battle
             mf.mesh = m;
 
             MeshRenderer meshRenderer = gameObject.AddComponent<MeshRenderer>();
-            meshRenderer.material = Resources.Load<Material>("system/finalDrawer") as Material;
+            meshRenderer.material = Resources.Load<Material>("system/finalDrawer");
         }
 
         // Update is called once per frame

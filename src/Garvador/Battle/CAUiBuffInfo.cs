@@ -72,7 +72,7 @@ namespace Garvador.Battle
 			{
 				// Rows are cloned from a template and reset to identity transform after parenting
 				// so the parent's scale and rotation don't carry over.
-				GameObject goBuff = Instantiate(this.goRefBuff) as GameObject;
+				GameObject goBuff = Instantiate(this.goRefBuff);
 				goBuff.SetActive(true);
 				goBuff.transform.SetParent(this.transform);
 				goBuff.transform.localEulerAngles = Vector3.zero;

@@ -491,13 +491,12 @@ namespace Garvador.Battle
 		{
 			//Префаб ReadyUnitStatWindow
 			GameObject prefab = UnityEngine.Resources.Load<GameObject>("ui/UnitDescription");
-			GameObject go = (GameObject)UnityEngine.Object.Instantiate( prefab, transform);
+			GameObject go = UnityEngine.Object.Instantiate( prefab, transform);
 			// Places the window three from the end of the HUD's children, so the last three
 			// siblings draw above it.
 			go.transform.SetSiblingIndex(transform.childCount-3);
 
-			ReadyUnitStatWindow uno = (ReadyUnitStatWindow)go.GetComponentInChildren<ReadyUnitStatWindow>();
-			unitStatWindow = uno;
+			unitStatWindow = go.GetComponentInChildren<ReadyUnitStatWindow>();
 		}
 
 		public void BtnSurrender()

@@ -94,7 +94,7 @@ namespace Garvador.Battle
                 foreach (Unit _un in castTargets)
                 {
                     if (_un.IsReleased() || _un.GetHp() <= 0) { continue; }
-                    UnitBuff _dbf = (UnitBuff)_un.BuffFind(config.removeFromSavedTargetsOnEnd);
+                    UnitBuff _dbf = _un.BuffFind(config.removeFromSavedTargetsOnEnd);
                     if (_dbf != null)
                     {
                         _un.BuffRemove(_dbf);
@@ -112,7 +112,7 @@ namespace Garvador.Battle
                 foreach (Unit _un in castTargets)
                 {
                     if (_un.IsReleased() || _un.GetHp() <= 0) { continue; }
-                    UnitBuff _dbf = (UnitBuff)_un.BuffFind(config.removeFromSavedTargetsOnEnd);
+                    UnitBuff _dbf = _un.BuffFind(config.removeFromSavedTargetsOnEnd);
                     if (_dbf != null)
                     {
                         _un.BuffRemove(_dbf);

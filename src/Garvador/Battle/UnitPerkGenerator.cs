@@ -188,7 +188,7 @@ namespace Garvador.Battle
 					file.WriteLine( "\n---------------------------------------------------------------------------------------------------" );
 					foreach ( PerkGenParam p in listGreen )
 					{
-						file.WriteLine( "[GREEN " + count + "]  " + ( (float)( p.conv.quality + p.action.quality ) * p.conv.qMultipler ) + "  (" + p.conv.quality + "+" + p.action.quality + ")*" + p.conv.qMultipler + "   " + LocKit.Get( p.conv.desc ).text
+						file.WriteLine( "[GREEN " + count + "]  " + ( ( p.conv.quality + p.action.quality ) * p.conv.qMultipler ) + "  (" + p.conv.quality + "+" + p.action.quality + ")*" + p.conv.qMultipler + "   " + LocKit.Get( p.conv.desc ).text
 							+ " " + LocKit.Get( p.action.desc ).text );
 						count++;
 					}
@@ -196,7 +196,7 @@ namespace Garvador.Battle
 					file.WriteLine( "\n---------------------------------------------------------------------------------------------------" );
 					foreach ( PerkGenParam p in listBlue )
 					{
-						file.WriteLine( "[BLUE " + count + "]  " + ( (float)( p.conv.quality + p.action.quality ) * p.conv.qMultipler ) + "  (" + p.conv.quality + "+" + p.action.quality + ")*" + p.conv.qMultipler + "   " + LocKit.Get( p.conv.desc ).text
+						file.WriteLine( "[BLUE " + count + "]  " + ( ( p.conv.quality + p.action.quality ) * p.conv.qMultipler ) + "  (" + p.conv.quality + "+" + p.action.quality + ")*" + p.conv.qMultipler + "   " + LocKit.Get( p.conv.desc ).text
 							+ " " + LocKit.Get( p.action.desc ).text );
 						count++;
 					}
@@ -204,7 +204,7 @@ namespace Garvador.Battle
 					file.WriteLine( "\n---------------------------------------------------------------------------------------------------" );
 					foreach ( PerkGenParam p in listEpic )
 					{
-						file.WriteLine( "[EPIC " + count + "]  " + ( (float)( p.conv.quality + p.action.quality ) * p.conv.qMultipler ) + "  (" + p.conv.quality + "+" + p.action.quality + ")*" + p.conv.qMultipler + "   " + LocKit.Get( p.conv.desc ).text
+						file.WriteLine( "[EPIC " + count + "]  " + ( ( p.conv.quality + p.action.quality ) * p.conv.qMultipler ) + "  (" + p.conv.quality + "+" + p.action.quality + ")*" + p.conv.qMultipler + "   " + LocKit.Get( p.conv.desc ).text
 							+ " " + LocKit.Get( p.action.desc ).text );
 						count++;
 					}
@@ -212,7 +212,7 @@ namespace Garvador.Battle
 					file.WriteLine( "\n---------------------------------------------------------------------------------------------------" );
 					foreach ( PerkGenParam p in listBannedTresh )
 					{
-						file.WriteLine( "[BANNED_TRASH " + count + "]  " + ( (float)( p.conv.quality + p.action.quality ) * p.conv.qMultipler ) + "  (" + p.conv.quality + "+" + p.action.quality + ")*" + p.conv.qMultipler + "   " + LocKit.Get( p.conv.desc ).text
+						file.WriteLine( "[BANNED_TRASH " + count + "]  " + ( ( p.conv.quality + p.action.quality ) * p.conv.qMultipler ) + "  (" + p.conv.quality + "+" + p.action.quality + ")*" + p.conv.qMultipler + "   " + LocKit.Get( p.conv.desc ).text
 							+ " " + LocKit.Get( p.action.desc ).text );
 						count++;
 					}
@@ -220,7 +220,7 @@ namespace Garvador.Battle
 					file.WriteLine( "\n---------------------------------------------------------------------------------------------------" );
 					foreach ( PerkGenParam p in listBannedOp )
 					{
-						file.WriteLine( "[BANNED_OP " + count + "]  " + ( (float)( p.conv.quality + p.action.quality ) * p.conv.qMultipler ) + "  (" + p.conv.quality + "+" + p.action.quality + ")*" + p.conv.qMultipler + "   " + LocKit.Get( p.conv.desc ).text
+						file.WriteLine( "[BANNED_OP " + count + "]  " + ( ( p.conv.quality + p.action.quality ) * p.conv.qMultipler ) + "  (" + p.conv.quality + "+" + p.action.quality + ")*" + p.conv.qMultipler + "   " + LocKit.Get( p.conv.desc ).text
 							+ " " + LocKit.Get( p.action.desc ).text );
 						count++;
 					}
@@ -228,7 +228,7 @@ namespace Garvador.Battle
 					file.WriteLine( "\n---------------------------------------------------------------------------------------------------" );
 					foreach ( PerkGenParam p in listBannedCombination )
 					{
-						file.WriteLine( "[BANNED_COMB " + count + "]  " + ( (float)( p.conv.quality + p.action.quality ) * p.conv.qMultipler ) + "  (" + p.conv.quality + "+" + p.action.quality + ")*" + p.conv.qMultipler + "   " + LocKit.Get( p.conv.desc ).text
+						file.WriteLine( "[BANNED_COMB " + count + "]  " + ( ( p.conv.quality + p.action.quality ) * p.conv.qMultipler ) + "  (" + p.conv.quality + "+" + p.action.quality + ")*" + p.conv.qMultipler + "   " + LocKit.Get( p.conv.desc ).text
 							+ " " + LocKit.Get( p.action.desc ).text );
 						count++;
 					}
