@@ -2067,8 +2067,7 @@ namespace Garvador.Battle
             // stands on the live "scout_mark" object.
             int iAbility = 3;
             UnitAbility ab = abilities[iAbility];
-            TorroRen cag = TorroRen.me;
-            cag.ActiveUnitAbility(iAbility, false);
+            TorroRen.me.ActiveUnitAbility(iAbility, false);
             List<Unit> target = TorroRen.me.GetTargetByAbility(this, abilities[iAbility]);
             string st;
             ActivateAbility(ab, out st);
@@ -2101,8 +2100,7 @@ namespace Garvador.Battle
         void UseAbility(int i)
         {
             UnitAbility ab = abilities[i];
-            TorroRen cag = TorroRen.me;
-            cag.ActiveUnitAbility(i, false);
+            TorroRen.me.ActiveUnitAbility(i, false);
             List<Unit> target = TorroRen.me.GetTargetByAbility(this, abilities[i]);
             string st;
             ActivateAbility(ab, out st);
