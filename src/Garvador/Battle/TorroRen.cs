@@ -401,7 +401,7 @@ namespace Garvador.Battle
 				}
 			}
 
-			var sidsmgazic = new List<string>();
+			var magicSids = new List<string>();
 			if(talantsMagic != null)
 			{
 				for(int i = 0; i < talantsMagic.Count; i++)
@@ -409,14 +409,14 @@ namespace Garvador.Battle
 					var magicConfig = Configs.Magic(talantsMagic[i]);
 					if(magicConfig != null)
 					{
-						sidsmgazic.Add(magicConfig.sid);
+						magicSids.Add(magicConfig.sid);
 					}
 				}
 			}
 
-			sidsMagic = sidsmgazic.ToArray();
+			sidsMagic = magicSids.ToArray();
 
-			Debug.Log("sidsMagic.Count = "+sidsmgazic.Count);
+			Debug.Log("sidsMagic.Count = "+magicSids.Count);
 			
 			// iratus items
 			if( gameData.FindIratusItem("archmage_robes") != null )

@@ -1925,10 +1925,10 @@ namespace Garvador.Battle
                 {
                     if (!bEnrage)
                     {
-                        int iChcRoll = GetEscapeChance();
-                        int iChance = UnityEngine.Random.Range(0, 100);
-                        Debug.Log("Roll Enrage: " + iChance + " need < " + iChcRoll);
-                        if (iChcRoll > iChance)
+                        int escapeChance = GetEscapeChance();
+                        int roll = UnityEngine.Random.Range(0, 100);
+                        Debug.Log("Roll Enrage: " + roll + " need < " + escapeChance);
+                        if (escapeChance > roll)
                         {
                             Enrage();
                         }
@@ -1936,10 +1936,10 @@ namespace Garvador.Battle
                 }
                 else if (TorroRen.me.IsItLastEnemy(this) && !configBalance.dontEscape)
                 {
-                    int iChcRoll = GetEscapeChance();
-                    int iChance = UnityEngine.Random.Range(0, 100);
-                    Debug.Log("Roll Escape: " + iChance + " need < " + iChcRoll);
-                    if (iChcRoll > iChance)
+                    int escapeChance = GetEscapeChance();
+                    int roll = UnityEngine.Random.Range(0, 100);
+                    Debug.Log("Roll Escape: " + roll + " need < " + escapeChance);
+                    if (escapeChance > roll)
                     {
                         // This second call only logs the breakdown. Its result is ignored.
                         GetEscapeChance(true);

@@ -18,10 +18,10 @@ namespace Garvador.Battle
             int indexAcidBolt = 1;
             int indexTeleport = 2;
 
-            const int painballChance = 20;
+            const int failCastChance = 20;
             int iRandom = UnityEngine.Random.Range(0, 100);
             // The failure check uses <=, so rolls 0 to 20 fail, which is 21 out of 100.
-            bool isFailCast = (iRandom <= painballChance);
+            bool isFailCast = (iRandom <= failCastChance);
             if (isFailCast)
             {
                 Debug.Log("UnitAiConjuress fail cast");

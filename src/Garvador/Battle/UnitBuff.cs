@@ -75,8 +75,8 @@ namespace Garvador.Battle
                 t.gameObject.layer = _layer;
             }
 
-            CADispObject[] _dispdispObjects = goFX.GetComponentsInChildren<CADispObject>();
-            foreach (CADispObject t in _dispdispObjects)
+            CADispObject[] dispObjects = goFX.GetComponentsInChildren<CADispObject>();
+            foreach (CADispObject t in dispObjects)
             {
                 // Display objects are forced onto layer 9 after the loop, overriding the unit's
                 // layer.
@@ -144,10 +144,10 @@ namespace Garvador.Battle
         /// </summary>
         public void GetRealDamageTraget(out int iMin, out int iMax)
         {
-            float _damagePersentdamagePersent = casterStateOnAdd.damagePersent;
-            _damagePersentdamagePersent += casterStateOnAdd.damagePersentPlus;
-            iMin = Mathf.RoundToInt(casterStateOnAdd.attackMin * config.debuffDamage * _damagePersentdamagePersent);
-            iMax = Mathf.RoundToInt(casterStateOnAdd.attackMax * config.debuffDamage * _damagePersentdamagePersent);
+            float damagePercent = casterStateOnAdd.damagePersent;
+            damagePercent += casterStateOnAdd.damagePersentPlus;
+            iMin = Mathf.RoundToInt(casterStateOnAdd.attackMin * config.debuffDamage * damagePercent);
+            iMax = Mathf.RoundToInt(casterStateOnAdd.attackMax * config.debuffDamage * damagePercent);
         }
         /// <summary>
         /// Applies one turn of burn damage. Returns true when the hit leaves the target released or
