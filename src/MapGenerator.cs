@@ -381,16 +381,16 @@ public static class MapGenerator
             int mapWidth = 127;
             foreach (var element in elements)
             {
-                if (element.nodeData.rotate == 0 || element.nodeData.rotate == 2)
+                if (element.nodeData.rotate == MapEData.ROTATE_0 || element.nodeData.rotate == MapEData.ROTATE_180)
                 {
                     // Bit 2 and bit 4 of flip are toggled depending on rotation; XOR undoes itself
                     // if applied twice.
-                    element.nodeData.flip ^= 2;
+                    element.nodeData.flip ^= MapEData.FLIP_X;
                     element.nodeData.x = mapWidth - (element.nodeData.x + Configs.MapElement(element.nodeData.sid).sizeX);
                 }
                 else
                 {
-                    element.nodeData.flip ^= 4;
+                    element.nodeData.flip ^= MapEData.FLIP_Y;
                     element.nodeData.x = mapWidth - (element.nodeData.x + Configs.MapElement(element.nodeData.sid).sizeY);
                 }
             }

@@ -256,25 +256,25 @@ namespace Garvador.Map
       {
         // D and A mirror along screen axes; at 90 or 270 degrees the flip bits for the two axes
         // swap.
-        if (mapSelectElement.Rotate == 0 || mapSelectElement.Rotate == 2)
+        if (mapSelectElement.Rotate == MapEData.ROTATE_0 || mapSelectElement.Rotate == MapEData.ROTATE_180)
         {
-          mapSelectElement.Flip = mapSelectElement.Flip ^ 2;
+          mapSelectElement.Flip = mapSelectElement.Flip ^ MapEData.FLIP_X;
         }
         else
         {
-          mapSelectElement.Flip = mapSelectElement.Flip ^ 4;
+          mapSelectElement.Flip = mapSelectElement.Flip ^ MapEData.FLIP_Y;
         }
       }
 
       if (Input.GetKeyDown(KeyCode.A))
       {
-        if (mapSelectElement.Rotate == 0 || mapSelectElement.Rotate == 2)
+        if (mapSelectElement.Rotate == MapEData.ROTATE_0 || mapSelectElement.Rotate == MapEData.ROTATE_180)
         {
-          mapSelectElement.Flip = mapSelectElement.Flip ^ 4;
+          mapSelectElement.Flip = mapSelectElement.Flip ^ MapEData.FLIP_Y;
         }
         else
         {
-          mapSelectElement.Flip = mapSelectElement.Flip ^ 2;
+          mapSelectElement.Flip = mapSelectElement.Flip ^ MapEData.FLIP_X;
         }
       }
 
@@ -283,7 +283,7 @@ namespace Garvador.Map
         int nr = mapSelectElement.Rotate;
         nr++;
         // Rotation cycles through four quarter turns, 0 to 3.
-        if (nr > 3)
+        if (nr > MapEData.ROTATE_270)
           nr = 0;
         mapSelectElement.Rotate = nr;
       }
@@ -392,25 +392,25 @@ namespace Garvador.Map
 
         if (Input.GetKeyDown(KeyCode.D))
         {
-          if (mapSelectElement.Rotate == 0 || mapSelectElement.Rotate == 2)
+          if (mapSelectElement.Rotate == MapEData.ROTATE_0 || mapSelectElement.Rotate == MapEData.ROTATE_180)
           {
-            mapSelectElement.Flip = mapSelectElement.Flip ^ 2;
+            mapSelectElement.Flip = mapSelectElement.Flip ^ MapEData.FLIP_X;
           }
           else
           {
-            mapSelectElement.Flip = mapSelectElement.Flip ^ 4;
+            mapSelectElement.Flip = mapSelectElement.Flip ^ MapEData.FLIP_Y;
           }
         }
 
         if (Input.GetKeyDown(KeyCode.A))
         {
-          if (mapSelectElement.Rotate == 0 || mapSelectElement.Rotate == 2)
+          if (mapSelectElement.Rotate == MapEData.ROTATE_0 || mapSelectElement.Rotate == MapEData.ROTATE_180)
           {
-            mapSelectElement.Flip = mapSelectElement.Flip ^ 4;
+            mapSelectElement.Flip = mapSelectElement.Flip ^ MapEData.FLIP_Y;
           }
           else
           {
-            mapSelectElement.Flip = mapSelectElement.Flip ^ 2;
+            mapSelectElement.Flip = mapSelectElement.Flip ^ MapEData.FLIP_X;
           }
         }
 
@@ -418,7 +418,7 @@ namespace Garvador.Map
         {
           int nr = mapSelectElement.Rotate;
           nr++;
-          if (nr > 3)
+          if (nr > MapEData.ROTATE_270)
             nr = 0;
           mapSelectElement.Rotate = nr;
         }

@@ -78,11 +78,11 @@ namespace Garvador.Map{
             Vector3 xs = new Vector3(iScale, iScale, iScale);
             // Flip is a bit mask: bit 2 mirrors horizontally, bit 4 vertically; bit 1 is ignored
             // here. For example, 6 mirrors both axes, giving scale (-1.5, -1.5, 1.5).
-            if ((2 & _flip) > 0)
+            if ((MapEData.FLIP_X & _flip) > 0)
             {
                 xs.x = -xs.x;
             }
-            if ((4 & _flip) > 0)
+            if ((MapEData.FLIP_Y & _flip) > 0)
             {
                 xs.y = -xs.y;
             }
@@ -170,7 +170,7 @@ namespace Garvador.Map{
             }
             switch(_status)
             {
-                case 0: //no show (close)
+                case MapEData.SHOWSTATUS_HIDE: //no show (close)
                 case 1: //opened
                 {
                     // ShowContent returns early once the content has been shown, so the icon is
@@ -196,7 +196,7 @@ namespace Garvador.Map{
 
                 }
                 break;
-                case 2: //visible but do not touchable (open but on another road)
+                case MapEData.SHOWSTATUS_SHOW: //visible but do not touchable (open but on another road)
                 {
                     ShowContent(false);
 

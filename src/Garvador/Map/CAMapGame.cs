@@ -311,8 +311,8 @@ namespace Garvador.Map
                     {
                         // The room counts as cleared on result 2, or on result 3 when no enemy
                         // units remain in it.
-                        if (gameData.data.battleResultToMap == 2 ||
-                            (gameData.data.battleResultToMap == 3 && currentRoom.nodeData.units.Count == 0))
+                        if (gameData.data.battleResultToMap == GameData.BATTLE_RESULT_VICTORY ||
+                            (gameData.data.battleResultToMap == GameData.BATTLE_RESULT_DEFEAT && currentRoom.nodeData.units.Count == 0))
                         {
                             isMapCleared = true;
                         }
@@ -338,10 +338,10 @@ namespace Garvador.Map
                         // reopened and the event room is triggered again.
                         if (gameData.data.battleResultToMap != 0)
                         {
-                            if (gameData.data.battleResultToMap != 2)
+                            if (gameData.data.battleResultToMap != GameData.BATTLE_RESULT_VICTORY)
                             {
                                 RemoveUnits(gameData.data.squad, gameData);
-                                gameData.data.battleResultToMap = 3;
+                                gameData.data.battleResultToMap = GameData.BATTLE_RESULT_DEFEAT;
                             }
 
                             GLOBAL.Invoke(() =>
@@ -383,7 +383,7 @@ namespace Garvador.Map
                 {
                     // On a new map every room starts with reveal state 2. UpdateVisibility later
                     // hides the rooms that can't be reached.
-                    element.SetShowStatus(2);
+                    element.SetShowStatus(MapEData.SHOWSTATUS_SHOW);
                 }
                 var startRoom = map.FindElementByTrigger("start");
                 if (null == startRoom)
@@ -612,7 +612,7 @@ namespace Garvador.Map
                 map.ListElements[i].Glow = 0;
             }
 
-            currentRoom.SetShowStatus(2);
+            currentRoom.SetShowStatus(MapEData.SHOWSTATUS_SHOW);
             currentRoom.Glow = 1;
             ReleaseActive();
 
@@ -942,7 +942,7 @@ namespace Garvador.Map
 
             if (currentRoom != null)
             {
-                currentRoom.SetShowStatus(2);
+                currentRoom.SetShowStatus(MapEData.SHOWSTATUS_SHOW);
             }
 
             currentRoom = _room;
@@ -1157,11 +1157,11 @@ namespace Garvador.Map
                         var path = mapPathfinder.PlotPath(currentRoom, room, map.mapData.activatedRooms, false);
                         if (null == path)
                         {
-                            room.SetShowStatus(0);
+                            room.SetShowStatus(MapEData.SHOWSTATUS_HIDE);
                         }
                         else
                         {
-                            room.SetShowStatus(2);
+                            room.SetShowStatus(MapEData.SHOWSTATUS_SHOW);
                         }
                     }
                 }

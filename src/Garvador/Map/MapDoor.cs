@@ -153,13 +153,13 @@ namespace Garvador.Map
 
             CAMapElement by = null;
 
-            if (elementFrom.nodeData.showStatus != 0)
+            if (elementFrom.nodeData.showStatus != MapEData.SHOWSTATUS_HIDE)
             {
                 by = elementFrom;
                 c++;
             }
 
-            if (elementTo.nodeData.showStatus != 0)
+            if (elementTo.nodeData.showStatus != MapEData.SHOWSTATUS_HIDE)
             {
                 by = elementTo;
                 c++;

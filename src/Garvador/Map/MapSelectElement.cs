@@ -113,11 +113,11 @@ namespace Garvador.Map
 				// that many times.
 				switch( iRotate )
 				{
-					case 0:
+					case MapEData.ROTATE_0:
 					default:	uTransform.localEulerAngles = new Vector3( 0.0f, 0.0f, 0.0f );		break;
-					case 1:		uTransform.localEulerAngles = new Vector3( 0.0f, 0.0f, 90.0f );		break;
-					case 2:		uTransform.localEulerAngles = new Vector3( 0.0f, 0.0f, 180.0f );	break;
-					case 3:		uTransform.localEulerAngles = new Vector3( 0.0f, 0.0f, 270.0f );	break;
+					case MapEData.ROTATE_90:		uTransform.localEulerAngles = new Vector3( 0.0f, 0.0f, 90.0f );		break;
+					case MapEData.ROTATE_180:		uTransform.localEulerAngles = new Vector3( 0.0f, 0.0f, 180.0f );	break;
+					case MapEData.ROTATE_270:		uTransform.localEulerAngles = new Vector3( 0.0f, 0.0f, 270.0f );	break;
 				}
 			
 			
@@ -140,8 +140,8 @@ namespace Garvador.Map
 				// Задаем отражение по x
 				float scale = 1.5f;
 				Vector3 scaleVec = new Vector3( scale, scale, scale );
-				if( (iFlip & 2) > 0 ) scaleVec.x = -scaleVec.x;
-				if( (iFlip & 4) > 0 ) scaleVec.y = -scaleVec.y;
+				if( (iFlip & MapEData.FLIP_X) > 0 ) scaleVec.x = -scaleVec.x;
+				if( (iFlip & MapEData.FLIP_Y) > 0 ) scaleVec.y = -scaleVec.y;
 			
 				uTransform.localScale = scaleVec;
 			

@@ -42,7 +42,7 @@ namespace Garvador.Map
 			// СТандартный скейл
 			uTransform = gameObject.GetComponent<Transform>();
 			uTransform.SetParent(_parent);
-			float scale = 1.6f; 
+			float scale = defScale; 
 			uTransform.localScale = new Vector3( scale, scale, scale );
 			animator = gameObject.GetComponent<Animator>();
 		}

@@ -60,8 +60,8 @@ namespace Garvador.Map
 		{
 			// The order is flips first and then rotation; swapping it changes the result for
 			// non-square pieces.
-			if( (_flip&2) > 0 ) FlipX();
-			if( (_flip&4) > 0 ) FlipY();
+			if( (_flip&MapEData.FLIP_X) > 0 ) FlipX();
+			if( (_flip&MapEData.FLIP_Y) > 0 ) FlipY();
 			for( int i=0; i<_rotate; i++ ) Rotate90();
 		}
 	
