@@ -967,7 +967,7 @@ public static class MapGenerator
         if (_generatorInfo.allPrevSettedEvents.Count >= _generatorInfo.startEventForSpecEventsGenerator + 1 && !_generatorInfo.eliteOnTheWay)
         {
             float randVal = UnityEngine.Random.value;
-            float val = (float)1 / (float)_generatorInfo.battles;
+            float val = 1f / _generatorInfo.battles;
             if (val > randVal)
                 isElite = true;
         }

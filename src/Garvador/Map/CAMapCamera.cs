@@ -90,7 +90,7 @@ namespace Garvador.Map
         refRes = new Vector2()
         {
           x = 1920,
-          y = (float)1920 / (float)aspect
+          y = 1920 / aspect
         };
       }
 

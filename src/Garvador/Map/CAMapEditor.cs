@@ -221,8 +221,8 @@ namespace Garvador.Map
 
     private void ProcessModeAdd()
     {
-      float halfConfWidth = (float)selectElementConfig.sizeX * 0.5f;
-      float halfConfHeight = (float)selectElementConfig.sizeY * 0.5f;
+      float halfConfWidth = selectElementConfig.sizeX * 0.5f;
+      float halfConfHeight = selectElementConfig.sizeY * 0.5f;
       // The element's center follows the cursor; half the map size is added because the map is
       // centered on the origin. On a 128 map with a 4-wide piece, cursor x 0 gives 62.
       int clickedX = Mathf.FloorToInt(mouseWorldPos.x - halfConfWidth) + map.SizeX / 2;
@@ -351,8 +351,8 @@ namespace Garvador.Map
       // While active, a picked-up element follows the cursor; otherwise a click picks one up.
       if (mapSelectElement.active)
       {
-        float halfConfWidth = (float)selectElementConfig.sizeX * 0.5f;
-        float halfConfHeight = (float)selectElementConfig.sizeY * 0.5f;
+        float halfConfWidth = selectElementConfig.sizeX * 0.5f;
+        float halfConfHeight = selectElementConfig.sizeY * 0.5f;
         int clickedX = Mathf.FloorToInt(mouseWorldPos.x - halfConfWidth) + map.SizeX / 2;
         int clickedY = Mathf.FloorToInt(mouseWorldPos.y - halfConfHeight) + map.SizeY / 2;
 

@@ -54,8 +54,8 @@ namespace Garvador.Map
 		// Установить позицию в канве
 		public void SetPos(float _x, float _y)
 		{
-			pos.x = (float)_x;
-			pos.y = (float)_y;
+			pos.x = _x;
+			pos.y = _y;
 		}
 		// Заменить позицию на комнату
 		public void MoveToRoom(CAMapElement _room, bool isTeleport)
