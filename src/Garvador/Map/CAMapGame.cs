@@ -189,8 +189,7 @@ namespace Garvador.Map
             // Index 0 leaves to the main menu instead of loading a floor.
             if (mapIndex == 0)
             {
-                var gameMenuController = FindObjectOfType<GameMenuUIController>();
-                gameMenuController.ExitToMain();
+                FindObjectOfType<GameMenuUIController>().ExitToMain();
                 return;
             }
             
@@ -219,8 +218,7 @@ namespace Garvador.Map
                 GameData.Instance().Save("OpenNewFloor");
                 return;
             }
-            var gameMenuController1 = FindObjectOfType<GameMenuUIController>();
-            gameMenuController1.OpenWinScreen();
+            FindObjectOfType<GameMenuUIController>().OpenWinScreen();
         }
         
         private void GenerateNewMap(int mapIndex, string name = null, bool forceGen = false)
@@ -1022,9 +1020,8 @@ namespace Garvador.Map
                 case "end":
                 {
                     // The exit room moves the party to the next floor index.
-                    var data1 = GameData.Instance().data;
-                    data1.mapIndex++;
-                    OnMapFloorButtonClick(data1.mapIndex);
+                    GameData.Instance().data.mapIndex++;
+                    OnMapFloorButtonClick(GameData.Instance().data.mapIndex);
                 }
                     break;
                 default:

@@ -160,8 +160,7 @@ namespace Garvador.Map
                 for (int i = 0; i < mapEvent.options.Count; i++)
                 {
                     bool show = true;
-                    string condition;
-                    switch ((condition = mapEvent.options[i].condition))
+                    switch (mapEvent.options[i].condition)
                     {
                         case "haveMana":
                             // conditionParam must parse as an int here. A malformed value throws
@@ -620,8 +619,7 @@ namespace Garvador.Map
             // Both '.' and '/' act as separators. The list is read as pairs of subEventIndex and
             // weight.
             int[] chances = Array.ConvertAll<string, int>(param.Split('.', '/'), int.Parse);
-            int res = RollTheDice(chances);
-            return res;
+            return RollTheDice(chances);
         }
 
         void De_BuffIratus(string[] param)
