@@ -36,9 +36,9 @@ namespace EventEditor
                 splitted = new[] {string.Empty, string.Empty};
             minionSid = splitted[0];
             damage = splitted[1];
-            var enemyList = Configs.GetUnitList().Where(unit => unit.enemy == false).Select(unit => unit.sid).ToList();
-            dropdownPrefab.Invoke("Minion: ", enemyList, splitted[0], parent,
-                                  (a) => { minionSid = enemyList[a]; _isDirty = true; });
+            var minionList = Configs.GetUnitList().Where(unit => unit.enemy == false).Select(unit => unit.sid).ToList();
+            dropdownPrefab.Invoke("Minion: ", minionList, splitted[0], parent,
+                                  (a) => { minionSid = minionList[a]; _isDirty = true; });
             inputFieldPrefab.Invoke("Damage: ", splitted[1], InputField.ContentType.IntegerNumber, parent,
                                     (a) =>
                                     {

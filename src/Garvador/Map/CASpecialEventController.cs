@@ -187,11 +187,11 @@ namespace Garvador.Map
                 // sids.
                 while(iratusItems.Count < count)
                 {
-                    IratusItem sid = IratusItem.GetRandomItem();
-                    if (iratusItems.Any(it => it.sid == sid.sid)) {
+                    IratusItem item = IratusItem.GetRandomItem();
+                    if (iratusItems.Any(it => it.sid == item.sid)) {
                         continue;
                     }
-                    iratusItems.Add(sid);
+                    iratusItems.Add(item);
                 }
                 saveInfo = JsonUtility.ToJson(new SaveData()
                 {
