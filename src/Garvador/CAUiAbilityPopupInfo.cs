@@ -516,7 +516,7 @@ namespace Garvador
                         aoeConnector.gameObject.SetActive(true);
                         // 24 is the horizontal step between dots and 122 is the x of the first
                         // target dot, both in the panel's local units.
-                        rectT.anchoredPosition = new Vector2((int)(122 + TargetsStart * 24), -12.4f);
+                        rectT.anchoredPosition = new Vector2(122 + TargetsStart * 24, -12.4f);
                         rectT.sizeDelta = new Vector2(value * 24, 6);
                     }
                     else

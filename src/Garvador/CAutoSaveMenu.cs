@@ -69,7 +69,7 @@ namespace Garvador
 				// Strips the base path plus the separator, e.g. ".../Autosave/slot3" becomes
 				// "slot3".
 				string fileName = dir.Key.Substring(path.Length + 1);
-				GameObject btn = Instantiate(btnPrototype) as GameObject;
+				GameObject btn = Instantiate(btnPrototype);
 				CAAutoSaveBtn btnScript = btn.GetComponent<CAAutoSaveBtn>();
 				btnScript.Setup(content, fileName, dir.Key);
 			}

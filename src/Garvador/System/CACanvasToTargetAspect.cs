@@ -35,7 +35,7 @@ namespace Garvador.System {
 
 		void Setup (float _screenAspect) {
 
-			Vector2 curSize = new Vector2(	(float)Screen.width, (float)Screen.height );
+			Vector2 curSize = new Vector2(Screen.width, Screen.height);
 
 			float portionWidth = curSize.x / targetWidth;
 			float protionHeight = curSize.y / targetHeight;

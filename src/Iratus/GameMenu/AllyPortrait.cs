@@ -62,7 +62,7 @@ namespace Iratus.GameMenu
                     return true;
                 }
                 var overrideUnit = _unit;
-                SetElem(dragObject as UIUnit);
+                SetElem(dragUnit);
                 dragObject = overrideUnit;
                 return false;
             }
