@@ -39,8 +39,7 @@ public static class SpritesLoader
 
 	public static Sprite LoadGem(int rare)
 	{
-		string path = string.Empty;
-		path = GemsPath + "avatar_rar_gem" + rare;
+		string path = GemsPath + "avatar_rar_gem" + rare;
 
 		return GetAlreadyLoadedSprite(path, LoadedType.Gems);
 	}

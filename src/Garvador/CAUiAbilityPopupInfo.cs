@@ -432,11 +432,8 @@ namespace Garvador
         
         public void Show(UnitStat _currentState, UnitCSystemAbility _system, UnitCBalanceAbility _balance, Unit _unit = null)
         {
-            UnitStat unitState = _currentState;
             string abilityName = LocKit.Get(_system.name, false).text;
-            string abilityDesc = FormatDesc(unitState, _system, _balance);
-            string text = abilityName;
-            string text2 = abilityDesc;
+            string abilityDesc = FormatDesc(_currentState, _system, _balance);
 
             textLevel.text = string.Empty;
             // If both costs are set, the mega-resource cost replaces the mana cost because it is
@@ -451,8 +448,8 @@ namespace Garvador
             }
 
             this.gameObject.SetActive(true);
-            this.text.text = text;
-            this.text2.text = text2;
+            this.text.text = abilityName;
+            this.text2.text = abilityDesc;
             // abilityPoses holds eight images: 0–3 are the caster's positions and 4–7 are the
             // target positions.
             for (int x = 0; x < 4; x++)

@@ -95,10 +95,9 @@ namespace Garvador
 		{
             // Reading a file or parsing game.json throws out of the constructor, and then
             // Instance() leaves me null and retries on every later call.
-            string text = string.Empty;
 			string path = Application.streamingAssetsPath + "/DB/game.json";
 			
-            text = File.ReadAllText(path);
+            string text = File.ReadAllText(path);
 			gameConfig = JsonUtility.FromJson<GameConfig>(text);
             
             // Files load in the order game.json lists them, so on a sid clash the file listed
@@ -504,12 +503,11 @@ namespace Garvador
 		/// </summary>
 		public void LoadFromFile(string _fileName)
 		{
-			string text = string.Empty;
 			string path = Application.streamingAssetsPath + "/" + _fileName + ".json";
 
 			// A missing file throws here and is not caught; only JSON parse errors are logged and
 			// skipped.
-			text = File.ReadAllText(path);
+			string text = File.ReadAllText(path);
 
 			JsonData jsonData = null;
 			try

@@ -505,8 +505,7 @@ namespace Iratus
                         cell.GetItemForDrag,
                         (ref object obkect, bool _bool) =>
                         {
-                            var result2 = cell.SetItemByDrag(ref obkect, _bool);
-                            return result2;
+                            return cell.SetItemByDrag(ref obkect, _bool);
                         });
                     SpendItem(item);
                 }

@@ -222,8 +222,7 @@ namespace Iratus.GameMenu
         private void CheckForEndDrag()
         {
             Debug.Log("CheckForEndDrag");
-            var h1 = Input.GetMouseButton(0);
-            if (!h1)
+            if (!Input.GetMouseButton(0))
             {
                 // Releasing the button with no end-drag event returns the item to its source.
                 EndDrag(startDragObject);

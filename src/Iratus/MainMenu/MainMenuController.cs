@@ -70,7 +70,7 @@ namespace Iratus.MainMenu
 
         void Start()
         {
-            var loadMenu = new LoadingMenuSounds();
+            new LoadingMenuSounds();
 
             profiles = ProfilesData.Instance();
             profiles.Load();
