@@ -23,10 +23,10 @@ namespace Iratus.GameMenu
         public void SetTarget(string headerText, int decreaseBaseCost)
         {
             gameObject.SetActive(true);
-            SetButton(calcinationWindow, "calcination", string.Format(Calcination.DESCRIPTION, 3 - decreaseBaseCost));
-            SetButton(distillationWindow, "distillation", string.Format(Distillation.DESCRIPTION, 4 - decreaseBaseCost));
-            SetButton(transmutationWindow, "transmutation", string.Format(Transmutation.DESCRIPTION, 3 - decreaseBaseCost));
-            SetButton(extractionWindow, "extraction", string.Format(Extraction.DESCRIPTION, 3 - decreaseBaseCost));
+            SetButton(calcinationWindow, "calcination", string.Format(Calcination.DESCRIPTION, Calcination.BASE_NUM - decreaseBaseCost));
+            SetButton(distillationWindow, "distillation", string.Format(Distillation.DESCRIPTION, Distillation.BASE_NUM - decreaseBaseCost));
+            SetButton(transmutationWindow, "transmutation", string.Format(Transmutation.DESCRIPTION, Transmutation.BASE_NUM - decreaseBaseCost));
+            SetButton(extractionWindow, "extraction", string.Format(Extraction.DESCRIPTION, Extraction.BASE_NUM - decreaseBaseCost));
         }
 
         /// <summary>

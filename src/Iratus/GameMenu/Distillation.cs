@@ -106,7 +106,7 @@ namespace Iratus.GameMenu
         public bool SetItem (Item item, Item[] items, ItemCell[] recipeItems)
         {
             // Rarity 4 is rejected; it is the highest rarity this window works with.
-            if (item.rare == 4)
+            if (item.rare == Item.MAX_RARE)
             {
                 return false;
             }
@@ -211,7 +211,7 @@ namespace Iratus.GameMenu
 
             // Rarities 0 to 4 are pre-seeded. A rarity outside that range would throw in the count
             // below.
-            for (int i = 4; i >= 0; i--)
+            for (int i = Item.MAX_RARE; i >= 0; i--)
             {
                 rareCounts [i] = 0;
             }
@@ -219,7 +219,7 @@ namespace Iratus.GameMenu
             invFiltered.ForEach (it => rareCounts[it.rare]++ );
             bool found = false;
             // The scan runs from high to low, so the highest rarity with enough copies wins.
-            for (int i = 4; i >= 0; i--)
+            for (int i = Item.MAX_RARE; i >= 0; i--)
             {
                 if (rareCounts[i] >= left)
                 {

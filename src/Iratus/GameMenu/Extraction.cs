@@ -154,14 +154,14 @@ namespace Iratus.GameMenu
             Dictionary<int, int> dict = new Dictionary<int, int>();
             // Rarity buckets 0 to 4. An item with a rarity outside that range makes the increment
             // below throw KeyNotFoundException.
-            for (int j = 4; j >= 0; j--)
+            for (int j = Item.MAX_RARE; j >= 0; j--)
                 dict[j] = 0;
             normalItems.ForEach(it => { dict[it.rare]++; });
 
             bool foundCompleteAmount = false;
             // Scanning from 4 down picks the highest rarity with enough copies. With counts {4:1,
             // 2:3} and 3 needed, rarity 2 is chosen.
-            for (int i = 4; i >= 0; i--)
+            for (int i = Item.MAX_RARE; i >= 0; i--)
             {
                 if (dict[i] >= totalItemsNeeded)
                 {

@@ -160,14 +160,14 @@ namespace Iratus.GameMenu
             }
 
             Dictionary<int, int> dict = new Dictionary<int, int>();
-            for (int j = 4; j >= 0; j--)
+            for (int j = Item.MAX_RARE; j >= 0; j--)
                 dict[j] = 0;
             normalItems.ForEach(it => { dict[it.rare]++; });
 
             bool foundCompleteAmount = false;
             // The highest rarity with enough copies wins, counting down from 4. Other rarities are
             // dropped before the first totalItemsNeeded items are taken.
-            for (int i = 4; i >= 0; i--)
+            for (int i = Item.MAX_RARE; i >= 0; i--)
             {
                 if (dict[i] >= totalItemsNeeded)
                 {
