@@ -65,10 +65,10 @@ namespace Garvador
         {
             // Called first so that currentLangue is set before it is read.
             System.LocKit.Instance();
-            var end = System.LocKit.currentLangue;
+            var language = System.LocKit.currentLangue;
             // Uses the Russian subtitle file only when one is set; otherwise, and for other
             // languages, it uses the default file.
-            if (end == "russian" && !ArrayUtils.IsNullOrEmpty(ruSubFileName))
+            if (language == "russian" && !ArrayUtils.IsNullOrEmpty(ruSubFileName))
                 return ruSubFileName;
             return defaultFileName;
         }

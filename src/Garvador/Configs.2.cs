@@ -620,19 +620,19 @@ namespace Garvador
             {
                 // With the starting party each of the 8 item kinds is given twice, 16 items in
                 // total. Without it each kind is given 4 times, 32 items.
-                int i = withStartParty ? 2 : 4;
+                int copiesPerKind = withStartParty ? 2 : 4;
                 // Добавляем в данные всех доступных предметов
                 string[] generatedItems = { "weapon", "bones", "armor", "rags", "ash", "blood", "heart", "skull" };
                 for (int t = 0; t < generatedItems.Length; t++)
                 {
-                    for (int l = 0; l < i; l++)
+                    for (int l = 0; l < copiesPerKind; l++)
                         data.allItems.Add(ItemGenerator.Generate(generatedItems[t], 1));
                 }
 
                 if (type == SaveData.GameType.NoDropMode)
                 {
                     // сколько случайных предметов всегда будет
-                    for (int i2 = Configs.Instance().modesConfig.additionalParts * Configs.Instance().levelsConfig.levelData.Length, index2 = 0; index2 < i2; index2++)
+                    for (int extraItems = Configs.Instance().modesConfig.additionalParts * Configs.Instance().levelsConfig.levelData.Length, n = 0; n < extraItems; n++)
                     {
                         data.allItems.Add(ItemGenerator.Generate(ArrayUtils.GetRandom(generatedItems), 1));
                     }
@@ -721,17 +721,17 @@ namespace Garvador
             {
                 // A talent with no request list can always be opened. An unknown sid never can.
                 if (t.config.request == null) return true;
-                foreach (var tq in t.config.request)
+                foreach (var requiredSid in t.config.request)
                 {
-                    Talant _tq;
-                    if (dictTalants.TryGetValue(tq, out _tq))
+                    Talant required;
+                    if (dictTalants.TryGetValue(requiredSid, out required))
                     {
                         // A required talent that is marked temporalyUnavalaible does not block,
                         // even if it is closed. A requirement sid with no entry is only logged and
                         // is skipped.
-                        if (!_tq.open && !_tq.config.temporalyUnavalaible) return false;
+                        if (!required.open && !required.config.temporalyUnavalaible) return false;
                     }
-                    else Debug.Log("talant request " + tq + " dont found for " + _sid);
+                    else Debug.Log("talant request " + requiredSid + " dont found for " + _sid);
                 }
                 return true;
             }
@@ -740,17 +740,17 @@ namespace Garvador
 
         public int GetTalantOpenTier(string _tree)
         {
-            int t = -1;
-            foreach (var _t in listTalants)
+            int maxTier = -1;
+            foreach (var talant in listTalants)
             {
-                if (_tree != _t.config.tree) continue;
-                if (!_t.open) continue;
-                if (_t.config.tier > t) t = _t.config.tier;
+                if (_tree != talant.config.tree) continue;
+                if (!talant.open) continue;
+                if (talant.config.tier > maxTier) maxTier = talant.config.tier;
             }
             // The result is clamped to the range 0..4. 0 means nothing is open in the tree, and a
             // highest open tier of 1 gives 2.
-            if (t > 3) t = 3;
-            return t + 1;
+            if (maxTier > 3) maxTier = 3;
+            return maxTier + 1;
         }
 
         #endregion

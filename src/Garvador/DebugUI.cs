@@ -73,8 +73,8 @@ namespace Garvador
                 var copy = Instantiate(first, iratusItemsButtons);
                 // Copies the loop index so each closure keeps its own value; capturing i directly
                 // would give every button the final count.
-                var ITH = i;
-                copy.onClick.AddListener(() => { IratusButtonClicked(ITH); });
+                var index = i;
+                copy.onClick.AddListener(() => { IratusButtonClicked(index); });
                 copy.GetComponentInChildren<Text>().text = items[i];
             }
 

@@ -201,29 +201,29 @@ namespace Garvador
 
 		public virtual bool BaseSetByDrag(ref object dragObject, Item itemCellObject, bool fromAnim)
 		{
-			bool flag = false;
-			Item item = this.item;
+			bool accepted = false;
+			Item previousItem = this.item;
 			// The cell accepts an item in two cases. Either its active sprite name contains the
 			// item's sid, or the item is an animated return of the item the cell already held.
 			if (this.activeSprite.name.Contains(itemCellObject.sid) || (fromAnim && itemCellObject == this.item))
 			{
 				this.SetChoosen(SpritesLoader.LoadRareBG(itemCellObject.rare.ToString()), itemCellObject);
-				flag = true;
+				accepted = true;
 			}
 			else if (this.inactiveSprite.name.Contains("slot"))
 			{
 				this.SetTarget(SpritesLoader.LoadRareBG("1"), this.inactiveSprite, SpritesLoader.LoadInventoryElem(itemCellObject.sid));
 				this.SetChoosen(SpritesLoader.LoadRareBG(itemCellObject.rare.ToString()), itemCellObject);
-				flag = true;
+				accepted = true;
 			}
 			// Swap case: when the cell already held an item, the displaced item is handed back
 			// through dragObject and false is returned, so the caller keeps dragging it.
-			if (flag && item != null)
+			if (accepted && previousItem != null)
 			{
-				dragObject = item;
+				dragObject = previousItem;
 				return false;
 			}
-			return flag;
+			return accepted;
 		}
 
 		protected override string GetHintHeader()

@@ -584,8 +584,8 @@ namespace Garvador
                     if (listFile[i].Contains(".meta"))
                         continue;
 
-                    string extension = Path.GetFileNameWithoutExtension(listFile[i]);
-                    listSounds.Add(SoundManager.Load(string.Empty + _sid + "\\" + extension, group));
+                    string fileName = Path.GetFileNameWithoutExtension(listFile[i]);
+                    listSounds.Add(SoundManager.Load(string.Empty + _sid + "\\" + fileName, group));
                 }
 
                 ShuffleSounds(listSounds);

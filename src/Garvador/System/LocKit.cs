@@ -57,12 +57,12 @@ namespace Garvador.System {
 				}
 
 				// появилась доп функция, сбор недостоюащих фраз
-				string needLionPhrasePath = Path.Combine(UnityEngine.Application.persistentDataPath, "NEED_LOC.txt");
+				string needLocPath = Path.Combine(UnityEngine.Application.persistentDataPath, "NEED_LOC.txt");
 
 				// Rewrites the missing-phrase log without duplicate lines, keeping first-seen
 				// order.
-				if (File.Exists(needLionPhrasePath)) {
-					File.WriteAllLines(needLionPhrasePath, File.ReadAllLines(needLionPhrasePath, Encoding.UTF8).GroupBy(delegate(string l) {
+				if (File.Exists(needLocPath)) {
+					File.WriteAllLines(needLocPath, File.ReadAllLines(needLocPath, Encoding.UTF8).GroupBy(delegate(string l) {
 						return l;
 					}).Select(delegate(IGrouping<string, string> l) {
 						return l.Key;
@@ -96,9 +96,9 @@ namespace Garvador.System {
 			tk.needLoc = true;
 			me.dictLoc.Add(_sid, tk);
 			me.listToken.Add(tk);
-			string needLionPhrasePath = Path.Combine(UnityEngine.Application.persistentDataPath, "NEED_LOC.txt");
+			string needLocPath = Path.Combine(UnityEngine.Application.persistentDataPath, "NEED_LOC.txt");
 
-			File.AppendAllText(needLionPhrasePath, _sid + "\n", Encoding.UTF8);
+			File.AppendAllText(needLocPath, _sid + "\n", Encoding.UTF8);
 			return tk;
 		}
 		

@@ -134,13 +134,13 @@ namespace Iratus.GameMenu
         public List<Item> AutoBuild(Inventory inventory, ItemCell[] recipeItems)
         {
             List<Item> listOfItems = new List<Item>();
-            int completedQuestItemsCount = recipeItems.Count(r => r.item != null);
-            int totalItemsNeeded = currentActiveRecipe.items.Length - completedQuestItemsCount;
+            int filledCount = recipeItems.Count(r => r.item != null);
+            int totalItemsNeeded = currentActiveRecipe.items.Length - filledCount;
 
             var normalItems = inventory.Where(it => it.sid == currentActiveRecipe.items[0]).ToList();
             // If some slots are filled, their rarity is fixed, so only that rarity is searched.
             // For example, 1 of 3 filled needs 2 more of that rarity.
-            if (completedQuestItemsCount > 0)
+            if (filledCount > 0)
             {
                 int neededRare = recipeItems.First(c => c.item != null).item.rare;
                 var sameRareItems = normalItems.Where(it => it.rare == neededRare);
