@@ -43,10 +43,7 @@ namespace Iratus.GameMenu
                 foreach (var bp in blueprints)
                 {
                     // Each open talent removes one item from the recipe, bonus_level in total.
-                    if (bonus_level > 0)
-                    {
-                        System.Array.Resize (ref bp.items, bp.items.Length - bonus_level);
-                    }
+                    System.Array.Resize (ref bp.items, bp.items.Length - bonus_level);
                 }
             }
 

@@ -27,13 +27,10 @@ namespace Iratus.GameMenu
             {
                 foreach (var blueprint in blueprints)
                 {
-                    if (count > 0)
-                    {
-                        // Each unlocked talent drops that many entries from the end of every
-                        // recipe, so with both talents a recipe of 3 keeps only its first entry.
-                        // The resize runs for either talent, so the recipes always match the count.
-                        System.Array.Resize(ref blueprint.items, blueprint.items.Length - count);
-                    }
+                    // Each unlocked talent drops that many entries from the end of every
+                    // recipe, so with both talents a recipe of 3 keeps only its first entry.
+                    // The resize runs for either talent, so the recipes always match the count.
+                    System.Array.Resize(ref blueprint.items, blueprint.items.Length - count);
                 }
             }
             inventory = UnityEngine.Object.FindObjectOfType<Inventory>();

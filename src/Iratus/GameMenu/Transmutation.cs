@@ -27,12 +27,9 @@ namespace Iratus.GameMenu
             {
                 foreach (var blueprint in blueprints)
                 {
-                    if (count > 0)
-                    {
-                        // Same trim as in Extraction: each recipe loses one entry per unlocked
-                        // talent.
-                        System.Array.Resize(ref blueprint.items, blueprint.items.Length - count);
-                    }
+                    // Same trim as in Extraction: each recipe loses one entry per unlocked
+                    // talent.
+                    System.Array.Resize(ref blueprint.items, blueprint.items.Length - count);
                 }
             }
             inventory = UnityEngine.Object.FindObjectOfType<Inventory>();
