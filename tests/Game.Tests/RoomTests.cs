@@ -139,6 +139,12 @@ namespace Game.Tests
 
 			Assert.Equal(won, room.wl_image.gameObject.activeSelf);
 			Assert.Equal(won ? GameDifficulty.Normal : GameDifficulty.NONE, GlobalData.Instance().data.maxFinishedDifficulty);
+			foreach (var close in new[] { "key Escape", "click CloseTalants" })	// a window closes, with no floor built past the last one too
+			{
+				Main.Do("click Talents");
+				Main.Do(close);
+				Assert.False(room.talants.gameObject.activeSelf);
+			}
 		}
 
 		[Fact]

@@ -287,7 +287,7 @@ namespace Iratus.GameMenu
 
             // openedWindow is still set here, so closing the map window also runs the map-close
             // steps.
-            if (openedWindow == map.gameObject)
+            if (map && openedWindow == map.gameObject)
                 CloseMap();
 
             openedWindow = null;
@@ -303,7 +303,7 @@ namespace Iratus.GameMenu
                 return;
 
             if (openedWindow != null)
-            if(openedWindow == map.gameObject)
+            if(map && openedWindow == map.gameObject)
             {
                     // A paused map cannot be closed with Escape.
                     if(!map.bPause)
