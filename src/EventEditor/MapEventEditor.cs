@@ -493,8 +493,9 @@ namespace EventEditor {
 				}
 
 				var events = Configs.ListEvents();
-				// Replaces any stored entry that has the same, possibly new, sid.
-				var old = events.Find(c => c.sid == currentConfig.sid);
+				// Replaces the stored entry under the sid the event was opened with; a renamed
+				// event leaves no entry under its old sid.
+				var old = events.Find(c => c.sid == oldName);
 				if(old != null) {
 					events.Remove(old);
 				}

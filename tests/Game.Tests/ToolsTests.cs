@@ -273,6 +273,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ARenamedEventIsSavedUnderItsNewSidOnly()
+		{
+			var editor = Open<MapEventEditor>("eventsEditor");
+			Click(ButtonNamed(editor.eventList, "ev_shrine"));
+			editor.name.TypeText("ev_temple");
+			Click(editor.saveButton);
+
+			var sids = Configs.ListEvents().Select(e => e.sid).ToList();
+			Assert.Equal((false, true, true), (sids.Contains("ev_shrine"), sids.Contains("ev_temple"), sids.Contains("ev_cache")));
+		}
+
+		[Fact]
 		public void AnInvalidActionStopsTheSaveAndLeavingUnsavedEditsAsksFirst()
 		{
 			var editor = Open<MapEventEditor>("eventsEditor");
