@@ -8,8 +8,13 @@ namespace Garvador
   public class SaveGlobalData
   {
     [Serializable]
-    public class FinishedLevelsData : Stack<int>
-    { }
+    public class FinishedLevelsData : Stack<int>, ISerializationCallbackReceiver
+    {
+      // JsonUtility does not write a stack's items, so they are saved through this list, bottom first.
+      [SerializeField] private List<int> levels = new List<int>();
+      public void OnBeforeSerialize() { levels = new List<int>(this); levels.Reverse(); }
+      public void OnAfterDeserialize() { Clear(); foreach (int level in levels) Push(level); }
+    }
     public SaveData.GameDifficulty maxFinishedDifficulty;
     public FinishedLevelsData finishedLevels = new FinishedLevelsData();
   }

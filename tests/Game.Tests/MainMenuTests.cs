@@ -178,6 +178,19 @@ namespace Game.Tests
 			Assert.Equal(new[] { "Bob", "Bob(1)", "Player 3" }, Directory.GetDirectories(profile).Select(Path.GetFileName).Order());
 		}
 
+		[Fact]
+		public void TheTutorialsEndIsKeptAcrossARestartAndOpensTheDifficultiesOnce()
+		{
+			GlobalData.SetDataOnEndGame(GameDifficulty.Tutorial);	// as the tutorial's last room does
+			typeof(GlobalData).GetField("me", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);	// the next start reads the file
+
+			OpenMenu(GameDifficulty.Tutorial);
+			Assert.True(Menu.difficultyScreen.activeSelf);
+			SceneManager.LoadScene("LoadingMenu");
+			EngineLoop.Frames(2);
+			Assert.False(Menu.difficultyScreen.activeSelf);
+		}
+
 		[Theory]
 		[InlineData(GameDifficulty.NONE, true, false)]
 		[InlineData(GameDifficulty.Tutorial, true, true)]
