@@ -82,6 +82,7 @@ public static class MapGenerator
                             hopLength = currentKey.keyLength,
                             reversedPath = current
                         });
+                        current.reversedPath = startEndPaths[startEndPaths.Count - 1];
                     }
                     else if (current.hopLength > currentKey.keyLength)
                     {
@@ -287,7 +288,7 @@ public static class MapGenerator
             foreach(var sep in startEndPaths)
             {
                 // Twin legs share one count, so only the first of each pair adds to the total.
-                if(sep.reversedPath != null)
+                if(sep.reversedPath != null && startEndPaths.IndexOf(sep.reversedPath) < startEndPaths.IndexOf(sep))
                     continue;
                 maxEventsCount += sep.eventsCount;
             }
@@ -1278,9 +1279,9 @@ public static class MapGenerator
         {
             for (int i = 0; i < currentPaths.Count; i++)
             {
-                // Only a direct step back is prevented, so longer loops between key points depend
-                // on the rank filter that removed backward legs.
-                if (currentWay[currentWay.Count - 1].startPoint != currentPaths[i].endPoint)
+                // A leg back to a key point already on the chain is not taken, so loops between
+                // key points of one rank end the search instead of running forever.
+                if (!currentWay.Exists(w => w.startPoint == currentPaths[i].endPoint))
                     FindWays(res, new List<StartEndPoint>(currentWay), paths, currentPaths[i], endElement);
             }
         }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Garvador;
 using Garvador.Map;
@@ -31,6 +32,31 @@ namespace Game.Tests
 			Assert.Equal((start.nodeData.id, boss.nodeData.id), (path.First(), path.Last()));
 			Assert.Contains(map.ListElements, e => new[] { "fountain", "treasure", "altar", "grave" }.Contains(e.nodeData.trigger));	// special rooms come after the fourth room of a way
 			Assert.Contains(map.ListElements, e => e.nodeData.trigger == "sacrifice_altar");	// counted as an event, as the other special rooms are
+		}
+
+		/// <summary>A layout whose three keys of one rank are joined in a loop: K1 (3,1), K2 (7,1) and K3 (3,5), the boss at (12,1).</summary>
+		[Fact]
+		public void ALayoutWithALoopOfKeysOfOneRankIsGeneratedWithAPathToTheBoss()
+		{
+			Random.InitState(1);
+			Main.Boot();
+			var gameData = GameData.Instance();
+			gameData.savePath = profile + "/";
+			gameData.data = new SaveData { gameDifficulty = SaveData.GameDifficulty.Normal };
+			var rooms = Enumerable.Range(0, 14).Select(x => (x, 1)).Concat(new[] { 3, 7 }.SelectMany(x => Enumerable.Range(2, 3).Select(y => (x, y)))).Concat(Enumerable.Range(3, 5).Select(x => (x, 5)));
+			var triggers = new Dictionary<(int, int), string> { [(0, 1)] = "start", [(3, 1)] = "key", [(7, 1)] = "key", [(3, 5)] = "key", [(12, 1)] = "boss", [(13, 1)] = "end" };
+			var layout = new MapData { mapSid = "loop", sizeX = 16, sizeY = 8, elements = rooms.Select((r, i) => new MapEData { sid = "room", id = i, x = r.Item1, y = r.Item2,
+				trigger = triggers.GetValueOrDefault(r, ""), triggerValue = triggers.GetValueOrDefault(r) == "key" ? "1" : "" }).ToArray() };
+			System.IO.Directory.CreateDirectory(profile + "/DB/maps");
+			System.IO.File.WriteAllText(profile + "/DB/maps/loop.json", JsonUtility.ToJson(layout));
+			Application.streamingAssetsPath = profile;	// the data is loaded already: only the layout is read from here
+			var scene = Object.Instantiate(Resources.Load<GameObject>("main/map")).GetComponent<CAMapGame>();
+
+			scene.Create(0, "save", "loop");
+
+			var saved = JsonUtility.FromJson<MapData>(System.IO.File.ReadAllText(profile + "/save_level0map.mapsave")).elements;
+			Assert.Equal(12, saved.Single(e => e.triggerValue == "l1_boss").id);
+			Assert.Contains(saved, e => e.trigger == "battle" && e.triggerValue != "l1_boss");
 		}
 	}
 }
