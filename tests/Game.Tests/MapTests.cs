@@ -149,7 +149,7 @@ namespace Game.Tests
 		[InlineData("hitMinionParty", "100", "-,-,-,-,-")]
 		[InlineData("dropMinion", "skeleton", "brideOfIratus,skeleton,zombie,darkKnight,skeleton")]
 		[InlineData("dropRndParts", "2", "18")]
-		[InlineData("looseItem", "bones.0", "15")]
+		[InlineData("looseItem", "bones.1", "15")]
 		public void AnEventActionChangesTheGameWhenItsEventCloses(string action, string param, string expected)
 		{
 			EnterFloor((4, 3, "start"));
@@ -158,6 +158,28 @@ namespace Game.Tests
 			Choose(0);	// its close option: the squad shown is built again from the save data
 
 			Assert.Equal(expected, State(action));
+		}
+
+		[Fact]
+		public void AnEventThatKillsTheActiveSquadMakesTheNextSquadWithUnitsActive()
+		{
+			EnterFloor((4, 3, "start"));
+
+			Map.OpenEvent(new MapEventConfig { sid = "test", text = "ev_shrine", action = { "dropMinion", "hitMinionParty" }, actionParam = { "skeleton", "100" }, options = { new MapEventOption { text = "ev_close", action = "close" } } });
+			Choose(0);	// the new skeleton takes the second squad's first slot, then the first squad dies
+
+			Assert.Equal((1, "skeleton"), (Save.squad, string.Join(",", GLOBAL.Instance.UnitsForBattle.Select(u => u.sid))));
+		}
+
+		[Fact]
+		public void AChooseOneActionShowsOnlyTheSubEventItChose()
+		{
+			EnterFloor((4, 3, "start"));
+
+			Map.OpenEvent(new MapEventConfig { sid = "test", text = "ev_cache", action = { "chooseOne" }, actionParam = { "0.100" }, subEvents = { "ev_shrine" }, options = { new MapEventOption { text = "ev_close", action = "close" } } });
+			EngineLoop.Frame();	// the buttons it replaced are gone
+
+			Assert.Equal((LocKit.Get("ev_shrine").text, 2), (CAUiMapEvent.me.caption.text, Options.Length));
 		}
 
 		[Theory]

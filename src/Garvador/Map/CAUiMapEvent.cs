@@ -384,11 +384,10 @@ namespace Garvador.Map
                     break;
 
                 case "chooseOne":
-                    // The chosen sub-event opens, but true is still returned. The caller's loop
-                    // then keeps running this event's remaining actions and options after the
-                    // nested Init.
+                    // The chosen sub-event opens; false stops the caller from running the rest
+                    // of the parent event, as for openSub.
                     Init(Configs.MapEvent(mapEvent.subEvents[ChooseOneBranch(_param)]), currentCellID);
-                    break;
+                    return false;
 
                 case "openSub":
                     Init(Configs.MapEvent(mapEvent.subEvents[int.Parse(_param)]), currentCellID);
@@ -765,22 +764,22 @@ namespace Garvador.Map
         }
 
         /// <summary>
-        /// The parameter is "sid.n". It removes n+1 shuffled copies, clamped to how many are held.
+        /// The parameter is "sid.n". It removes n shuffled copies, clamped to how many are held.
         /// </summary>
         void LoseItem(string[] param)
         {
             Inventory inventory = FindObjectOfType<Inventory>();
             List<Item> toRemove = inventory.Where(elem => elem.sid == param[0]).OrderBy(i => UnityEngine.Random.value).ToList();
-            // With no matching items, Count-1 is -1 and the clamp yields -1. The loop then does
-            // not run and 0 is reported.
-            int index = Mathf.Clamp(int.Parse(param[1]), 0, toRemove.Count - 1);
+            // The count is clamped to how many are held, and index is the last one removed: with
+            // no matching items it is -1, the loop does not run and 0 is reported.
+            int index = Mathf.Clamp(int.Parse(param[1]), 0, toRemove.Count) - 1;
             int index2 = index;
             for (; index >= 0; index--)
             {
                 inventory.SpendCommonItem(toRemove[index]);
             }
             // After the loop index is -1, so index2-index equals the number removed. Example:
-            // index2 2 gives 3.
+            // a count of 3 gives index2 2, and 3 is reported.
             endTextReward.Add(string.Format(GetLocaled("event_loose_item"), param[0], index2 - index));
             toRemove.Sort();
         }

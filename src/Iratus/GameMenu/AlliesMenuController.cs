@@ -209,7 +209,7 @@ namespace Iratus.GameMenu
                     ally.Add(null);
             }
             // Blocks the SquadNum writes made by portrait callbacks during the rebuild; it is set
-            // back to true after CheckSquad.
+            // back to true before CheckSquad, whose switch to a squad with units must land.
             alreadyInit = false;
             SetAlliesView(ally);
             if (GameData.Instance().data.battleResultToMap != 0)
@@ -220,8 +220,8 @@ namespace Iratus.GameMenu
                     GLOBAL.Invoke(HealAllUnits, 0.5f);
                 FindUnitsForHeal(ally);
             }
-            CheckSquad();
             alreadyInit = true;
+            CheckSquad();
         }
 
         /// <summary>
