@@ -2174,8 +2174,8 @@ namespace Garvador.Battle
                     }
                 }
 
-                // If a buff's OnTurn reports a skip, the loop stops at once. That buff and every
-                // later buff are dropped from the new list without OnEnd or a turn decrement.
+                // OnTurn reports that its damage killed the unit: the loop stops at once, and the
+                // dead unit's buffs from this one on are dropped; Die has run their death hooks.
                 if (buff.OnTurn(this))
                 {
                     bSkipTurn = true;
