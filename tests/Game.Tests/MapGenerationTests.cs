@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Garvador;
 using Garvador.Map;
@@ -10,8 +11,8 @@ namespace Game.Tests
 	/// <summary>A floor generated from the shipped template by the map screen, saved and read back.</summary>
 	public class MapGenerationTests : EngineTest
 	{
-		[Fact]
-		public void NewFloorIsSavedAndLoadsBackWithSpecialRoomsASacrificeAltarAndAPathFromStartToTheLevelBoss()
+		/// <summary>The map screen of a new Normal run, booted as the Player does.</summary>
+		static CAMapGame MapScreen()
 		{
 			Random.InitState(1);
 			Main.Boot();
@@ -19,7 +20,13 @@ namespace Game.Tests
 			gameData.savePath = profile + "/";
 			gameData.data = new SaveData();
 			gameData.data.gameDifficulty = SaveData.GameDifficulty.Normal;
-			var scene = Object.Instantiate(Resources.Load<GameObject>("main/map")).GetComponent<CAMapGame>();
+			return Object.Instantiate(Resources.Load<GameObject>("main/map")).GetComponent<CAMapGame>();
+		}
+
+		[Fact]
+		public void NewFloorIsSavedAndLoadsBackWithSpecialRoomsASacrificeAltarAndAPathFromStartToTheLevelBoss()
+		{
+			var scene = MapScreen();
 
 			scene.Create(0, "save");
 
@@ -36,25 +43,20 @@ namespace Game.Tests
 
 		/// <summary>A layout whose three keys of one rank are joined in a loop: K1 (3,1), K2 (7,1) and K3 (3,5), the boss at (12,1).</summary>
 		[Fact]
-		public void ALayoutWithALoopOfKeysOfOneRankIsGeneratedWithAPathToTheBoss()
+		public void ALayoutWithALoopOfKeysOfOneRankIsGeneratedWithItsBossBattle()
 		{
-			Random.InitState(1);
-			Main.Boot();
-			var gameData = GameData.Instance();
-			gameData.savePath = profile + "/";
-			gameData.data = new SaveData { gameDifficulty = SaveData.GameDifficulty.Normal };
+			var scene = MapScreen();
 			var rooms = Enumerable.Range(0, 14).Select(x => (x, 1)).Concat(new[] { 3, 7 }.SelectMany(x => Enumerable.Range(2, 3).Select(y => (x, y)))).Concat(Enumerable.Range(3, 5).Select(x => (x, 5)));
 			var triggers = new Dictionary<(int, int), string> { [(0, 1)] = "start", [(3, 1)] = "key", [(7, 1)] = "key", [(3, 5)] = "key", [(12, 1)] = "boss", [(13, 1)] = "end" };
 			var layout = new MapData { mapSid = "loop", sizeX = 16, sizeY = 8, elements = rooms.Select((r, i) => new MapEData { sid = "room", id = i, x = r.Item1, y = r.Item2,
 				trigger = triggers.GetValueOrDefault(r, ""), triggerValue = triggers.GetValueOrDefault(r) == "key" ? "1" : "" }).ToArray() };
-			System.IO.Directory.CreateDirectory(profile + "/DB/maps");
-			System.IO.File.WriteAllText(profile + "/DB/maps/loop.json", JsonUtility.ToJson(layout));
+			Directory.CreateDirectory(profile + "/DB/maps");
+			File.WriteAllText(profile + "/DB/maps/loop.json", JsonUtility.ToJson(layout));
 			Application.streamingAssetsPath = profile;	// the data is loaded already: only the layout is read from here
-			var scene = Object.Instantiate(Resources.Load<GameObject>("main/map")).GetComponent<CAMapGame>();
 
 			scene.Create(0, "save", "loop");
 
-			var saved = JsonUtility.FromJson<MapData>(System.IO.File.ReadAllText(profile + "/save_level0map.mapsave")).elements;
+			var saved = JsonUtility.FromJson<MapData>(File.ReadAllText(profile + "/save_level0map.mapsave")).elements;
 			Assert.Equal(12, saved.Single(e => e.triggerValue == "l1_boss").id);
 			Assert.Contains(saved, e => e.trigger == "battle" && e.triggerValue != "l1_boss");
 		}
